@@ -1,0 +1,9 @@
+namespace ZALRAZO.License
+{
+	public enum LicenseCheck
+	{
+		Accepted = 0,
+		Rejected = 1,
+		Failed = 2
+	}
+}

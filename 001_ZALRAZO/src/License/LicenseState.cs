@@ -1,0 +1,11 @@
+namespace ZALRAZO.License
+{
+	public enum LicenseState
+	{
+		Unknown = 0,
+		Ok = 1,
+		Invalid = 2,
+		MissingData = 3,
+		DistantQuery = 4
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ZALRAZO.Unity
+{
+    public class Environment
+    {
+        public const string REVISIONS_FILENAME = "revisions.json";
+    }
+}

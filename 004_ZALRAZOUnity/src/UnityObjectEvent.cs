@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace ZALRAZO.Unity
+{
+    /// <summary>
+    /// A non-generic subclass is needed so that Unity can serialize it.
+    /// </summary>
+    [System.Serializable]
+    public class UnityObjectEvent : UnityEvent<object> { }
+}

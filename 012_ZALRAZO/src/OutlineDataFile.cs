@@ -1,0 +1,1 @@
+using OutlineProcess = ZALRAZO.Unity.Serialization.BaseFile;
