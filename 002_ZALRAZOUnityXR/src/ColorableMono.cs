@@ -125,7 +125,7 @@ namespace ZALRAZO.Unity.XR
 			}
 			else if (_defaultTarget != null)
 			{
-				if (Target.ValidateDevice(_defaultTarget, typeof(ITargetMoveObject), userDevice))
+				if (Target.ValidateDevice(_defaultTarget, typeof(ITargetDefault), userDevice))
 				{
 					_defaultTarget.OnInteract(userDevice);
 				}

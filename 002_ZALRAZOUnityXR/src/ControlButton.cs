@@ -76,7 +76,7 @@ namespace ZALRAZO.Unity.XR
             if (Target.ValidateDevice(this, typeof(ITargetDefault), userDevice))
             {
                 // Only a trigger press in this frame toggles the button, not a held trigger.
-                if (userDevice.input.buttonDown.Contains(ButtonID.DefaultButton.Trigger))
+                if (userDevice.input.buttonDown.Contains(ButtonID.trigger))
                 {
                     SwitchState();
                 }
@@ -92,7 +92,7 @@ namespace ZALRAZO.Unity.XR
             if (!_isMoving)
             {
                 //- Creation of a sequence
-                Sequence sequence = DOTween.Sequence();  
+                Sequence sequence = _currentSequence = DOTween.Sequence();  
 
 				switch (type)
 				{

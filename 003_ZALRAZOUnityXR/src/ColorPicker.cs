@@ -28,7 +28,7 @@ namespace ZALRAZO.Unity.XR
             {
                 // Records the pose before the grab and reparenting move the device.
                 _device.transformData.CopyFrom(transform);
-                userDevice.activeUser.Grab(userDevice.side, _device.gameObject, forceGrab: true);
+                userDevice.activeUser.Grab(userDevice.side, _device.gameObject, animated: false);
                 _device.SetColliderState(false);
                 // Must be set before the parenting below, which finds the hand by this side.
                 _device.side = userDevice.side;

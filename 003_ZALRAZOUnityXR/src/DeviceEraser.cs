@@ -1,12 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.ModuleManager;
-using ZALRAZO.Unity.Utils;
-using XR;
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.Snapping;
-using ZALRAZO.Unity.XR.Movement;
 using ZALRAZO.Unity.XR.Highlight;
 
 using DG.Tweening;

@@ -6,7 +6,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using ZALRAZO.Unity.XR.Tablet;
-using ZALRAZO.Unity.XR.SnappingObject;
 
 /// <summary>
 /// Device used to measure virtual objects within the scene and the model.
@@ -240,7 +239,8 @@ namespace ZALRAZO.Unity.XR
         public enum DisplayType
         {
             Laser,
-            P2P
+            P2P,
+            Continuous = Laser
         }
 
         private class FrameData
@@ -668,7 +668,7 @@ namespace ZALRAZO.Unity.XR
             ITargetInteractive target = null;
             for (int i = 0; i < args.Length; i++)
             {
-                if (_doorInteractionChecker.MultipleRaycastUpdate(args[i], ref target))
+                if (_doorInteractionChecker.MultipleRaycastUpdate(args[i], out target))
                 {
                     selectedPointer = null;
                     interactiveCanvas = null;
@@ -753,7 +753,7 @@ namespace ZALRAZO.Unity.XR
                 }
             }
             else if (_rulers[_selectedRuler].state != Ruler.State.Finished)
-                _rulers[_selectedRuler].DrawLaser(vertex, hit.normal * 50 + hit.collider.transform.position, _red);
+                _rulers[_selectedRuler].DrawLaser(vertex, hit.normal * 50 + vertex, _red);
         }
 
         /// <summary>

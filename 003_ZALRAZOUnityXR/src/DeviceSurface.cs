@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using ZALRAZO.Unity;
 using System.Linq;
-using ZALRAZO.Defines;
 using ZALRAZO.Unity.XR.Highlight;
 using ZALRAZO.Unity.XR.Tablet;
 using ZALRAZO.Unity.XR.Dialog;

@@ -32,7 +32,7 @@ namespace ZALRAZO.Unity.XR
                 // grip.
                 var parent = userDevice.activeUser.GetHand(userDevice.side).transform;
 
-                userDevice.activeUser.Grab(userDevice.side, _device.gameObject, forceGrab: true);
+                userDevice.activeUser.Grab(userDevice.side, _device.gameObject, animated: false);
                 NotifyManager.SendMessage(this, "tablet_lock");
                 _device.SetColliderActive(false);
 

@@ -31,7 +31,7 @@ namespace ZALRAZO.Unity.XR
                 userDevice.activeUser.SetControllerVisible(userDevice.side, false);
                 var parent = userDevice.activeUser.GetHand(userDevice.side).transform;
 
-                userDevice.activeUser.Grab(userDevice.side, _device.gameObject, forceGrab: true);
+                userDevice.activeUser.Grab(userDevice.side, _device.gameObject, animated: false);
                 _device.SetColliderActive(false);
 
                 _device.transform.SetParent(parent);

@@ -3,7 +3,6 @@ using UnityEngine;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.Validator;
-using ZALRAZO.XR;
 
 namespace ZALRAZO.Unity.XR
 {

@@ -1,4 +1,3 @@
-using ZALRAZO.XR.Addons;
 using UnityEngine;
 
 namespace ZALRAZO.Unity.XR

@@ -5,6 +5,7 @@ using System.Threading;
 using UnityEngine;
 using ZALRAZO.Utils;
 using ZALRAZO.Utils.Log;
+using Thread = System.Threading.Thread;
 
 namespace ZALRAZO.Unity
 {

@@ -50,7 +50,7 @@ namespace ZALRAZO.Unity
             // italics.
             description.text = $"<i>{contentInfo.description}</i>";
 
-            if (contentInfo.resourceType == ResourceType.Image)
+            if (contentInfo.resourceType == UIHelpElementInfo.HelpContentInfo.ResourceType.image)
             {
                 image.gameObject.SetActive(true);
                 video.gameObject.SetActive(false);

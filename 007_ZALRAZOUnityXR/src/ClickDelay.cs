@@ -18,7 +18,11 @@ namespace ZALRAZO.Unity.XR
             trash,
             question,
             lookup,
-            info
+            info,
+            // Names other parts show the icon with: the tablet's release hold, the eraser, the
+            // snapping release, the deletable element, the activity's element selection.
+            Background = hand, release = hand, ACTIVATION = hand,
+            Recover = trash, Roll = trash, remove = trash, LeftToRight = trash, LeftToRightHalf = trash
         }
 
         [SerializeField] 

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine;
-using Input = ZALRAZO.Unity.Input;
 
 namespace ZALRAZO.Unity.XR
 {
+	using Utils = ZALRAZO.Utils.Sequencing;
+
 	/// <summary>
 	/// Screwdriver device: picks ITargetScrewdriver targets by raycast, animates screwing and lever
 	/// work through a temporary pivot, and records the target each replay frame.
@@ -389,7 +390,7 @@ namespace ZALRAZO.Unity.XR
 					target.OnInteract (this);
 				}
 				
-				if (input.buttonDown.Contains (ButtonID.Button1)) {
+				if (!activeUser.locked && input.buttonDown.Contains (ButtonID.Button1)) {
 					activeUser.Release (gameObject, true);
 				}
 			}		

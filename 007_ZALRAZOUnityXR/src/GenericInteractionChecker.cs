@@ -14,7 +14,7 @@ namespace ZALRAZO.Unity.XR {
         ITargetInteractive _target;
 
 
-        public GenericInteractionChecker(IUserDevice linkedDevice, Type[] types) {
+        public GenericInteractionChecker(IUserDevice linkedDevice, params Type[] types) {
             _linkedDevice = linkedDevice;
             _typesToCheck = new List<Type>(types);
         }

@@ -1,6 +1,5 @@
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Unity.XR.Override;
 using DG.Tweening;
 using UnityEngine;
 

@@ -11,7 +11,6 @@ using UnityEngine.Serialization;
 using Debug = UnityEngine.Debug;
 using Implementator = ZALRAZO.Utils.Implementator;
 using ILogger = ZALRAZO.Utils.Log.ILogger;
-using Logger = UnityEngine.Logger;
 using Object = UnityEngine.Object;
 
 

@@ -137,13 +137,13 @@ namespace ZALRAZO.Unity.XR
 		}
 		
 		/// <summary>
-		/// The item is always removed and the current move sequence killed, even when that sequence
-		/// belongs to another item.
+		/// A stored item is removed (base.Remove sends "removed") and the current move sequence
+		/// killed, even when that sequence belongs to another item.
 		/// </summary>
 		public override bool Remove(ContainerItem item)
 		{
 			bool result = false;
-			bool m1 = true;
+			bool m1 = base.Remove(item);
 			if(m1)
 			{
 				items.Remove(item);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ZALRAZO.Utils;
-using ZALRAZO.Utils.Maths;
 
 namespace ZALRAZO.Unity.XR
 {
@@ -23,6 +22,8 @@ namespace ZALRAZO.Unity.XR
 		/// The distance moved per full turn.
 		/// </summary>
 		public float oneTurnOffset;
+
+		public State state = State.screwed;
 
 		#endregion
 
@@ -47,13 +48,28 @@ namespace ZALRAZO.Unity.XR
 		public bool OnPointer(PointerEvent pointer, IUserDevice userDevice)
 		{
 			bool result = false;
-			result |= Target.ValidateDevice(this, typeof(ITargetScrewdriver), userDevice);
+			result |= Target.ValidateInteraction(pointer, this, typeof(ITargetScrewdriver), userDevice);
 			return result;
 		}
 
+		/// <summary>
+		/// Button1 with the screwdriver on this screw works the screw's parent: all its Screw
+		/// children are unscrewed (or screwed back in when this one is out) in one animation.
+		/// </summary>
 		public void OnInteract(IUserDevice userDevice)
 		{
-			
+			DeviceScrewdriver screwdriver = userDevice as DeviceScrewdriver;
+			if (screwdriver != null && Target.ValidateDevice(this, typeof(ITargetScrewdriver), userDevice) && userDevice.input.buttonDown.Contains(ButtonID.Button1))
+			{
+				GameObject go = transform.parent ? transform.parent.gameObject : gameObject;
+				State newState = state == State.screwed ? State.unscrewed : State.screwed;
+				foreach (Transform child in go.transform)
+				{
+					Screw screw = child.GetComponent<Screw>();
+					if (screw) screw.state = newState;
+				}
+				if (newState == State.unscrewed) screwdriver.Unscrew(go); else screwdriver.Screw(go);
+			}
 		}
 	}
 

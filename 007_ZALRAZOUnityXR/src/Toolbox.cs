@@ -326,9 +326,9 @@ namespace ZALRAZO.Unity.XR
         {
             bool result = false;
 
-            // Never checks that the item belongs here and always returns true; the parent is
-            // destroyed as if it were the item's anchor.
-            items.Remove(item);
+            // Only a stored item is removed (base.Remove sends "removed"); its parent is then
+            // destroyed as its anchor.
+            if (!base.Remove(item)) return false;
             Kill();
 
             GameObject anchor = item.gameObject.transform.parent.gameObject;

@@ -1,7 +1,5 @@
 namespace ZALRAZO.Unity.XR
 {
-	using Utils.Extensions;
-
 	/// <summary>
 	/// Object whose highlight colour can be read and changed.
 	/// </summary>

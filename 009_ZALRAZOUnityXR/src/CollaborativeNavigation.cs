@@ -168,7 +168,7 @@ namespace ZALRAZO.Unity.XR
             get
             {
                 // Any visible UI panel also freezes navigation, whatever value was set.
-                return _locked || UI.UIBase.visibleCount > 0;
+                return _locked || ZALRAZO.Unity.UI.UIBase.visibleCount > 0;
             }
 
             set

@@ -1,12 +1,9 @@
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.EventSystems;
-using ZALRAZO.Unity.Exceptions;
 using ZALRAZO.Unity.UI;
-using ZALRAZO.Unity.XR.Tools;
 using ZALRAZO.Unity.XR.UI;
 using ZALRAZO.Utils;
 using ZALRAZO.Utils.JSON;
-using ZALRAZO.XR.Core.Types.Paths;
 using System;
 using System.Collections;
 using System.IO;

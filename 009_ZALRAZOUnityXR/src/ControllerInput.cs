@@ -117,7 +117,7 @@ namespace ZALRAZO.Unity.XR
             // directly and would throw on a missing key.
             foreach (ButtonID buttonId in System.Enum.GetValues(typeof(ButtonID)))
             {
-                _buttonCount.Add(buttonId,0);
+                _buttonCount[buttonId] = 0;
             }
         }
 

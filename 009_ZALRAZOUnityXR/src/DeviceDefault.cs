@@ -9,7 +9,7 @@ namespace ZALRAZO.Unity.XR
     /// Pointer device limited to ITargetDefault targets, with no button events.
     /// </summary>
     [AddComponentMenu("ZALRAZO/Devices/Default (DeviceDefault)")]
-    public class DeviceDefault : DeviceBase
+    public class DeviceDefault : DeviceBase, IReplayable
     {
         private ITargetDefault _target;
 

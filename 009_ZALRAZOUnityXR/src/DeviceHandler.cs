@@ -10,7 +10,7 @@ namespace ZALRAZO.Unity.XR
     /// drops it with its tracked hand velocity on grab release.
     /// </summary>
     [AddComponentMenu("ZALRAZO/Devices/Handler (DeviceHandler)")]
-    public class DeviceHandler : DeviceBase
+    public class DeviceHandler : DeviceBase, IReplayable
     {
         [HeaderAttribute("Handler Settings")]
         public bool reorient = true;

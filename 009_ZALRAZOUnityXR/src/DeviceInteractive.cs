@@ -10,7 +10,7 @@ namespace ZALRAZO.Unity.XR
     /// when that device has nothing active.
     /// </summary>
     [AddComponentMenu("ZALRAZO/Devices/Interactive (DeviceInteractive)")]
-    public class DeviceInteractive : DeviceBase
+    public class DeviceInteractive : DeviceBase, IReplayable
     {
         private ITargetInteractive _target;
         public Side side;
@@ -72,9 +72,9 @@ namespace ZALRAZO.Unity.XR
         {
             get {
                 // The target's own highlight color is used when it defines one.
-                if (_target != null && _target is Highlight.IHighlight)
+                if (_target != null && _target is IHighlight)
                 {
-                    return (_target as Highlight.IHighlight).highlightColor;
+                    return (_target as IHighlight).highlightColor;
                 }
                 else
                     return Highlight.Color.HandlerReady;

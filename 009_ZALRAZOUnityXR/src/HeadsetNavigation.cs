@@ -1,6 +1,5 @@
 using System;
 
-using ZALRAZO.Unity.Core;
 using ZALRAZO.Unity.UI;
 
 using ZALRAZO.Utils.JSON;

@@ -4,6 +4,8 @@ namespace ZALRAZO.Unity.XR
     using UnityEngine;
     using UnityEngine.XR;
     using ZALRAZO.Utils;
+    using ImageEffects = UnityStandardAssets.ImageEffects;
+    using License = ZALRAZO.License;
 
     /// <summary>
     /// Base class to define a user that can use a virtual reality device like HMD
@@ -190,12 +192,12 @@ namespace ZALRAZO.Unity.XR
         {
             get
             {
-                return !XRSettings.showDeviceView;
+                return !UnityEngine.XR.XRSettings.showDeviceView;
             }
 
             set
             {
-                XRSettings.showDeviceView = !value;
+                UnityEngine.XR.XRSettings.showDeviceView = !value;
             }
         }
         

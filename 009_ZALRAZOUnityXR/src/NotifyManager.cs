@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.SceneManagement;
 using ZALRAZO.Unity.XR.Highlight;
-using ZALRAZO.Unity.XR.Math;
-using ZALRAZO.Unity.XR.IO;
 
 namespace ZALRAZO.Unity.XR
 {

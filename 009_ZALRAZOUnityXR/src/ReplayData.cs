@@ -2,7 +2,6 @@ using UnityEngine;
 using MiscUtil;
 using System.Collections.Generic;
 using System.Linq;
-using ZALRAZO.Unity.XR.Math;
 
 namespace ZALRAZO.Unity.XR
 {

@@ -6,7 +6,6 @@ using UnityEngine.SceneManagement;
 using System.Linq;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Encryption;
 using ZALRAZO.Utils;
 using ZALRAZO.Utils.JSON;
 

@@ -11,6 +11,7 @@ using ILogger = ZALRAZO.Utils.Log.ILogger;
 
 namespace ZALRAZO.Unity.XR
 {
+	using Environment = System.Environment;
 	// Environment paths and logs utility ZALRAZO/XR
 	[AddComponentMenu("ZALRAZO/XR/Environment (XREnvironment)")]
 	public class XREnvironment :

@@ -318,7 +318,7 @@ namespace ZALRAZO.Unity.XR
 			
 			if (_runtimeCollaborative == null)
 			{
-				_runtimeCollaborative = _assist;
+				_runtimeCollaborative = settings.assist;
 			}
 
 			if (PlayMode.application.isPlaying)

@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace ZALRAZO.Unity.XR
 {
+	using Environment = System.Environment;
 	[AddComponentMenu("ZALRAZO/XR/Tool (XRTool)")]
 	public class XRTool : MonoBehaviour
 	{

@@ -1,11 +1,8 @@
 using ZALRAZO.Unity.XR;
 using UnityEngine;
 using ZALRAZO.Unity;
-using ZALRAZO.Encryption;
 using ZALRAZO.License;
 using ZALRAZO.Utils.JSON;
-using ZALRAZO.Unity.XR.DisplayAdapter;
-using ZALRAZO.Unity.XR.Math;
 using ZALRAZO.Utils;
 
 namespace ZALRAZO.Unity.XR

@@ -12,11 +12,12 @@ using ZALRAZO.Utils.Checksum;
 using ZALRAZO.Utils.Threading;
 using ZALRAZO.Unity.ThreadSafe;
 using ZALRAZO.Unity.SystemProcess;
-using ZALRAZO.Unity.SystemProcess.Logging;
+using static ZALRAZO.Unity.SystemProcess.Logging;
 using ZALRAZO.Unity.License.UI;
 using System.Runtime.InteropServices;
 using System.Text;
 using ILogger = ZALRAZO.Utils.Log.ILogger;
+using Thread = ZALRAZO.Utils.Threading.Thread;
 using Type = ZALRAZO.Unity.SystemProcess.Logging.Type;
 
 namespace ZALRAZO.License

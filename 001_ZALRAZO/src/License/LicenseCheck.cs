@@ -4,6 +4,8 @@ namespace ZALRAZO.License
 	{
 		Accepted = 0,
 		Rejected = 1,
-		Failed = 2
+		Failed = 2,
+		VALID = Accepted,
+		INVALID = Rejected
 	}
 }

@@ -6,6 +6,8 @@ namespace ZALRAZO.License
 		Ok = 1,
 		Invalid = 2,
 		MissingData = 3,
-		DistantQuery = 4
+		DistantQuery = 4,
+		none = Ok,
+		restricted = Invalid
 	}
 }

@@ -153,7 +153,7 @@ namespace ZALRAZO.Unity.XR.Ordering
 
 			if (useCuttingPlane && cuttingPlane != null)
 			{
-				System.Array.Resize(ref planes, 7);
+				{ Plane[] resized = planes; System.Array.Resize(ref resized, 7); planes = resized; }
 				planes[6] = cuttingPlane;
 			}
 		}

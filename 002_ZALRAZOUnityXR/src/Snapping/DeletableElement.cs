@@ -75,7 +75,7 @@ namespace ZALRAZO.Unity.XR.Snapping
             
 		private bool OnInteractionStay(IUserDevice userDevice = null)
 		{
-			if (userDevice.input.buttonPressed.Contains(ButtonID.DefaultButton.Trigger))
+			if (userDevice.input.buttonPressed.Contains(ButtonID.trigger))
 			{
 				if (_grabEvents.GetClickEventTime(userDevice) == CLICK_NULL)
 				{

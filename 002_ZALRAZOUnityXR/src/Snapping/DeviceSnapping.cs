@@ -1,7 +1,4 @@
 using UnityEngine;
-using ZALRAZO.Unity.XR.Types;
-using ZALRAZO.Unity.XR.Replay;
-using ZALRAZO.Unity.XR.Logs;
 using System.Collections.Generic;
 using System.Linq;
 using ZALRAZO.Unity.XR.Highlight;
@@ -25,7 +22,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 		public SnappingEvent OnRelease;
 		public SnappingEvent OnDestroy;
 
-		private Highlight.Color _highlightColor = Highlight.Color.blue;
+		private Highlight.Color _highlightColor = Highlight.Color.Blue;
 
 		public override Highlight.Color highlightColor
 		{
@@ -915,9 +912,9 @@ namespace ZALRAZO.Unity.XR.Snapping
 					var rotateAround = input.axisSwapResult;
 					switch (rotateAround.result)
 					{
-						case Swapping.Result.OnAreaLeft:
+						case Swapping.Result.MISS:
 							break;
-						case Swapping.Result.OnAreaRight:
+						case Swapping.Result.QUICK:
 							if(input.axisSwapResult.selectedAxis == Axis.X)
 							{
 								input.HapticFeedback(500);
@@ -939,7 +936,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 							}
 
 							break;
-						case Swapping.Result.OutsideArea:
+						case Swapping.Result.CRANK:
 							break;
 					}
 				}

@@ -6,8 +6,6 @@ using ZALRAZO.Utils;
 using System.Diagnostics;
 using ZALRAZO.Utils.Log;
 using ZALRAZO.Unity;
-using ZALRAZO.XR.Core.Types;
-using Type = ZALRAZO.XR.Core.Types.Type;
 
 namespace ZALRAZO.Unity.XR.Snapping
 {
@@ -254,7 +252,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 
             //Selection take 1s by default
             if(SnappingOptions.instance.complexityManager != null)
-                SnappingOptions.instance.complexityManager.ValidateComplexityObject(transform, weight: 1, Logs.ComplexityType.selection, description: "Sélection d'un objet pour déplacement");
+                SnappingOptions.instance.complexityManager.ValidateComplexityObject(transform, value: 1, Logs.ComplexityType.selection, message: "Sélection d'un objet pour déplacement");
 
             //Call select event
             if (OnGrabEvent != null)

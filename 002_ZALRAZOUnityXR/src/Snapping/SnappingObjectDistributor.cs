@@ -143,7 +143,7 @@ namespace ZALRAZO.Unity.XR.Snapping
         {
             if (value)
             {
-                NotifyManager.highlight.On(this.gameObject, highlightColor, raycastAcrossProxy: true);
+                NotifyManager.highlight.On(this.gameObject, highlightColor);
             }
             else
             {

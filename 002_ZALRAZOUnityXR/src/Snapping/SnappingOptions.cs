@@ -1,9 +1,4 @@
-using ZALRAZO.Unity.Extensions;
-using ZALRAZO.Unity.Helper.Data;
-using ZALRAZO.Unity.Interfaces;
 using ZALRAZO.Unity.Serialization;
-using ZALRAZO.Unity.XR.Extensions;
-using ZALRAZO.Unity.XR.InputDevices;
 using ZALRAZO.Unity.XR.Snapping.Logs;
 using ZALRAZO.Utils;
 using ZALRAZO.Utils.Log;

@@ -242,7 +242,7 @@ namespace ZALRAZO.Unity.XR.Snapping
             if (result)
             {
                 // Throws when `userDevice` is null, despite the optional parameter.
-                NotifyManager.highlight.On(this.interactiveTarget.gameObject, userDevice.highlightColor, raycastAcrossProxy: true);
+                NotifyManager.highlight.On(this.interactiveTarget.gameObject, userDevice.highlightColor);
                 // The target's default-interaction state is cleared through an exit before the
                 // enter is forwarded. OnInteractionExit does the reverse.
                 Target.ValidateInteraction(PointerEvent.OnInteractionExit, interactiveTarget, typeof(ITargetDefault), userDevice);

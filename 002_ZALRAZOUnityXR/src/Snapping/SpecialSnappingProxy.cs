@@ -1,4 +1,3 @@
-using ZALRAZO.Unity.Replay;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -145,7 +144,7 @@ namespace ZALRAZO.Unity.XR.Snapping
         {
             // userDevice is dereferenced here, so enter events need a non-null device despite the
             // default.
-            NotifyManager.highlight.On(this.interactiveTarget.gameObject, userDevice.highlightColor, autoUpdate: true, dependAfterDisabled: true);
+            NotifyManager.highlight.On(this.interactiveTarget.gameObject, userDevice.highlightColor);
 
             return this.interactiveTarget.OnPointer(PointerEvent.enter, userDevice);
         }

@@ -1,4 +1,3 @@
-using ZALRAZO.Unity.XR.Addons.Interfaces;
 using UnityEngine;
 using UnityEngine.Events;
 

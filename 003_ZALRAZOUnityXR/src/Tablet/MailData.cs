@@ -5,7 +5,6 @@ using System.Text;
 using ZALRAZO.Utils.JSON;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using ZALRAZO.Unity.Settings;
 
 namespace ZALRAZO.Unity.XR.Tablet
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ZALRAZO.Unity.Validator;
 using ZALRAZO.Unity.XR.Snapping;
+using Logs = ZALRAZO.Unity.XR.Snapping.Logs;
 using UnityEngine;
 using UnityEngine.UI;
 

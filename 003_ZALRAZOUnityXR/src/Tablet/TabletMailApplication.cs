@@ -98,7 +98,7 @@ namespace ZALRAZO.Unity.XR.Tablet
                         // dates fall between 2 and 47 hours ago, since the int Random.Range
                         // excludes its upper bound.
                         if (!doc.mailData.useRandomDate)
-                            doc.mailData.date = System.DateTime.Parse(doc.mailData.editorDate);
+                            doc.mailData.date = System.DateTime.Parse(doc.mailData.editorDate, new Globalization.CultureInfo("fr-FR"));
                         else
                             doc.mailData.date = System.DateTime.Now - System.TimeSpan.FromHours(Random.Range(2, 48));
                         AddDocument(baseDoc);

@@ -261,7 +261,7 @@ namespace ZALRAZO.Unity.XR.Tablet
 
             //tweens
             Sequence seq = DOTween.Sequence();
-            AudioManager.instance.PlayOneShot(_printerClip, _uiTablet.transform, AudioManager.AudioGroup.Sfx);
+            AudioManager.instance.PlayOneShot(_printerClip, _uiTablet.transform, AudioManager.AudioGroup.SFX);
             seq.Append(currentDocumentRep.transform.DOLocalMove(_printedTargetLocalPosition, 3.0f).SetEase(Ease.Linear));
             // Moving and scaling run together over the same 3 seconds, linearly.
             seq.Join(currentDocumentRep.transform.DOScale(Vector3.one, 3.0f).SetEase(Ease.Linear));

@@ -1,6 +1,7 @@
 using System.Reflection;
 using ZALRAZO.Unity.Validator;
 using ZALRAZO.Unity.XR.Snapping;
+using Logs = ZALRAZO.Unity.XR.Snapping.Logs;
 using UnityEngine;
 
 namespace ZALRAZO.Unity.XR.Tablet {
@@ -66,6 +67,7 @@ namespace ZALRAZO.Unity.XR.Tablet {
 				SnappingOptions.instance.complexityManager.ValidateComplexityObject(device.transform, 1f, Logs.ComplexityType.resting, string.Format("Sélection de l'outil {0} depuis la tablette", _target.transform.name));
 				_target.OnPointer(PointerEvent.down, userDevice);
 				userDevice.input.buttonDown.Add(ButtonID.TRIGGER_CLASSIC);
+				userDevice.input.buttonDown.Add(ButtonID.grip);
 				_target.OnInteract(userDevice);
 			}
 		}

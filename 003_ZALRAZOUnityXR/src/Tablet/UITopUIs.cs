@@ -72,7 +72,7 @@ namespace ZALRAZO.Unity.XR.Tablet
         /// Hides every popup, then shows only the first one whose name matches; if none matches,
         /// the base screen is shown with no popup.
         /// </summary>
-        public void ShowPopup(string name, EmptyEvent onValidateEvent)
+        public void ShowPopup(string name, EmptyEvent onValidateEvent = null)
         {
             ShowBaseAndHidePopups();
             for (int i = 0; i < _popups.Length; i++)

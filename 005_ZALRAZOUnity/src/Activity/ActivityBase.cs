@@ -105,6 +105,29 @@ namespace ZALRAZO.Unity.Activity
         public abstract void StopActivity();
 
         /// <summary>
+        /// Starts levelSequence, if set, at the user level of the current settings: an activity
+        /// sequence with these settings, a tutorial sequence only when the settings ask for it.
+        /// </summary>
+        public void StartLevelSequence()
+        {
+            if (levelSequence == null || levelSequence.started)
+                return;
+            int level = currentSettings != null ? currentSettings.userLevel : ActivityManager.currentUserLevel;
+            ActivityManager.currentUserLevel = level;
+            levelSequence.linkedActivity = this;
+            if (levelSequence.tabletBehaviour == null)
+                levelSequence.tabletBehaviour = tablet;
+            if (levelSequence.type == Tracker.TrackerSequenceBase.Type.tutorial && currentSettings != null && !currentSettings.useTutorial)
+                return;
+            levelSequence.ValidateSteps(false);
+            levelSequence.Init();
+            if (levelSequence.type == Tracker.TrackerSequenceBase.Type.tutorial)
+                levelSequence.StartTutorialTracker(level);
+            else
+                levelSequence.StartActivityTracker(level, currentSettings);
+        }
+
+        /// <summary>
         /// Save activity records to file.
         /// </summary>
         /// <param name="file"></param>
@@ -321,12 +344,11 @@ namespace ZALRAZO.Unity.Activity
             string htmlFile = Path.Combine(NotifyManager.sessionPath, $"{fileName}.html");
             string reportTemplate = template;
             string reportJsonFile = jsonFile;
-            Report.Generate(
+            ZALRAZO.Unity.Report.Generate(
                 reportTemplate,
                 pdfFile, htmlFile, reportJsonFile,
-                clean: false, 
-                preview: previewHTML, 
-                async: true);
+                tempJsonFile: false, 
+                previewHtml: previewHTML);
         }
 
         /////////////////

@@ -70,7 +70,7 @@ namespace ZALRAZO.Unity.Activity
 		[HideInInspector]
 		public int directionsAccess = 0;
 
-		[SerializeField, Reorderable(sort: false, paginate: false,frozenHeader: false, singleLineHeader: false)]
+		[SerializeField, Reorderable(false, false, false, false)]
 		internal ActivityBase[] _activities = null;
 
 		[Optional]
@@ -100,7 +100,7 @@ namespace ZALRAZO.Unity.Activity
 		[SerializeField]
 		private bool _startLock = true;
 
-		private ActivitySettingsTime.Result _activityTime = null;
+		private ActivitySettingsTime.Result _activityTime = default;
 		private bool _activityStarted = false;
 		private float _activityStartTime = -1f;
 
@@ -647,6 +647,7 @@ namespace ZALRAZO.Unity.Activity
 									StartStatistics();
 									_activityStartTime = Time.time;
 									_activityStarted = true;
+									_activities[i].StartLevelSequence();
 									NotifyManager.SendMessage(this, "activity_started");
 								}
 							}
@@ -1116,13 +1117,13 @@ namespace ZALRAZO.Unity.Activity
 			{
 				if (message == "added")
 				{
-					GameObject o = parameters[0] as GameObject;
+					GameObject o = parameters[0] is Component ? ((Component)parameters[0]).gameObject : parameters[0] as GameObject;
 					Tool tool = o.GetComponent<Tool>();
 					if (tool.IsDestroyed())
 					{
 						// When the object has no Tool of its own, the tool is taken from the
 						// proxy's interactive target.
-						tool = o.GetComponent<TargetDefaultProxy>().interactiveTarget.transform.GetComponent<Tool>();
+						tool = o.GetComponent<TargetDefaultProxy>()?.interactiveTarget?.transform.GetComponent<Tool>();
 					}
 
 					// Only single-parameter messages change equipment; messages with extra
@@ -1135,11 +1136,11 @@ namespace ZALRAZO.Unity.Activity
 
 				if (message == "removed")
 				{
-					GameObject o = parameters[0] as GameObject;
+					GameObject o = parameters[0] is Component ? ((Component)parameters[0]).gameObject : parameters[0] as GameObject;
 					Tool tool = o.GetComponent<Tool>();
 					if (tool.IsDestroyed())
 					{
-						tool = o.GetComponent<TargetDefaultProxy>().interactiveTarget.transform.GetComponent<Tool>();
+						tool = o.GetComponent<TargetDefaultProxy>()?.interactiveTarget?.transform.GetComponent<Tool>();
 					}
 
 					if (parameters.Length == 1 && !tool.IsDestroyed())
@@ -1265,6 +1266,7 @@ namespace ZALRAZO.Unity.Activity
 
 			_activityStartTime = Time.time;
 			_activityStarted = true;
+			currentActivity.StartLevelSequence();
 
 			NotifyManager.SendMessage(this, "activity_started");
 

@@ -43,7 +43,7 @@ namespace ZALRAZO.Unity.Activity
                         // once.
                         if(areas[i] != area.hash)
                         {
-                            _equipmentTask.AddItem("L'utilisateur ne s'est pas équipé ou pas au bon moment", global::Result.None);
+                            _equipmentTask.AddItem("L'utilisateur ne s'est pas équipé ou pas au bon moment", Result.None);
                             break;
                         }
                     }
@@ -52,7 +52,7 @@ namespace ZALRAZO.Unity.Activity
                 {
                     _equipmentTask.AddItem(equipmentNames[i], equipment.GetResult(equipmentNames[i]));
                 }
-                _equipmentTask.AddItem("Temps passé à s'équiper: N/A", global::Result.None);
+                _equipmentTask.AddItem("Temps passé à s'équiper: N/A", Result.None);
             }
             return _equipmentTask;
         }
@@ -99,7 +99,7 @@ namespace ZALRAZO.Unity.Activity
                         // Elapsed time runs from StartActivity to this exit, for example started
                         // at 12.0 s and left at 95.5 s gives 83.5 s.
                         _equipementTaskCounter.SetElapsedTime(Time.time);
-                        _equipmentTask.AddItem(string.Format("Temps passé à s'équiper: {0}", ActivityManager.GetTimeFromFloat(_equipementTaskCounter.elapsedTime)), global::Result.None);
+                        _equipmentTask.AddItem(string.Format("Temps passé à s'équiper: {0}", ActivityManager.GetTimeFromFloat(_equipementTaskCounter.elapsedTime)), Result.None);
                     }
                 }
             }

@@ -280,7 +280,7 @@ namespace ZALRAZO.Unity.Activity
         /// </summary>
         public Result GetResult(string equipmentName)
         {
-            global::Result result = Result.Fail;
+            Result result = Result.Fail;
             foreach(KeyValuePair<string, string> pair in _equipments)
             {
                 if(pair.Value == equipmentName)

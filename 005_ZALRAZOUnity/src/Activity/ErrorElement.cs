@@ -7,6 +7,7 @@ using ZALRAZO.Utils.Extensions;
 using ZALRAZO.Utils.Log;
 
 using ZALRAZO.Utils;
+using ZALRAZO.Unity.XR;
 
 namespace ZALRAZO.Unity.Activity
 {

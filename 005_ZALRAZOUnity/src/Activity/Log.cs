@@ -553,6 +553,45 @@ namespace ZALRAZO.Unity.Activity
           {
             string date = n["date"];
             string time = n["time"];
+
+            // The layout written by Save; user and name are set at construction and stay. A score
+            // comes back as its text (ScoreText), no score as ScoreNone.
+            var node = n["activity"];
+            score = node["score"].GetInt(0);
+            maxScore = node["maxScore"].GetInt(0);
+            message = node["message"];
+
+            _tasks.Clear();
+            var tasks = node["tasks"];
+            for (int i = 0; i < tasks.count; i++)
+            {
+              var element = tasks[i];
+              Task task = AddTask(element["name"], element["description"]);
+
+              var items = element["elements"];
+              for (int j = 0; j < items.count; j++)
+              {
+                task.AddItem(items[j]["name"], ReadResult(items[j]["result"]), ReadScore(items[j]["score"]));
+              }
+
+              var skills = element["skills"];
+              for (int j = 0; j < skills.count; j++)
+              {
+                Skill skill = task.AddSkill((string)skills[j]["name"]);
+                var entries = skills[j]["elements"];
+                for (int k = 0; k < entries.count; k++)
+                {
+                  skill.AddElement(entries[k]["name"], entries[k]["id"]);
+                }
+              }
+
+              var images = element["images"];
+              for (int j = 0; j < images.count; j++)
+              {
+                var image = images[j];
+                task.AddImage(image["name"], image["path"], new Vector2Int(image["maxWidth"].GetInt(0), image["maxHeight"].GetInt(0)), ReadResult(image["result"]), ReadScore(image["score"]));
+              }
+            }
           }
         }
       }
@@ -560,6 +599,17 @@ namespace ZALRAZO.Unity.Activity
       {
         Debug.LogException(e);
       }
+    }
+
+    private static Result ReadResult(string value)
+    {
+      Result result;
+      return Enum.TryParse(value, out result) ? result : Result.None;
+    }
+
+    private static ScoreBase ReadScore(string value)
+    {
+      return string.IsNullOrEmpty(value) ? (ScoreBase)new ScoreNone() : new ScoreText(value);
     }
   }
 }

@@ -200,6 +200,8 @@ namespace ZALRAZO.Unity.Activity
             _isRecording = false;
             AppendStream();
             ClearData();
+            _lastIndex = 0;
+            _lastRecordedData = null;
         }
 
         private void ClearData() 

@@ -1,6 +1,5 @@
 using ZALRAZO.Unity.UI;
 using ZALRAZO.Unity.Activity.UI;
-using ZALRAZO.Unity.Utils;
 using ZALRAZO.Unity.XR.Tablet;
 using ZALRAZO.Unity.Serialization;
 using System.Collections.Generic;

@@ -57,7 +57,7 @@ namespace ZALRAZO.Unity.Activity
 
         public void OnInteract(IUserDevice userDevice)
         {
-            if(this.ValidateDevice(typeof(ITargetDefault), userDevice) && userDevice.input.buttonDown.Contains(ButtonID.Button_1))
+            if(Target.ValidateDevice(this, typeof(ITargetDefault), userDevice) && userDevice.input.buttonDown.Contains(ButtonID.Button_1))
             {
                 SoundEntityManager.PlaySound("bip_afficheur_2", transform.position);
                 ShowUI();

@@ -11,7 +11,7 @@ namespace ZALRAZO.Unity.XR.Generic
     /// Pointer device that raycasts for targets of type T, highlights the one it points at and
     /// raises Unity events on the action and grab buttons.
     /// </summary>
-    public abstract class DeviceBaseEvent<T> : DeviceBase
+    public abstract class DeviceBaseEvent<T> : DeviceBase, IReplayable
         where T : ITargetInteractive
     {
         [HeaderAttribute("Unity Events")]

@@ -8,6 +8,7 @@ using UnityEngine.Events;
 using ZALRAZO.Utils.JSON;
 
 namespace ZALRAZO.Unity.XR.Stereo {
+    using Environment = System.Environment;
     [AddComponentMenu("ZALRAZO/XR/Stereo/MultiFacer")]
     public class MultiFacer : MonoBehaviour {
 
@@ -429,7 +430,7 @@ namespace ZALRAZO.Unity.XR.Stereo {
         StereoRendering CreateView(string name, StereoRendering.Type type, float screenWidth, float screenHeight) {
             var go = new GameObject(name);
             var view = go.AddComponent<StereoRendering>();
-            view.Initialize(owner: this, name: name, screenWidth: screenWidth, screenHeight: screenHeight);
+            view.Initialize(this, name, screenWidth, screenHeight);
             view.type = type;
 
             // The first view created becomes the main view.

@@ -1,6 +1,3 @@
-using ZALRAZO.Unity.Input;
-using ZALRAZO.Unity.Swapping;
-using ZALRAZO.Util;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Axis = ZALRAZO.Unity.XR.Axis;

@@ -5,10 +5,8 @@ using UnityEngine.CrashReportHandler;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using ZALRAZO.Unity;
-using ZALRAZO.Encryption;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
-using ZALRAZO.UI;
 
 namespace ZALRAZO.Unity.XR.Tracking
 {

@@ -122,7 +122,7 @@ namespace ZALRAZO.CAD
 				if(string.IsNullOrEmpty(_tempPath))
 				{
 					// Goes through the setter so the directory exists before it is returned.
-					tempPath = Utils.Path.CombinePaths(Path.GetTempPath(), "_CAD", Guid.NewGuid().ToString());
+					tempPath = Utils.IO.PathEx.CombinePaths(Path.GetTempPath(), "_CAD", Guid.NewGuid().ToString());
 				}
 				return _tempPath;
 			}

@@ -3,9 +3,9 @@ using System.IO;
 using System.Diagnostics;
 using System.Linq;
 
-namespace ZALRAZO.Utils
+namespace ZALRAZO.Utils.IO
 {
-    public static class Path
+    public static class PathEx
     {
         public static void Open(string path)
         {
@@ -76,7 +76,7 @@ namespace ZALRAZO.Utils
 
             if (root != null && !string.IsNullOrEmpty(root))
             {
-                path = Path.Normalize(System.IO.Path.Combine(root, path));
+                path = PathEx.Normalize(System.IO.Path.Combine(root, path));
             }
 
             // This is a substring test, so a path that is part of an existing entry counts as

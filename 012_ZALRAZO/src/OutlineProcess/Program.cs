@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Thread = ZALRAZO.Utils.Thread;
+using SystemProcess = ZALRAZO.Unity.SystemProcess;
 
 namespace OutlineProcess
 {

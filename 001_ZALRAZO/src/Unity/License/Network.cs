@@ -36,8 +36,8 @@ namespace ZALRAZO.Unity.License
 				{
 					client.Headers.Add("user-agent", userAgent);
 					json = client.DownloadString(URL);
-					json = Utils.String.DecodeEncodedNonAsciiCharacters(json);	// Obligatoire pour le retour à la ligne en UTF-8 côté serveur (activation.exe)
-					json = Utils.String.RemoveLineBreaks(json);						// Obligatoire pour le format TEXT
+					json = Utils.StringEx.DecodeEncodedNonAsciiCharacters(json);	// Obligatoire pour le retour à la ligne en UTF-8 côté serveur (activation.exe)
+					json = Utils.StringEx.RemoveLineBreaks(json);						// Obligatoire pour le format TEXT
 				}
 			}
 			catch (Exception ex)

@@ -5,7 +5,6 @@ using System.Text;
 using System.IO;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
-using ZALRAZO.Unity.XR.Navigation;
 using ZALRAZO.Utils.JSON;
 
 namespace ZALRAZO.Unity.XR.Snapping.Logs

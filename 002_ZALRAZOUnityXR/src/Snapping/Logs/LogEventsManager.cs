@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.Collections;
-using ZALRAZO.Unity.IO;
 using ZALRAZO.Unity.Serialization;
 using ZALRAZO.Utils.JSON;
 using UnityEngine;

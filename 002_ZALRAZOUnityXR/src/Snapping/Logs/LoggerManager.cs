@@ -5,7 +5,9 @@ namespace ZALRAZO.Unity.XR.Snapping.Logs
         selection,
         manipulation,
         navigation,
-        tablet
+        tablet,
+        // The tablet pickers (003) log their picks under this name.
+        resting = tablet
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Text;
-using ZALRAZO.Unity.IO;
 using ZALRAZO.Unity.Serialization;
 using ZALRAZO.Unity.XR.UI;
 

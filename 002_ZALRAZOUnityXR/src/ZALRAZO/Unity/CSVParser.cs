@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using ZALRAZO.Unity;
-using ZALRAZO.Unity.IO;
 using ZALRAZO.Unity.XR.Snapping;
 using ZALRAZO.Utils.Extensions;
 using UnityEngine;

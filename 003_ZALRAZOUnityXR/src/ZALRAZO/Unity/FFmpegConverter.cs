@@ -43,7 +43,7 @@ namespace ZALRAZO.Unity
         {
             get
             {
-                return "FFmpeg.exe";
+                return System.Environment.OSVersion.Platform == PlatformID.Win32NT ? "FFmpeg.exe" : "ffmpeg";
             }
         }
 

@@ -20,7 +20,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
         private ControllerData _caveControllerData;
         private ControllerData _classicControllerData;
 
-        public Highlight.Color inputHighlightColor = Highlight.Color.cyan;
+        public XR.Highlight.Color inputHighlightColor = XR.Highlight.Color.cyan;
 
         public static ControllerDataInstances instance
         {

@@ -53,7 +53,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 
             // The check runs on the release message itself, before the device drops its selection,
             // so selectedTarget still equals the target.
-            if (message == "SNAPPING_RELEASE" && _target != null)
+            if (message == "snapping_release_object" && _target != null)
             {
                 if (_activeUser.leftDevice is DeviceSnapping)
                 {

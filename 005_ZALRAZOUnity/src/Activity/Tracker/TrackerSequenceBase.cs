@@ -139,6 +139,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 
 				ControllerDataInstances.instance.Init();
 				ControllerDataInstances.instance.activeControllerData.navigationMark = _navigationMark;
+				_initDone = true;
 			}
 		}
 
@@ -475,7 +476,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 				// Each statistics source is drained into the step that is ending, so the events
 				// counted since the previous consume go to this step.
 				orderedTimes[_virtualLevel][_currentStepIndex].navigationEvents = ActivityManager.instance.navigationStatistics.ConsumeDataAsJSONNode(_startTime);
-				orderedTimes[_virtualLevel][_currentStepIndex].tabletEvents = tabletBehaviour.statistics.ConsumeDataAsJSONNode(_startTime);
+				orderedTimes[_virtualLevel][_currentStepIndex].tabletEvents = tabletBehaviour != null ? tabletBehaviour.statistics.ConsumeDataAsJSONNode(_startTime) : null;
 				orderedTimes[_virtualLevel][_currentStepIndex].deviceEvents = ActivityManager.instance.deviceStatistics.ConsumeDataAsJSONNode(_startTime);
 
 
@@ -486,7 +487,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 
 			// Running past the last step of the start level ends the sequence instead of starting
 			// a step.
-			if (_currentStepIndex >= orderedSteps[_trackerLevel].Count)
+			if (_currentStepIndex >= orderedSteps[_virtualLevel].Count)
 			{
 				EndSequence();
 				return;
@@ -495,9 +496,9 @@ namespace ZALRAZO.Unity.Activity.Tracker
 			{
 				// Consecutive steps marked to skip are passed over in one pass; if they reach the
 				// end of the list, the sequence ends.
-				for (int i = _currentStepIndex; i < orderedSteps[_trackerLevel].Count; i++)
+				for (int i = _currentStepIndex; i < orderedSteps[_virtualLevel].Count; i++)
 				{
-					if (orderedSteps[_trackerLevel][i].skipThisStep)
+					if (orderedSteps[_virtualLevel][i].skipThisStep)
 					{
 						_currentStepIndex++;
 						_virtualStepIndex++;
@@ -507,7 +508,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 						break;
 					}
 				}
-				if (_currentStepIndex >= orderedSteps[_trackerLevel].Count)
+				if (_currentStepIndex >= orderedSteps[_virtualLevel].Count)
 				{
 					EndSequence();
 					return;
@@ -567,7 +568,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
                 // skip is found.
                 for (int i = _currentStepIndex - 1; i > -1; i--)
                 {
-                    if (orderedSteps[_trackerLevel][i].skipThisStep == true)
+                    if (orderedSteps[_virtualLevel][i].skipThisStep == true)
                     {
                         _currentStepIndex--;
                         _virtualStepIndex--;
@@ -577,7 +578,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
                         break;
                     }
                 }
-                if (_currentStepIndex >= orderedSteps[_trackerLevel].Count)
+                if (_currentStepIndex >= orderedSteps[_virtualLevel].Count)
                 {
                     EndSequence();
                     return;
@@ -673,6 +674,12 @@ namespace ZALRAZO.Unity.Activity.Tracker
 					}
 				}
 			}
+			if (lvlUpdated)
+			{
+				_currentStepIndex = foundIndex;
+				_virtualStepIndex = foundIndex;
+				StartCurrentStep_Internal();
+			}
 		}
 		private int GetStepIndexWithoutLevel(ITrackerStep trackerStep)
 		{
@@ -723,7 +730,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 			jsonData.type = GetType().Name;
 
 			// After the last step the index is past the end, so no current step is reported.
-			if (_currentStepIndex >= orderedSteps[_trackerLevel].Count)
+			if (_currentStepIndex >= orderedSteps[_virtualLevel].Count)
             {
 				jsonData.currentStep = null;
 			}
@@ -749,7 +756,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 				jsonData.levelData.Add(levelData);
 			}
 
-			ActivityManager.ExportAllStatistics(_startTime, ActivityManager.instance.deviceStatistics, ActivityManager.instance.navigationStatistics, tabletBehaviour.statistics);
+			ActivityManager.ExportAllStatistics(_startTime, ActivityManager.instance.deviceStatistics, ActivityManager.instance.navigationStatistics, tabletBehaviour != null ? tabletBehaviour.statistics : null);
 
 			jsonData.Serialize(GetDataFilename());
 		}

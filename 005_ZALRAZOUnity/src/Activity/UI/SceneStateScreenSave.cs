@@ -532,17 +532,37 @@ namespace ZALRAZO.Unity.Activity.UI
             FileInfo file = new FileInfo(path);
             if (file != null && file.Extension.ToLower() == ".json")
             {
+                // Loaded as a file picked in the list: its session, or the session picker.
+                _selectedFile = path;
+                currentState = ScreenState.loadScreenFile;
+                OnClickLoad();
             }
         }
 
         public void OnSaveOtherFile(string path)
         {
-            FileAttributes attributes = File.GetAttributes(path);
-            Debug.LogFormat("PATH={0} | {1}", path, attributes.ToString());
+            Debug.LogFormat("PATH={0} | {1}", path, File.Exists(path) ? File.GetAttributes(path).ToString() : "new file");
             FileInfo file = new FileInfo(path);
             if (file != null && file.Extension.ToLower() == ".json")
             {
+                // The current session is added to the chosen file, or to a copy of the loaded one.
+                _currentFile = File.Exists(path) ? BaseFile.DeserializeBase(path) as SaveStateFile : (_currentFile ?? new SaveStateFile());
+                _currentLoadedFile = path;
+                Save();
             }
+        }
+
+        /// <summary>
+        /// The next save starts a new file instead of adding a session to the loaded one.
+        /// </summary>
+        public override void OnClickNew()
+        {
+            _currentFile = null;
+            _currentLoadedFile = null;
+            _currentSession = -1;
+            currentState = ScreenState.baseScreen;
+            UpdateSelectedFileDetails(_currentLoadedFile);
+            UpdateCurrentLoadedFileDetails();
         }
 
         private void OnClickFile(int index)
@@ -962,6 +982,13 @@ namespace ZALRAZO.Unity.Activity.UI
 
         public override void LoadFile(int fileId)
         {
+            // Loads the listed save file at that index, as a click on it and on Load do.
+            if (_currentFiles != null && fileId >= 0 && fileId < _currentFiles.Count)
+            {
+                OnClickFile(fileId);
+                currentState = ScreenState.loadScreenFile;
+                OnClickLoad();
+            }
         }
     }
 }

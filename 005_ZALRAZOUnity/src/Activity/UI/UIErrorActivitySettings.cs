@@ -2,7 +2,6 @@
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.Tablet;
 using ZALRAZO.Unity.XR.UI;
-using ZALRAZO.Unity.XR.UI.Utils;
 using ZALRAZO.Unity.Validator;
 
 // UT
@@ -86,7 +85,7 @@ namespace ZALRAZO.Unity.Activity.UI
 		{
 			string newFileName = "visit";
 			
-			leftPanel.CreateNewFile(ref newFileName, firstCreation:true);
+			leftPanel.CreateNewFile(ref newFileName, updateOthers:true);
 
 			// Create error activity default values
 			ErrorActivitySettings settings = new ErrorActivitySettings();
@@ -143,6 +142,7 @@ namespace ZALRAZO.Unity.Activity.UI
 			SerializationHeader header = this._selectedSettings.header;
 			header.firstCreation = false;
 			header.lastAuthor = ActivityManager.RetrieveUserName();
+			this._selectedSettings.header = header;
             basicActivitySettings.UpdateSettingsFromUI(this._selectedSettings);
             _selectedSettings.isRandom = _randomSlider.value;
 			_selectedSettings.useHelp = _useHelpSlider.value;

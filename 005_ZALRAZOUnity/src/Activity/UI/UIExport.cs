@@ -87,7 +87,7 @@ namespace ZALRAZO.Unity.Activity.UI {
 		/// </summary>
 		private void OnHideBrowserMovie(MonoBehaviour sender, bool result) {
 			if (result) {
-				_lastFilePath = Path.Combine(fileBrowser.path, fileBrowser.saveFileName.text);
+				_lastFilePath = Path.ChangeExtension(Path.Combine(fileBrowser.path, fileBrowser.saveFileName.text), ".export");
 
 				FileInfo fi = new FileInfo(_lastFilePath);
 				// Whatever extension the user typed is swapped for .export.
@@ -106,7 +106,6 @@ namespace ZALRAZO.Unity.Activity.UI {
 						OnOverrideFile);
 				}
 				else {
-					_lastFilePath = string.Format("{0}.export", _lastFilePath);
 					Debug.Log(_lastFilePath);
 					ExportSelection(_lastFilePath);
 				}

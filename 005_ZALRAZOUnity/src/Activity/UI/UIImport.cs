@@ -11,7 +11,6 @@ using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.Core.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using ZALRAZO.Unity.XR.Tablet.Utils;
 
 namespace ZALRAZO.Unity.Activity.UI
 {
@@ -58,6 +57,7 @@ namespace ZALRAZO.Unity.Activity.UI
             		FileInfo file = new FileInfo (leftPanel._files [loop]);
 					string subPath = Path.Combine (file.Directory.Name, file.Name);
             		string destFileName = Path.Combine(XREnvironment.activitiesPath, subPath);
+					Directory.CreateDirectory(Path.GetDirectoryName(destFileName));
 
 					// A file with the same GUID is the same activity and is not copied again. A
 					// different GUID under the same name gets a new GUID suffix, so the existing
@@ -68,7 +68,7 @@ namespace ZALRAZO.Unity.Activity.UI
 						BaseFile dstFile = BaseFile.DeserializeBase(destFileName);
 						if (srcFile.GUID != dstFile.GUID)
 						{
-							destFileName = Path.Combine(XREnvironment.activitiesPath, string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(leftPanel._files[loop]), System.Guid.NewGuid().ToString(), file.Extension));
+							destFileName = Path.Combine(XREnvironment.activitiesPath, file.Directory.Name, string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(leftPanel._files[loop]), System.Guid.NewGuid().ToString(), file.Extension));
 							File.Copy(_files[loop], destFileName);
 							Debug.LogFormat("The file {0} has been imported as {1}", leftPanel._files[loop], destFileName);
 						}
@@ -158,6 +158,7 @@ namespace ZALRAZO.Unity.Activity.UI
 					catch (Exception e)
 					{
 						Debug.LogException(e);
+						_files.RemoveAt(i--);
 					}
 					finally
 					{

@@ -1,6 +1,5 @@
 using ZALRAZO.Unity.Activity.Users;
 using ZALRAZO.Unity.UI;
-using ZALRAZO.Unity.Utils;
 using ZALRAZO.Unity.Validator;
 using ZALRAZO.Unity.XR.UI;
 using UnityEngine;

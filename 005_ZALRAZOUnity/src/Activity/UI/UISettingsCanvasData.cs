@@ -1,5 +1,4 @@
 using ZALRAZO.Unity.UI;
-using ZALRAZO.Unity.Utils;
 using ZALRAZO.Unity.Validator;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -109,7 +109,7 @@ namespace ZALRAZO.Unity.Activity.UI
                 }
             }
 
-            for (int i = 0; i < _filesInstances.Count; i++)
+            for (int i = 0; _filesInstances != null && i < _filesInstances.Count; i++)
             {
                 if (_filesInstances[i].activeSlider.value)
                 {
@@ -221,7 +221,7 @@ namespace ZALRAZO.Unity.Activity.UI
 
                         if (relative == activeFileNormalized)
                         {
-                            _filesInstances[i].activeSlider.SetValue(true, false, reportCallback: false);
+                            _filesInstances[i].activeSlider.SetValue(true, false, withCallbacks: false);
                             OnClickFile(i);
                             break;
                         }
@@ -428,7 +428,7 @@ namespace ZALRAZO.Unity.Activity.UI
                 for (int i = 0; i < _filesInstances.Count; i++)
                 {
                     if ((i != id) && _filesInstances[i].activeSlider.value)
-                        _filesInstances[i].activeSlider.SetValue(false, reportCallback: false);
+                        _filesInstances[i].activeSlider.SetValue(false, withCallbacks: false);
                 }
 
                 //Also update this change inside the ActivityManager

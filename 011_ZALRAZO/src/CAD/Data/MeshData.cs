@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using ZALRAZO.CAD.Serialization;
-using ZALRAZO.UnityEngineStub;
+using UnityEngine;
 
 namespace ZALRAZO.CAD.Data
 {
@@ -33,7 +33,7 @@ namespace ZALRAZO.CAD.Data
 		public List<Vector3> normals;
 
 		public int[][] indexes;
-		public UnityEngineStub.Color[] colors;
+		public UnityEngine.Color[] colors;
 
 		public List<Vector2> uvs;
 		public List<int> uvsIndexes;

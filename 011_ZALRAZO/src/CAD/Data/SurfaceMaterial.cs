@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ZALRAZO.CAD.Serialization;
-using ZALRAZO.UnityEngineStub;
+using UnityEngine;
 
 namespace ZALRAZO.CAD.Data
 {

@@ -1,4 +1,4 @@
-using ZALRAZO.UnityEngineStub;
+using UnityEngine;
 
 namespace ZALRAZO.CAD.Data
 {

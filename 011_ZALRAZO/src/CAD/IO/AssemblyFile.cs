@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 using ZALRAZO.CAD.Data;
 using ZALRAZO.CAD.Serialization;
 using ZALRAZO.Unity.SystemProcess;
-using ZALRAZO.UnityEngineStub;
+using UnityEngine;
 namespace ZALRAZO.CAD.IO
 {
 	/// <summary>

@@ -111,7 +111,7 @@ namespace ZALRAZO.Unity.Statistics
 			this.ProcessEvent (Side.Right, this._uiTablet.worldEventDatas[_uiTablet.rightInputId], ref _rightLastPress, ref _rightLastRawPress);
 		}
 
-		private void ProcessEvent(Side side, UnityEngine.EventSystems.WorldEventData eventData, ref GameObject lastPressed, ref GameObject lastRawPressed)
+		private void ProcessEvent(Side side, WorldEventData eventData, ref GameObject lastPressed, ref GameObject lastRawPressed)
 		{
 			// Only events whose current raycast hit this tablet's raycaster are recorded.
 			if (eventData.pointerCurrentRaycast.module == this._tabletRaycaster)
@@ -122,6 +122,8 @@ namespace ZALRAZO.Unity.Statistics
 
 		private void CheckEvents(Side side, GameObject pressed, ref GameObject lastPressed, GameObject rawPressed, ref GameObject lastRawPressed)
 		{
+			// Both hands are checked in the same frame: the right hand's key is 10 ms later so two presses in one frame don't share a key.
+			float time = side == Side.Right ? Time.time + 0.01f : Time.time;
 			if (pressed != null)
 			{
 				// A press is recorded once per object; holding on it adds nothing until the press
@@ -144,8 +146,8 @@ namespace ZALRAZO.Unity.Statistics
 
 						TabletData data = this.GetElementDetails(side, lastPressed);
 
-						this._correctStrings.Add(Time.time, data);
-						this._allCorrectStrings.Add(Time.time, data);
+						this._correctStrings.Add(time, data);
+						this._allCorrectStrings.Add(time, data);
 					}
 				}
 			}
@@ -158,8 +160,8 @@ namespace ZALRAZO.Unity.Statistics
 					{
 						TabletData data = this.GetElementDetails(side, lastRawPressed);
 
-						this._missClicks.Add(Time.time, data);
-						this._allMissClicks.Add(Time.time, data);
+						this._missClicks.Add(time, data);
+						this._allMissClicks.Add(time, data);
 					}
 				}
 			}

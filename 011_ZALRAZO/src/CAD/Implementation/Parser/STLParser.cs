@@ -4,7 +4,7 @@ using System.Text;
 using System.Collections.Generic;
 using ZALRAZO.CAD.IO;
 using ZALRAZO.CAD.Data;
-using ZALRAZO.UnityEngineStub;
+using UnityEngine;
 using System.Linq;
 using ZALRAZO.Unity;
 using ZALRAZO.Utils;

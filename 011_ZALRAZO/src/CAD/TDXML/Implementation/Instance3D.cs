@@ -1,6 +1,6 @@
 using System;
 using ZALRAZO.CADTDXML;
-using ZALRAZO.UnityEngineStub;
+using UnityEngine;
 using ZALRAZO.CAD.Serialization;
 using System.Runtime.Serialization;
 

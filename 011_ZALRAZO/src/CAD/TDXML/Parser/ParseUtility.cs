@@ -169,7 +169,7 @@ namespace ZALRAZO.CAD.TDXML.Parser
 			}).Last<string>();
 		}
 
-		public static IEnumerable<XElement> RootDescendants(XDocument document, string name)
+		public static IEnumerable<XElement> RootDescendants(this XDocument document, string name)
 		{
 			return document.Root.Descendants(XName.Get(name, "http://www.3ds.com/xsd/3DXML"));
 		}

@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Diagnostics;
 using ZALRAZO.Utils;
+using ZALRAZO.Utils.JSON;
 using ZALRAZO.Unity.SystemProcess;
 
 

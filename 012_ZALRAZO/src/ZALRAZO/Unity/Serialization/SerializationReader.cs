@@ -3,7 +3,8 @@ using System.Runtime.Serialization;
 using System.IO;
 using System.Collections.Generic;
 using ZALRAZO.Utils;
-using ZALRAZO.UnityEngineStub;
+using ZALRAZO.CAD.Serialization;
+using UnityEngine;
 
 namespace ZALRAZO.Unity.Serialization
 {

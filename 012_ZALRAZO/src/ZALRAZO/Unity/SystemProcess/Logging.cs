@@ -24,6 +24,7 @@ namespace ZALRAZO.Unity.SystemProcess
 			Action,
 			Indent,
 			Result,
+			Info,
 		}
 		/// <summary>
 		/// Incremented outside the lock, so concurrent callers can get duplicate or skipped ids.

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml.Linq;
 using ZALRAZO.CAD.Data;
 using ZALRAZO.CAD.TDXML.Implementation;
+using ModelRep = ZALRAZO.CAD.TDXML.Implementation.ModelRep;
 using UnityEngine;
 using ZALRAZO.Unity.SystemProcess;
 

@@ -2,7 +2,7 @@ using System;
 using ZALRAZO.CAD.Data;
 using System.Collections.Generic;
 using System.Linq;
-using ZALRAZO.UnityEngineStub;
+using UnityEngine;
 using ZALRAZO.Extensions;
 using JetBrains.Annotations;
 using ZALRAZO.Utils;

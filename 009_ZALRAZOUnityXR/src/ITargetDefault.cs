@@ -1,0 +1,9 @@
+namespace ZALRAZO.Unity.XR
+{
+	/// <summary>
+	/// Target of the default pointing devices (DeviceDefault, DeviceDefaultEvent).
+	/// </summary>
+	public interface ITargetDefault : ITargetInteractive
+	{
+	}
+}

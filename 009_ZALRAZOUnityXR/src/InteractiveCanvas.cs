@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace ZALRAZO.Unity.XR
+{
+	/// <summary>
+	/// A world-space canvas the hand devices point at (the tablet screen, panels). Its box
+	/// collider stops the device rays; the UI under a device's ray gets its events from
+	/// WorldInputModule through the canvas's raycaster. The canvas takes pointers while active.
+	/// </summary>
+	[AddComponentMenu("ZALRAZO/XR/Interactive Canvas [ITargetInteractive]")]
+	public class InteractiveCanvas : MonoBehaviour, ITargetInteractive
+	{
+		[SerializeField]
+		private bool _active = true;
+
+		private BoxCollider _boxCollider;
+		private BaseRaycaster _raycasterSystem;
+		private readonly List<IUserDevice> _pointingDevices = new List<IUserDevice>();
+
+		/// <summary>
+		/// An inactive canvas takes no pointer, and its raycaster is off so the UI gets no event.
+		/// </summary>
+		public bool active
+		{
+			get { return _active; }
+			set
+			{
+				_active = value;
+				if (raycasterSystem != null)
+				{
+					raycasterSystem.enabled = value;
+				}
+			}
+		}
+
+		public BoxCollider boxCollider
+		{
+			get
+			{
+				if (_boxCollider == null)
+				{
+					_boxCollider = GetComponent<BoxCollider>();
+				}
+				return _boxCollider;
+			}
+		}
+
+		/// <summary>
+		/// The raycaster that finds the UI under the pointers.
+		/// </summary>
+		public BaseRaycaster raycasterSystem
+		{
+			get
+			{
+				if (_raycasterSystem == null)
+				{
+					_raycasterSystem = GetComponentInChildren<BaseRaycaster>(true);
+				}
+				return _raycasterSystem;
+			}
+		}
+
+		public RectTransform rectTransform
+		{
+			get { return transform as RectTransform; }
+		}
+
+		/// <summary>
+		/// Devices pointing at the canvas now.
+		/// </summary>
+		public List<IUserDevice> pointingDevices
+		{
+			get { return _pointingDevices; }
+		}
+
+		/// <summary>
+		/// Tracks the devices that enter and exit; true while the canvas is active.
+		/// </summary>
+		public bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null)
+		{
+			switch (pointer)
+			{
+				case PointerEvent.Enter:
+					if (active && userDevice != null && !_pointingDevices.Contains(userDevice))
+					{
+						_pointingDevices.Add(userDevice);
+					}
+					break;
+				case PointerEvent.Exit:
+					_pointingDevices.Remove(userDevice);
+					return true;
+			}
+			return active;
+		}
+
+		/// <summary>
+		/// The clicks of the device reach the UI through WorldInputModule; nothing more here.
+		/// </summary>
+		public void OnInteract(IUserDevice userDevice)
+		{
+		}
+
+		void OnDisable()
+		{
+			_pointingDevices.Clear();
+		}
+
+		Transform IGameObject.transform
+		{
+			get { return transform; }
+		}
+
+		GameObject IGameObject.gameObject
+		{
+			get { return gameObject; }
+		}
+
+		bool IGameObject.enabled
+		{
+			get { return enabled; }
+			set { enabled = value; }
+		}
+	}
+}

@@ -1,0 +1,34 @@
+// Stand-in for the Unity engine (UnityEngine): Plane, a real plane (normal . p + distance = 0).
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Plane
+	{
+		Vector3 m_Normal;
+		float m_Distance;
+
+		public Plane(Vector3 inNormal, Vector3 inPoint)
+		{
+			m_Normal = inNormal.normalized;
+			m_Distance = -Vector3.Dot(m_Normal, inPoint);
+		}
+
+		// enter is the distance along the ray; false when parallel or when the plane is behind (enter then negative).
+		public bool Raycast(Ray ray, out float enter)
+		{
+			float vdot = Vector3.Dot(ray.direction, m_Normal);
+			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+			if (Mathf.Approximately(vdot, 0f))
+			{
+				enter = 0f;
+				return false;
+			}
+			enter = ndot / vdot;
+			return enter > 0f;
+		}
+
+		public override string ToString() => string.Format("(normal:{0}, distance:{1:F1})", m_Normal, m_Distance);
+	}
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using ZALRAZO.Unity;
+
+namespace ZALRAZO.Tests.Tools
+{
+	/// <summary>
+	/// OutlineProcess: raw outline file in, smoothed normals out.
+	/// </summary>
+	public class OutlineProcessTests
+	{
+		private static readonly Vector3 Up = new Vector3(0, 1, 0), Front = new Vector3(0, 0, 1), Right = new Vector3(1, 0, 0);
+
+		[Fact]
+		public void VerticesAtOnePositionShareTheNormalisedSumOfTheirNormals()
+		{
+			var folder = ToolProcess.TempFolder();
+			var raw = Path.Combine(folder, "raw.dat");
+			var output = Path.Combine(folder, "out", "outline.dat");
+			var data = new List<OutlineData>
+			{
+				new OutlineData(7, new List<Vector3> { Vector3.zero, Vector3.zero, Right }, new List<Vector3> { Front, Up, Right }),
+				new OutlineData(8, new List<Vector3> { Right, Up }, new List<Vector3> { Up, Front }),
+			};
+			OutlineDataFile.SaveAllOutlineData(folder, raw, data, OutlineDataFile.Type.raw);
+
+			var lines = ToolProcess.Run("OutlineProcess.exe", "--outlineFilename=" + raw, "--outlineOutput=" + output);
+
+			Assert.False(File.Exists(raw));
+			Assert.Contains(lines, l => l.EndsWith("|#TEXT#|7|Process done with 3 normals"));
+			Assert.Contains(lines, l => l.EndsWith("|#TEXT#|8|Process done with 2 normals"));
+			Assert.EndsWith("|#TEXT#|Final process|Done", lines.Last());
+			var processed = OutlineDataFile.LoadOutlineData(output);
+			Assert.Equal(OutlineDataFile.Type.processed, processed.outlineType);
+			var shared = new Vector3(0, 1, 1).normalized;
+			Assert.Equal(new[] { shared, shared, Right }, processed.data.Single(d => d.guid == 7).smoothedNormals.ToArray());
+			Assert.Equal(new[] { Up, Front }, processed.data.Single(d => d.guid == 8).smoothedNormals.ToArray());
+		}
+
+		[Fact]
+		public void WithoutBothOptionsNothingIsDone()
+		{
+			var folder = ToolProcess.TempFolder();
+			var raw = Path.Combine(folder, "raw.dat");
+			OutlineDataFile.SaveAllOutlineData(folder, raw, new List<OutlineData> { new OutlineData(1, new List<Vector3> { Up }, new List<Vector3> { Up }) }, OutlineDataFile.Type.raw);
+
+			Assert.Empty(ToolProcess.Run("OutlineProcess.exe", "--outlineFilename=" + raw));
+			Assert.True(File.Exists(raw));
+		}
+	}
+}
