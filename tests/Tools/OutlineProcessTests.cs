@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using UnityEngine.StandIn;
 using ZALRAZO.Unity;
+using ZALRAZO.Unity.XR;
 
 namespace ZALRAZO.Tests.Tools
 {
@@ -38,6 +40,32 @@ namespace ZALRAZO.Tests.Tools
 			var shared = new Vector3(0, 1, 1).normalized;
 			Assert.Equal(new[] { shared, shared, Right }, processed.data.Single(d => d.guid == 7).smoothedNormals.ToArray());
 			Assert.Equal(new[] { Up, Front }, processed.data.Single(d => d.guid == 8).smoothedNormals.ToArray());
+		}
+
+		[Fact]
+		public void TheApplicationLoadsTheProcessedNormalsAsItsOutlineCache()
+		{
+			PlayerLoop.Reset();
+			var folder = ToolProcess.TempFolder();
+			Application.dataPath = Path.Combine(folder, "Assets");
+			var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.zero, Right }, normals = new[] { Front, Up, Right } };
+			var raw = Path.Combine(folder, "raw.dat");
+			OutlineDataFile.SaveAllOutlineData(folder, raw, new List<OutlineData> { new OutlineData(Outline.GenerateCustomHashCode(mesh), mesh.vertices.ToList(), mesh.normals.ToList()) }, OutlineDataFile.Type.raw);
+			ToolProcess.Run("OutlineProcess.exe", "--outlineFilename=" + raw, "--outlineOutput=" + Path.Combine(Outline.GetSaveFolder(), Outline.__OUTLINE_FILE));
+
+			var pool = new GameObject("Pools").AddComponent<MaterialPool>();
+			pool.items.Add(new Material(Shader.Find("Outline/Mask")) { name = "OutlineMask" });
+			pool.items.Add(new Material(Shader.Find("Outline/Fill")) { name = "OutlineFill" });
+			new GameObject("NotifyManager").AddComponent<NotifyManager>();
+			var shared = new Vector3(0, 1, 1).normalized;
+			var cached = NotifyManager.highlight.outlineData[Outline.GenerateCustomHashCode(mesh)];
+			Assert.Equal(new[] { shared, shared, Right }, cached.smoothedNormals.ToArray());
+
+			var model = new GameObject("Model");
+			model.AddComponent<MeshFilter>().sharedMesh = mesh;
+			model.AddComponent<MeshRenderer>();
+			model.AddComponent<Outline>().Init();
+			Assert.Same(cached.smoothedNormals, NotifyManager.highlight.outlineData[Outline.GenerateCustomHashCode(mesh)].smoothedNormals);
 		}
 
 		[Fact]

@@ -190,10 +190,10 @@ namespace ZALRAZO.Unity.XR.Ordering
         /// </summary>
         public void SetupPriorities()
         {
-            // With priorities off, _sidesPriorities stays unassigned, so the placement loops in
-            // CanPlaceThisTarget and AddElement would fail once the box holds a cell.
+            // With priorities off, every face is in one group, so the lowest and nearest point
+            // over all faces wins.
             if (usePriorities == false)
-                return;
+            { _sidesPriorities = new SortedDictionary<int, Face[]> { { 0, new Face[] { Face.LEFT, Face.RIGHT, Face.UP, Face.DOWN, Face.FRONT, Face.BACK } } }; return; }
 
             // Only the distinct priority values are collected; a face whose priority equals one
             // already seen joins that group below instead of adding a new key.

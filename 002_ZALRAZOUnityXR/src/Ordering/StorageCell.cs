@@ -89,7 +89,7 @@ namespace ZALRAZO.Unity.XR.Ordering
             if (exclusions.Contains(Face.LEFT) == false)
             {
                 cubeFace = Face.LEFT;
-                faces.Add(cubeFace, new Vector3[] { points[0], points[7], points[3], points[4] });
+                faces.Add(cubeFace, new Vector3[] { points[0], points[7], points[4], points[3] });
                 subPoints.Add(cubeFace, new Vector3[] {
                  Math3d.GetMiddlePoint(faces[cubeFace][0], faces[cubeFace][1]),
                  Math3d.GetMiddlePoint(faces[cubeFace][1], faces[cubeFace][2]),

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using ZALRAZO.Unity.XR.Highlight;
+using Color = UnityEngine.Color;
 using ZALRAZO.Unity.XR.Ordering;
 using ZALRAZO.Unity.XR.Snapping.Logs;
 using System;

@@ -11,7 +11,7 @@ namespace ZALRAZO.Unity.XR.Snapping
     /// `movingObject`, which defaults to the parent transform.
     /// </summary>
     [AddComponentMenu("ZALRAZO/Snapping/SnappingProxy")]
-    public class SnappingProxy : BaseProxy, ITargetMoveObject, ITargetDefault
+    public class SnappingProxy : BaseProxy, ITargetMoveObject, ITargetDefault, IReplayable, IColorable
     {
         private List<Type> _targetTypes = new List<Type>()
             {typeof(ITargetMoveObject), typeof(ITargetDefault)};

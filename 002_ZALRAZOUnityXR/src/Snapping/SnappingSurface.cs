@@ -157,9 +157,9 @@ namespace ZALRAZO.Unity.XR.Snapping
                     continue;
                 }
 
-                // Both conditions must hold, so this only skips points with maxAllowedItems of
-                // zero or less. Points that are full but have a positive limit still pass here.
-                if (mountPointPositions[i].maxAllowedItems <= 0 && mountPointPositions[i].currentAmountOfItems + 1 > mountPointPositions[i].maxAllowedItems)
+                // Skips points with maxAllowedItems of zero or less, and points whose slots are
+                // all taken.
+                if (mountPointPositions[i].maxAllowedItems <= 0 || mountPointPositions[i].currentAmountOfItems + 1 > mountPointPositions[i].maxAllowedItems)
                 {
                     continue;
                 }
