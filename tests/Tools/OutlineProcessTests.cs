@@ -69,14 +69,21 @@ namespace ZALRAZO.Tests.Tools
 		}
 
 		[Fact]
-		public void WithoutBothOptionsNothingIsDone()
+		public void WithoutBothOptionsOrAReadableInputNothingIsWritten()
 		{
 			var folder = ToolProcess.TempFolder();
 			var raw = Path.Combine(folder, "raw.dat");
+			var output = Path.Combine(folder, "out", "outline.dat");
 			OutlineDataFile.SaveAllOutlineData(folder, raw, new List<OutlineData> { new OutlineData(1, new List<Vector3> { Up }, new List<Vector3> { Up }) }, OutlineDataFile.Type.raw);
+			var garbage = Path.Combine(folder, "garbage.dat");
+			File.WriteAllText(garbage, "not an outline file");
 
 			Assert.Empty(ToolProcess.Run("OutlineProcess.exe", "--outlineFilename=" + raw));
+			ToolProcess.Run("OutlineProcess.exe", "--outlineFilename=" + garbage, "--outlineOutput=" + output);
+
 			Assert.True(File.Exists(raw));
+			Assert.True(File.Exists(garbage));
+			Assert.False(File.Exists(output));
 		}
 	}
 }

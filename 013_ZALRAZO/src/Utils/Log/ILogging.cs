@@ -6,7 +6,7 @@ namespace ZALRAZO.Utils.Log
     /// </summary>
     public interface ILogging
     {
-        ILogger Get(string filterName);
+        ILogger Get(string category);
 
         ILogger Get(string loggerName, string filterName);
     }
