@@ -72,6 +72,8 @@ namespace ZALRAZO.Host
 			PlayerLoop.RunInitializers(typeof(XRPlayer).Assembly);
 			InputScript.ConnectDevices();
 			Scene scene = Scene.Build(user.Value, assist);
+			// A restart loads the scene again.
+			PlayerLoop.sceneBuilder = name => scene = Scene.Build(user.Value, assist);
 
 			Stopwatch clock = Stopwatch.StartNew();
 			int frame = 0;

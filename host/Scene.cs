@@ -201,11 +201,15 @@ namespace ZALRAZO.Host
 
 		static GameObject Rift(GameObject root)
 		{
-			GameObject rig = Child(root, "Rift");
+			// The rig root stands at the eye height and its camera rig (the tracking space) that
+			// much lower, on the floor, as ViveUser does for itself at Start.
+			GameObject rig = Child(root, "Rift", new Vector3(0, 1.8f, 0));
 			rig.SetActive(false);
 			rig.AddComponent<OVR_Wrapper>();
 			rig.AddComponent<UserInput>();
-			Headset(rig.AddComponent<RiftUser>());
+			RiftUser user = rig.AddComponent<RiftUser>();
+			Headset(user);
+			user.cameraRig.transform.localPosition = new Vector3(0, -1.8f, 0);
 			rig.AddComponent<RiftNavigation>().navigationType = Navigation.Type.Teleportation;
 			return rig;
 		}

@@ -295,6 +295,7 @@ namespace ZALRAZO.Unity.XR
 		private void OnApplicationQuit()
 		{
 			_runtimeUser = null;
+			_runtimeCollaborative = null;
 		}
 
 		private void Awake()

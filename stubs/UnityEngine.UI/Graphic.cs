@@ -68,19 +68,12 @@ namespace UnityEngine.UI
 	public class Text : MaskableGraphic
 	{
 		[SerializeField] string m_Text = string.Empty;
-		[SerializeField] int m_FontSize = 14;
 		[SerializeField] bool m_BestFit;
 
 		public virtual string text
 		{
 			get => m_Text;
 			set => m_Text = value ?? string.Empty;
-		}
-
-		public int fontSize
-		{
-			get => m_FontSize;
-			set => m_FontSize = value;
 		}
 
 		public bool resizeTextForBestFit

@@ -1,26 +1,8 @@
-// Stand-in for the Unity engine (UnityEngine): RectOffset, the four edge offsets of a rectangle (layout padding).
+// Stand-in for the Unity engine (UnityEngine): RectOffset, a layout's padding; only passed from layout to layout.
 using System;
 
 namespace UnityEngine
 {
 	[Serializable]
-	public class RectOffset
-	{
-		public RectOffset() { }
-
-		public RectOffset(int left, int right, int top, int bottom)
-		{
-			this.left = left;
-			this.right = right;
-			this.top = top;
-			this.bottom = bottom;
-		}
-
-		public int left { get; set; }
-		public int right { get; set; }
-		public int top { get; set; }
-		public int bottom { get; set; }
-		public int horizontal => left + right;
-		public int vertical => top + bottom;
-	}
+	public class RectOffset { }
 }
