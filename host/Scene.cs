@@ -268,6 +268,8 @@ namespace ZALRAZO.Host
 			CollaborativeUser user = rig.AddComponent<CollaborativeUser>();
 			user.UI = uiRoot;
 			user.cameraRig = cameraRig;
+			// The texture its screenshots are rendered into.
+			user.renderTexture = new RenderTexture(1920, 1080, 24);
 			return rig;
 		}
 	}

@@ -1702,7 +1702,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 		{
 			// Mount point links are only made when the last snap actually landed on a mount point.
 			// Without a current mount point, a disableWhenUsed surface is deactivated instead.
-			if (_lastBounds != null && _lastSnappingSurface != null && _lastWasMountPoint)
+			if (_lastBounds != null && _lastSnappingSurface != null)
 			{
 				if (_currentMountPoint != null)
 				{

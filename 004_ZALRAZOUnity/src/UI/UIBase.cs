@@ -1,4 +1,6 @@
 using UnityEngine;
+using ZALRAZO.Utils;
+using ZALRAZO.Utils.Log;
 
 namespace ZALRAZO.Unity.UI
 {
@@ -37,6 +39,25 @@ namespace ZALRAZO.Unity.UI
                     if (handler != null)
                         handler(_modalCount);
                 }
+            }
+        }
+
+        private static ILogger _logger;
+
+        /// <summary>
+        /// The "UI" channel; stays null (and is asked again) while no ILogging is registered.
+        /// </summary>
+        public static ILogger logger
+        {
+            get
+            {
+                if (_logger == null)
+                {
+                    ILogging logging = Implementator.Get<ILogging>();
+                    if (logging != null)
+                        _logger = logging.Get("UnityLogger", "UI");
+                }
+                return _logger;
             }
         }
     }

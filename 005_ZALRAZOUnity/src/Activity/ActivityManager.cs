@@ -737,7 +737,8 @@ namespace ZALRAZO.Unity.Activity
 				playerPathRecorder.AppendAreaManager(_areaInCounter.Keys.ToArray(), _areaInCounter.Values.ToArray(), this);
 			}
 
-			SnappingOptions.instance.GenerateLogFiles();
+			if (SnappingOptions.instance != null)
+				SnappingOptions.instance.GenerateLogFiles();
 
 			if (!currentActivity.IsDestroyed())
 			{

@@ -62,7 +62,7 @@ namespace ZALRAZO.Unity.Activity
 			if (tablet != null)
 			{
 				_tabletScanner = tablet.ui.GetApplication<XR.Tablet.TabletCameraApplication>();
-				tablet.Grab(Side.LEFT, XR.NotifyManager.instance.activeUser);
+				tablet.Grab(XR.Side.LEFT, XR.NotifyManager.instance.activeUser);
 				tablet.ui.GetApplication<XR.Tablet.TabletCameraApplication>().ShowApplication();
 				tablet.ui.LockAllApplications(true, 
 					typeof(XR.Tablet.TabletCameraApplication),

@@ -86,6 +86,7 @@ namespace ZALRAZO.Unity.Activity
 			JSONNode settings = root["settings"].AsObject;
 			int version = settings["settingsVersion"].AsInt;
 			isRandom = settings["isRandom"].AsBool;
+			randomQuantity = settings["randomQuantity"].GetInt(randomQuantity);
 			useHelp = settings["useHelp"].AsBool;
 			canBeSelectedByTheUser = settings["canBeSelectedByTheUser"].AsBool;
 			useClickDelay = settings["useClickDelay"].AsBool;
@@ -119,6 +120,7 @@ namespace ZALRAZO.Unity.Activity
 			JSONNode settings = root["settings"].AsObject;
 			settings["settingsVersion"].AsInt = __VERSION;
 			settings["isRandom"].AsBool = isRandom;
+			settings["randomQuantity"].AsInt = randomQuantity;
 			settings["useHelp"].AsBool = useHelp;
 			settings["canBeSelectedByTheUser"].AsBool = canBeSelectedByTheUser;
 			settings["useClickDelay"].AsBool = useClickDelay;

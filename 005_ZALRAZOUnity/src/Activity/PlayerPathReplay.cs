@@ -241,7 +241,7 @@ namespace ZALRAZO.Unity.Activity
             // right after, so later captures get perspective again.
             autoScreenshot.renderCamera.orthographic = true;
             autoScreenshot.renderCamera.orthographicSize = orthographicSize;
-            var image = autoScreenshot.CaptureImageWithoutBackground(1920, 1080);
+            var image = autoScreenshot.CaptureImageWithoutBackground(1920, 1080, false);
             autoScreenshot.renderCamera.orthographic = false;
 
             FileInfo info = new FileInfo(file);

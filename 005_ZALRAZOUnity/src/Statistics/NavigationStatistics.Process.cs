@@ -1,11 +1,13 @@
+using System.Collections.Generic;
 using ZALRAZO.Unity.XR;
 using UnityEngine;
 
 namespace ZALRAZO.Unity.Statistics
 {
     /// <summary>
-    /// Per-hand teleport tracking: the teleport button press, the call, and the position reached
-    /// once the fade is over. A release that calls no teleport is kept as a missed teleport.
+    /// Per-hand teleport tracking: the teleport button press, the call, the end of the fade (the
+    /// teleport is counted) and, on the next recorded frame, the point the user landed on (its
+    /// distance is added). A release that calls no teleport is kept as a missed teleport.
     /// </summary>
     public partial class NavigationStatistics
     {
@@ -14,11 +16,19 @@ namespace ZALRAZO.Unity.Statistics
         public const string RESULT_FORBIDDEN = "forbidden";
 
         /// <summary>
+        /// Time key of each hand's teleport whose landing point is still to be read: the user is
+        /// moved right after the fade-out step.
+        /// </summary>
+        Dictionary<Side, float> _landingPending = new Dictionary<Side, float>();
+
+        /// <summary>
         /// Called each recorded frame for a hand that has a teleporter: the press of the teleport
         /// button starts an attempt; its release without a teleport call ends it as missed.
         /// </summary>
         void Process_Interal(ref TPData tp, IControllerInput input)
         {
+            ProcessLanding(tp.side);
+
             if (input.buttonDown.Contains(ButtonID.Teleporter))
             {
                 tp.frame = Time.frameCount;
@@ -41,7 +51,8 @@ namespace ZALRAZO.Unity.Statistics
         }
 
         /// <summary>
-        /// The teleport has been done (end of the fade): the user's feet are where it led.
+        /// The fade before the move is over: the teleport is counted; its landing point is read
+        /// on the next recorded frame.
         /// </summary>
         void ProcessPostTPEvent(ref TPData tp)
         {
@@ -51,10 +62,37 @@ namespace ZALRAZO.Unity.Statistics
 
             _correctTP++;
             _allCorrectTP++;
+
+            _landingPending[tp.side] = AddTeleportation(tp);
+        }
+
+        /// <summary>
+        /// Writes the landing point of the hand's last teleport into its entries and adds the
+        /// distance covered.
+        /// </summary>
+        void ProcessLanding(Side side)
+        {
+            float key;
+            if (!_landingPending.TryGetValue(side, out key))
+            {
+                return;
+            }
+            _landingPending.Remove(side);
+
+            TPData tp;
+            if (!_allTeleportationData.TryGetValue(key, out tp))
+            {
+                return;
+            }
+            tp.tpPosition = _activeUser.footPosition;
+            _allTeleportationData[key] = tp;
+            if (_teleportationData.ContainsKey(key))
+            {
+                _teleportationData[key] = tp;
+            }
+
             _TPDistance += tp.tpDistance;
             _allTPDistance += tp.tpDistance;
-
-            AddTeleportation(tp);
         }
 
         /// <summary>
@@ -75,12 +113,16 @@ namespace ZALRAZO.Unity.Statistics
             return null;
         }
 
-        void AddTeleportation(TPData tp)
+        /// <summary>
+        /// Keyed by time: the interval copy is emptied by ConsumeDataAsJSONNode, the session copy
+        /// is kept. Returns the key.
+        /// </summary>
+        float AddTeleportation(TPData tp)
         {
-            // Keyed by time: the interval copy is emptied by ConsumeDataAsJSONNode, the session
-            // copy is kept.
-            _teleportationData[Time.time] = tp;
-            _allTeleportationData[Time.time] = tp;
+            float key = Time.time;
+            _teleportationData[key] = tp;
+            _allTeleportationData[key] = tp;
+            return key;
         }
     }
 }

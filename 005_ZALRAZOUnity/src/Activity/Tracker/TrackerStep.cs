@@ -28,7 +28,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
         private string _stepName = string.Empty;
 
         [SerializeField]
-        private DirectionsData _directionsData = new DirectionsData();
+        private DirectionsData _directionsData = new DirectionsData() { baseDirections = new RichText(string.Empty) };
 
         [SerializeField]
         private TrackerStepSettingsBase _stepSettings;
