@@ -67,8 +67,11 @@ namespace ZALRAZO.Unity.XR.Tablet {
 				SnappingOptions.instance.complexityManager.ValidateComplexityObject(device.transform, 1f, Logs.ComplexityType.resting, string.Format("Sélection de l'outil {0} depuis la tablette", _target.transform.name));
 				_target.OnPointer(PointerEvent.down, userDevice);
 				userDevice.input.buttonDown.Add(ButtonID.TRIGGER_CLASSIC);
-				userDevice.input.buttonDown.Add(ButtonID.grip);
+				// The hand tools are taken with the grip; it is pressed for this call only, so the tool does not read it as a release.
+				var buttonDown = userDevice.input.buttonDown;
+				bool gripAdded = buttonDown.Add(ButtonID.grip);
 				_target.OnInteract(userDevice);
+				if(gripAdded) buttonDown.Remove(ButtonID.grip);
 			}
 		}
 	}

@@ -34,7 +34,7 @@ namespace ZALRAZO.Unity.Activity.UI
         [SerializeField]
         [Required]
         internal GameObject _details;
-        public FileType fileType = FileType.Activity;
+        public FileType fileType = FileType.Binary;
 
         [SerializeField]
         [Optional]

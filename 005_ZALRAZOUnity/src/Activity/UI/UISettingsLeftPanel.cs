@@ -346,7 +346,7 @@ namespace ZALRAZO.Unity.Activity.UI
         public void CreateNewFile(ref string fileName, bool updateOthers)
         {
             string extension = ".activity";
-            if (_uiSettingsBase.fileType == FileType.json)
+            if (_uiSettingsBase.fileType == FileType.JSON)
             {
                 extension = ".json";
             }
