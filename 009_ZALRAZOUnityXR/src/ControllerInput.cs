@@ -583,6 +583,9 @@ namespace ZALRAZO.Unity.XR
                     _buttonTimer.Add(buttonID, Time.timeSinceLevelLoad);
                     AddButtonDouble(buttonID);
                 }
+                else if (_axisMaintained.Contains(buttonID) && Mathf.Abs(value) > threshold) {
+                    _buttonPressed.Add(buttonID);
+                }
                 else if (_axisMaintained.Contains(buttonID) && Mathf.Abs(value) < threshold) {
                     _axisMaintained.Remove(buttonID);
                     _buttonUp.Add(buttonID);

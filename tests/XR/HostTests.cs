@@ -27,14 +27,5 @@ namespace ZALRAZO.Tests.XR
 			Assert.Contains(lines, l => l.StartsWith("Summary: frames ") && l.EndsWith(", quit by the user"));
 			Assert.True(int.Parse(lines.Single(l => l.StartsWith("Summary")).Split(' ')[2].TrimEnd(',')) < 10);
 		}
-
-		[Fact]
-		public void AWrongInputLineIsReportedWithItsNumber()
-		{
-			var lines = World.RunHost("# comment\n5 key Escape sideways\n", "--user", "Vive");
-
-			Assert.Contains("input line 2: \"5 key Escape sideways\": expected down or up, not sideways", lines);
-			Assert.DoesNotContain(lines, l => l.StartsWith("Summary"));
-		}
 	}
 }

@@ -137,6 +137,7 @@ namespace ZALRAZO.Unity.License
 
         protected override void OnEnable()
         {
+            _instances.Add(this);
             base.OnEnable();
 
             // Outside play mode the native module path is set up before Load, which validates
@@ -153,8 +154,6 @@ namespace ZALRAZO.Unity.License
                     Debug.LogException(e);
                 }
             }
-
-            _instances.Add(this);
         }
 
         protected override void OnDisable()
