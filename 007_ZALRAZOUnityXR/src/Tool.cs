@@ -143,6 +143,9 @@ namespace ZALRAZO.Unity.XR
                 if (container.Add(this))
                 {
                     state = State.Stored;
+                    // A stored tool must be pointed at to be taken out again.
+                    if (gameObject.GetComponent<Collider>() != null)
+                        gameObject.GetComponent<Collider>().enabled = true;
                     success = true;
                 }
             }
@@ -176,8 +179,8 @@ namespace ZALRAZO.Unity.XR
         }
 
         /// <summary>
-        /// The collider is disabled before the grab and is only re-enabled when a settle finishes,
-        /// so a held or flying tool does not catch pointer hits.
+        /// The collider is disabled before the grab and is re-enabled when the tool is stored or a
+        /// settle finishes, so a held or flying tool does not catch pointer hits.
         /// </summary>
         public void Grab(Side side, IUser user)
         {

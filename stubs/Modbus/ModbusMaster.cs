@@ -1,5 +1,5 @@
 // Stand-in for the Modbus library (Modbus.ModbusMaster): no Modbus device is here, so the master keeps the
-// coils and registers written to it per unit and address.
+// coils and registers written to it per unit and address, and reads them back (false/0 where nothing was written).
 using System.Collections.Generic;
 
 namespace Modbus
@@ -17,6 +17,22 @@ namespace Modbus
 		public void WriteSingleRegister(byte slaveAddress, ushort registerAddress, ushort value)
 		{
 			registers[new KeyValuePair<byte, ushort>(slaveAddress, registerAddress)] = value;
+		}
+
+		public bool[] ReadCoils(byte slaveAddress, ushort startAddress, ushort numberOfPoints)
+		{
+			var values = new bool[numberOfPoints];
+			for (int i = 0; i < numberOfPoints; i++)
+				coils.TryGetValue(new KeyValuePair<byte, ushort>(slaveAddress, (ushort)(startAddress + i)), out values[i]);
+			return values;
+		}
+
+		public ushort[] ReadHoldingRegisters(byte slaveAddress, ushort startAddress, ushort numberOfPoints)
+		{
+			var values = new ushort[numberOfPoints];
+			for (int i = 0; i < numberOfPoints; i++)
+				registers.TryGetValue(new KeyValuePair<byte, ushort>(slaveAddress, (ushort)(startAddress + i)), out values[i]);
+			return values;
 		}
 	}
 }

@@ -71,6 +71,7 @@ namespace UnityEngine.StandIn
 				try
 				{
 					SendToStarted("FixedUpdate");
+					SendCollisions();
 					ResumeCoroutines(Coroutine.Wait.FixedUpdate);
 				}
 				finally
@@ -141,18 +142,45 @@ namespace UnityEngine.StandIn
 					Send(b, message);
 		}
 
-		// Calls the parameterless method of that name (any access, declared on the class or a base class).
-		internal static object Send(Object target, string message)
+		// Calls the method of that name taking these arguments (any access, declared on the class or a base class).
+		internal static object Send(Object target, string message, params object[] args)
 		{
-			MethodInfo method = FindMessage(target.GetType(), message);
+			MethodInfo method = FindMessage(target.GetType(), message, args.Select(a => a.GetType()).ToArray());
 			if (method == null || target.m_Destroyed)
 				return null;
 			object result = null;
-			Call(() => result = method.Invoke(target, null));
+			Call(() => result = method.Invoke(target, args));
 			return result;
 		}
 
-		static MethodInfo FindMessage(Type type, string message)
+		// Each fixed step, OnCollisionStay goes to both sides of every pair of solid colliders whose world bounds
+		// touch, where at least one side has a non-kinematic rigidbody.
+		static void SendCollisions()
+		{
+			Collider[] solids = Object.s_Live.OfType<Collider>().Where(c => c.enabled && !c.isTrigger && c.gameObject.activeInHierarchy).ToArray();
+			for (int i = 0; i < solids.Length; i++)
+				for (int j = i + 1; j < solids.Length; j++)
+				{
+					Collider a = solids[i], b = solids[j];
+					Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+					if (ra == rb || !(ra != null && !ra.isKinematic || rb != null && !rb.isKinematic) || !a.bounds.Intersects(b.bounds))
+						continue;
+					SendCollision(a, b);
+					SendCollision(b, a);
+				}
+		}
+
+		static void SendCollision(Collider self, Collider other)
+		{
+			Collision collision = new Collision { collider = other };
+			Rigidbody body = self.attachedRigidbody;
+			foreach (GameObject go in new[] { self.gameObject, body != null ? body.gameObject : null }.Where(g => g != null).Distinct())
+				foreach (MonoBehaviour b in go.GetComponents<MonoBehaviour>())
+					if (b.m_Running && b.m_Started)
+						Send(b, "OnCollisionStay", collision);
+		}
+
+		static MethodInfo FindMessage(Type type, string message, Type[] parameters)
 		{
 			KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, message);
 			if (s_Messages.TryGetValue(key, out MethodInfo found))
@@ -161,7 +189,7 @@ namespace UnityEngine.StandIn
 			for (Type t = type; t != null && !(t.Assembly == typeof(Object).Assembly && t.Namespace == "UnityEngine"); t = t.BaseType)
 			{
 				found = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
-					null, Type.EmptyTypes, null);
+					null, parameters, null);
 				if (found != null)
 					break;
 			}
