@@ -77,7 +77,7 @@ namespace ZALRAZO.Unity
         {
             // Must run before the main filter below, which overwrites the stored previous raw
             // value.
-            Quaternion dvalue = ComputeDerivative(filter.PreviousValue(), value, timestamp);
+            Quaternion dvalue = ComputeDerivative(filter.PreviousValue(), value, 1f / freq);
             float edvalue = ComputeDerivativeMagnitude(derivativeFilter.FilterWithAlpha(dvalue, Alpha(dcutoff)));
             // Faster rotation raises the cutoff, trading smoothing for less lag. With beta 0 the
             // cutoff stays at mincutoff.

@@ -449,7 +449,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 
 				if (shape != null)
 				{
-					if(input.buttonDown.Contains(ButtonID.B))
+					if(input.buttonDown.Contains(ButtonID.B) && shape.CanPlaceThisTarget(_targetOrdering, out _))
 					{
 						_targetOrdering.shape = shape;
 						shape.AddElement(_targetOrdering, true);

@@ -67,7 +67,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
             }
         }
 
-        public XR.Highlight.Color color = XR.Highlight.Color.yellow;
+        public XR.Highlight.Color color = XR.Highlight.Color.Yellow;
 
         /// <summary>
         /// The user must already have both devices; their inputs are read later by

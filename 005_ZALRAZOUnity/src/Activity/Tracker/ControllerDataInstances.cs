@@ -20,7 +20,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
         private ControllerData _caveControllerData;
         private ControllerData _classicControllerData;
 
-        public XR.Highlight.Color inputHighlightColor = XR.Highlight.Color.cyan;
+        public XR.Highlight.Color inputHighlightColor = XR.Highlight.Color.Blue;
 
         public static ControllerDataInstances instance
         {

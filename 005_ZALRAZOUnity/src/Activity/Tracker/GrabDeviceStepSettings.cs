@@ -34,7 +34,7 @@ namespace ZALRAZO.Unity.Activity.Tracker {
                 for (int i = 0; i < typeRefData.specificObjects.Length; i++) {
                     _references[i] = typeRefData.specificObjects[i] as DeviceBase;
                     if (callingStep.currentLevel < maxLevelForHighlightBlink) {
-                        _blinking.AddElement(_references[i].gameObject, XR.Highlight.Color.magenta);
+                        _blinking.AddElement(_references[i].gameObject, XR.Highlight.Color.Pink);
                     }
                 }
             }

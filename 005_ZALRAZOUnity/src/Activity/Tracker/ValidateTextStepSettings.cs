@@ -13,7 +13,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
         [SerializeField]
         private Sprite _sprite;
         [SerializeField]
-        private Color _highlightColor = Color.yellow;
+        private Color _highlightColor = Color.Yellow;
         [SerializeField]
         [Reorderable(false, false, false, false)]
         private GameObject[] _elementsToHighlight;

@@ -84,8 +84,8 @@ namespace ZALRAZO.Unity.PLC
             // setter stamps a new time. A value set at time zero never times out, since a zero
             // stamp counts as no pending timer.
             if(_valueSetTime > 0 && timer > 0 && (((DefaultTime)PreDefaultTime.instance).time - _valueSetTime) >= timer){
-                _valueSetTime = 0;
                 TimeUp();
+                _valueSetTime = 0;
             }
         }
         public void Memorize()
