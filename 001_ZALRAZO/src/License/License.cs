@@ -663,8 +663,6 @@ namespace ZALRAZO.Unity.License
     
                                 ExternalProcess eProcess    = new ExternalProcess(false);
 
-                                eProcess.Execute(ZALRAZO.Unity.License.Environment.licenseExePath, arguments, null);
-
                                 // Handlers act only while Pending, so a late message after Done or
                                 // None is ignored. An Info message carries the activation JSON as
                                 // its first value, and only the first serial in it is kept.
@@ -702,6 +700,8 @@ namespace ZALRAZO.Unity.License
                                     }
                                     userEvent++;
                                 };
+
+                                eProcess.Execute(ZALRAZO.Unity.License.Environment.licenseExePath, arguments, null);
                             }
                             else
                             {

@@ -266,6 +266,7 @@ namespace ZALRAZO.Unity.XR.Snapping
             {
                 snappingSettings = (target as SnappingProxy).movingObject.GetComponent<SnappingSettings>();
             }
+            snappingSettings.Init();
 
             List<SnappingBounds> snappingBounds = new List<SnappingBounds>();
 
