@@ -147,7 +147,7 @@ namespace ZALRAZO.Unity.XR.Tablet
         /// </summary>
         private void OnMessage(MonoBehaviour sender, string message, params object[] parameters)
         {
-            if(message == "active_user_change" && sender is NotifyManager)
+            if(message == "active_user_change" && sender is NotifyManager && NotifyManager.instance.activeUser != null)
             {
                 leftInputId = NotifyManager.instance.activeUser.input.left.pointerId;
                 rightInputId = NotifyManager.instance.activeUser.input.right.pointerId;

@@ -673,7 +673,7 @@ namespace ZALRAZO.Unity.Activity
 
 		public void EndActivity()
 		{
-			NotifyManager.SendMessage(this, "activity_finished", currentActivity, currentActivity.currentSettings);
+			NotifyManager.SendMessage(this, "activity_finished", currentActivity, currentActivity.IsDestroyed() ? null : currentActivity.currentSettings);
 			// The started flag is cleared first so the per-frame statistics and time checks stop
 			// before the export.
 			_activityStarted = false;
@@ -1814,7 +1814,7 @@ namespace ZALRAZO.Unity.Activity
 				}
 			}
 
-			if (_activityStarted)
+			if (_activityStarted && !currentActivity.IsDestroyed())
 			{
 				if ( currentActivity.currentSettings != null && 
 					!currentActivity.levelSequence.IsDestroyed() &&

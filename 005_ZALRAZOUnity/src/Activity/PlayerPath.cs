@@ -273,7 +273,7 @@ namespace ZALRAZO.Unity.Activity
                     }
                 }
 
-                using (StreamWriter file = new StreamWriter(new FileStream(_CSVPath, FileMode.Append)))
+                using (StreamWriter file = new StreamWriter(new FileStream(_CSVPath, FileMode.Append), Encoding.Unicode))
                 {
                     file.WriteLine("AreaManager data");
                     for (int i = 0; i < areaCounts.Length; i++)

@@ -233,7 +233,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 				currentSteps = orderedSteps[level].AsReadOnly();
 				// Starts at -1 so that the GoToNextStep call below moves it to index 0 without
 				// timing or ending any earlier step.
-				_currentStepIndex = -1;
+				_currentStepIndex = -1; _virtualStepIndex = -1;
 
 				_activeUser = NotifyManager.instance.activeUser;
 				_startTime = Time.time;

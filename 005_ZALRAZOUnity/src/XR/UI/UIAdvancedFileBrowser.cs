@@ -188,10 +188,10 @@ namespace ZALRAZO.Unity.XR.UI
                 drive.transform.localRotation = Quaternion.identity;
                 drive.transform.localScale = Vector3.one;
                 drive.name = _drives[d];
-                drive.GetComponentInChildren<Text>().text = _drives[d];
+                drive.GetComponentInStateLessChildren<Text>().text = _drives[d];
                 // Copy of the loop index so each button's closure keeps its own drive.
                 int index = d;
-                drive.GetComponentInChildren<UnityEngine.UI.Button>().onClick.AddListener(() => OnDriveClick(index));
+                drive.GetComponentInStateLessChildren<UnityEngine.UI.Button>().onClick.AddListener(() => OnDriveClick(index));
                 _drivesInstances.Add(drive);
             }
         }
