@@ -208,8 +208,7 @@ namespace ZALRAZO.Unity.XR.Tablet {
 					return;
 				}
 
-				if(prefab != null)
-					_uiTopUIs.GetPopup<TabletColorPickerPopup>().SetupColorPickerFromTransform(prefab.transform);
+				_uiTopUIs.GetPopup<TabletColorPickerPopup>().SetupColorPickerFromTransform(prefab != null ? prefab.transform : objectTransform);
 			}
 			else
 				GrabObject(userDevice);

@@ -160,7 +160,7 @@ namespace ZALRAZO.Unity.XR.Tablet
                             _materialsToChange.Add(hash, new List<Material>() { renderers[i].sharedMaterials[j] });
                             // A category label is added only for the first material of each key,
                             // so label order matches insertion order into _materialsToChange.
-                            categories.Add(FormatMaterialName(renderers[i].sharedMaterials[j].name));
+                            categories.Add(FormatMaterialName(name));
                         }
                     }
                 }

@@ -69,6 +69,7 @@ namespace ZALRAZO.Unity.XR.Tablet
         public void Start()
         {
             NotifyManager.instance.OnMessage += OnMessage;
+            if (NotifyManager.isActiveUserAssigned) OnMessage(NotifyManager.instance, "active_user_change");
 
             _uiEvents = SnappingOptions.instance.logEventsManager.RegisterElement(
                 new LogEvents(__EVENT_NAME, __EVENT_DESCRIPTION)

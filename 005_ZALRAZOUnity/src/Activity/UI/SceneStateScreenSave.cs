@@ -547,7 +547,7 @@ namespace ZALRAZO.Unity.Activity.UI
             {
                 // The current session is added to the chosen file, or to a copy of the loaded one.
                 _currentFile = File.Exists(path) ? BaseFile.DeserializeBase(path) as SaveStateFile : (_currentFile ?? new SaveStateFile());
-                _currentLoadedFile = path;
+                _currentLoadedFile = path; _currentSession = _currentFile.sessions.Count;
                 Save();
             }
         }
