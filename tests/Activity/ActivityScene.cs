@@ -248,39 +248,9 @@ namespace ZALRAZO.Tests.Activity
 		/// <summary>
 		/// Sets a serialized field (or a property) as the scene file would.
 		/// </summary>
-		public static void Set(object target, string name, object value)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, Fields | BindingFlags.DeclaredOnly);
-				if (field != null)
-				{
-					field.SetValue(target, value);
-					return;
-				}
-				PropertyInfo property = type.GetProperty(name, Fields | BindingFlags.DeclaredOnly);
-				if (property != null && property.GetSetMethod(true) != null)
-				{
-					property.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingMemberException(target.GetType().Name, name);
-		}
+		public static void Set(object target, string name, object value) => Members.Set(target, name, value);
 
-		public static T Get<T>(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, Fields | BindingFlags.DeclaredOnly);
-				if (field != null)
-					return (T)field.GetValue(target);
-				PropertyInfo property = type.GetProperty(name, Fields | BindingFlags.DeclaredOnly);
-				if (property != null)
-					return (T)property.GetValue(target);
-			}
-			throw new MissingMemberException(target.GetType().Name, name);
-		}
+		public static T Get<T>(object target, string name) => Members.Get<T>(target, name);
 
 		/// <summary>
 		/// Calls a method of the program that the scene wires to a button or a message (a private

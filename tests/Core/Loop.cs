@@ -53,26 +53,9 @@ namespace ZALRAZO.Tests.Core
 		/// <summary>
 		/// Sets a serialized field (private ones too), as the scene file would.
 		/// </summary>
-		public static void Set(object target, string field, object value)
-		{
-			Field(target.GetType(), field).SetValue(target, value);
-		}
+		public static void Set(object target, string field, object value) => Members.Set(target, field, value);
 
-		public static T Get<T>(object target, string field)
-		{
-			return (T)Field(target.GetType(), field).GetValue(target);
-		}
-
-		static FieldInfo Field(Type type, string name)
-		{
-			for (Type t = type; t != null; t = t.BaseType)
-			{
-				FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (field != null)
-					return field;
-			}
-			throw new MissingFieldException(type.Name, name);
-		}
+		public static T Get<T>(object target, string field) => Members.Get<T>(target, field);
 
 		/// <summary>
 		/// An object made inactive, as a scene object is before it is loaded: add its components and

@@ -66,10 +66,7 @@ namespace ZALRAZO.Tests.Mechanics
 		/// <summary>
 		/// Sets a serialized private field, as the scene file would.
 		/// </summary>
-		public static void Set(object component, string field, object value)
-		{
-			component.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(component, value);
-		}
+		public static void Set(object component, string field, object value) => Members.Set(component, field, value);
 	}
 
 	/// <summary>
