@@ -1,4 +1,3 @@
-using System.IO;
 using RootMotion.FinalIK;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -18,19 +17,11 @@ namespace ZALRAZO.Tests.Core
 	public class AvatarTests
 	{
 		/// <summary>
-		/// The application started for that user as the host does, its users' settings in a
-		/// temporary folder, two frames run.
+		/// The application started for that user as the XR tests start it, two frames run.
 		/// </summary>
 		static Scene Start(XRUser user)
 		{
-			Application.Quit();
-			PlayerLoop.Reset();
-			PlayerLoop.RunInitializers(typeof(XRPlayer).Assembly);
-			InputScript.ConnectDevices();
-			string folder = Loop.TempFolder();
-			Scene scene = Scene.Build(user, false);
-			foreach (UserBase u in scene.root.GetComponentsInChildren<UserBase>(true))
-				u.userPath = Path.Combine(folder, "Default");
+			Scene scene = ZALRAZO.Tests.XR.World.Start(user);
 			PlayerLoop.Step(2);
 			return scene;
 		}
