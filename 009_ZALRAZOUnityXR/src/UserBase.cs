@@ -560,7 +560,8 @@ namespace ZALRAZO.Unity.XR
 		}
 
 		/// <summary>
-		/// True when device is in a hand whose input is active.
+		/// True when device is in a hand and reads an active input (a device reads none in the tick
+		/// its user was set).
 		/// </summary>
 		public bool IsDeviceInputActive(IUserDevice device)
 		{
@@ -568,7 +569,7 @@ namespace ZALRAZO.Unity.XR
 			{
 				return false;
 			}
-			IControllerInput controllerInput = input != null ? input.Get(device.side) : null;
+			IControllerInput controllerInput = device.input;
 			return controllerInput != null && controllerInput.active;
 		}
 
