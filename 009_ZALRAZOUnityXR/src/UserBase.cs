@@ -1106,22 +1106,7 @@ namespace ZALRAZO.Unity.XR
 		/// </summary>
 		public void Load()
 		{
-			JSONNode root = null;
-			try
-			{
-				if (File.Exists(settingsFile))
-				{
-					root = JSONNode.Parse(File.ReadAllText(settingsFile));
-				}
-			}
-			catch (Exception e)
-			{
-				Debug.LogException(e);
-			}
-			if (root == null)
-			{
-				root = new JSONClass();
-			}
+			JSONNode root = ReadSettingsFile();
 
 			JSONNode settingsNode = root["settings"];
 			JSONNode appNode = root["applications"][applicationName];
@@ -1138,9 +1123,9 @@ namespace ZALRAZO.Unity.XR
 		}
 
 		/// <summary>
-		/// Writes the settings file, keeping the nodes of the other applications.
+		/// The settings file's root node; an empty one when the file is missing or unreadable.
 		/// </summary>
-		public void Save()
+		private JSONNode ReadSettingsFile()
 		{
 			JSONNode root = null;
 			try
@@ -1154,10 +1139,15 @@ namespace ZALRAZO.Unity.XR
 			{
 				Debug.LogException(e);
 			}
-			if (root == null)
-			{
-				root = new JSONClass();
-			}
+			return root ?? new JSONClass();
+		}
+
+		/// <summary>
+		/// Writes the settings file, keeping the nodes of the other applications.
+		/// </summary>
+		public void Save()
+		{
+			JSONNode root = ReadSettingsFile();
 
 			JSONNode settingsNode = root["settings"].AsObject;
 			JSONNode appNode = root["applications"].AsObject[applicationName].AsObject;
