@@ -78,7 +78,7 @@ namespace ZALRAZO.Tests.Snapping
 			session.destroyedSnappingSettings.Add("_011_snappingSettings_a");
 			session.destroyedSnappingSettings.Add("_011_snappingSettings_b");
 			session.distributorEntries.Add(new SaveStateEntry { name = "Bolt", replayId = "@id_[3]", localPosition = new Vector3(1, 2, 3), isParentedOnSurface = true });
-			session.movedSnappingSettings.Add(new SaveStateEntry { name = "Box", replayId = "_011_snappingSettings_c", worldRotation = new Vector3(0, 90, 0) });
+			session.movedSnappingSettings.Add(new SaveStateEntry { name = "Box", replayId = "_011_snappingSettings_c", worldRotation = new Vector3(0, 90, 0), isParentedToSpawnedInstance = true });
 			file.sessions.Add(session);
 			file.sessions.Add(new SaveStateSession { user = "Bob" });
 			string path = Path.Combine(World.TempFolder(), "state" + SaveStateFile.EXTENSION);
@@ -99,6 +99,7 @@ namespace ZALRAZO.Tests.Snapping
 			SaveStateEntry moved = Assert.Single(first.movedSnappingSettings);
 			Assert.Equal("Box", moved.name);
 			Assert.Equal(new Vector3(0, 90, 0), moved.worldRotation);
+			Assert.True(moved.isParentedToSpawnedInstance);
 			Assert.Equal(-1, moved.sortID);
 		}
 	}

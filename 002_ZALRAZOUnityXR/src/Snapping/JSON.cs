@@ -176,6 +176,7 @@ namespace ZALRAZO.Unity.XR.Snapping
                 surfaceName         = parent["surfaceName"],
                 isParentedOnSurface = parent["isParentedOnSurface"].AsBool,
                 isOnMountPoint      = parent["isOnMountPoint"].AsBool,
+                isParentedToSpawnedInstance = parent["isParentedToSpawnedInstance"].AsBool,
                 localPosition       = parent["localPosition"].ReadVector3(),
                 localScale          = parent["localScale"].ReadVector3(),
                 localRotation       = parent["localRotation"].ReadVector3(),
@@ -216,6 +217,7 @@ namespace ZALRAZO.Unity.XR.Snapping
             entry["surfaceName"]          = surfaceName;
             entry["isParentedOnSurface"].AsBool  = isParentedOnSurface;
             entry["isOnMountPoint"].AsBool       = isOnMountPoint;
+            entry["isParentedToSpawnedInstance"].AsBool = isParentedToSpawnedInstance;
             
             var pos = entry["localPosition"].AsObject;
             pos.WriteVector3(localPosition);
