@@ -40,7 +40,9 @@ namespace ZALRAZO.Tests.Activity
 			MoveTo(new Vector3(0, 0, 6));
 			PlayerLoop.Step(60);
 			MoveTo(new Vector3(0, 0, 3));
-			PlayerLoop.Step(10);
+			PlayerLoop.Step(40);
+			MoveTo(new Vector3(0, 0, 10));
+			PlayerLoop.Step(100);
 			manager.EndActivity();
 
 			CubicArea lockers = plant.areas[0], workshop = plant.areas[1];
@@ -49,7 +51,8 @@ namespace ZALRAZO.Tests.Activity
 			string[] items = ActivityManager.GetAreaPresence().items.Select(i => i.name).ToArray();
 			Assert.Contains("Nombre de fois que l'utilisateur est entré dans la zone \"<b>Vestiaires</b>\" : <b>2</b>", items);
 			Assert.Contains("Temps passé dans la zone \"<b>Atelier</b>\" : <b>1 secondes</b>", items);
-			Assert.Contains("Temps passé dans la zone \"<b>Vestiaires</b>\" : <b>1 secondes</b>", items);
+			Assert.Contains("Temps passé dans la zone \"<b>Vestiaires</b>\" : <b>2 secondes</b>", items);
+			Assert.Contains("Temps passé dans d'autres zones : <b>2 secondes</b>", items);
 
 			// The path files end with the entries of each area.
 			Assert.False(recorder.isRecording);

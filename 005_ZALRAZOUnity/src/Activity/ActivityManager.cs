@@ -1196,7 +1196,7 @@ namespace ZALRAZO.Unity.Activity
 				{
 					for (int i = 0; i < _currentAreas.Count; i++)
 					{
-						if (!_areaTime.ContainsKey(_currentAreas[i]))
+						if (_areaTime.ContainsKey(_currentAreas[i]))
 							_areaTime[_currentAreas[i]] += (Time.time - _lastTime);
 					}
 
@@ -1804,13 +1804,23 @@ namespace ZALRAZO.Unity.Activity
 						_areaInCounter[sameAreas[i].hash]++;
 					}
 
-					// The current set is replaced only when something was entered. It then holds
+					// The current set is replaced when something was entered. It then holds
 					// every area the user is in now, not just the new ones.
 					_currentAreas = new List<int>(actualAreas.Count);
 					for (int i = 0; i < actualAreas.Count; i++)
 					{
 						_currentAreas.Add(actualAreas[i].hash);
 					}
+				}
+				else if (actualAreas.Count == 0 && _currentAreas != null && _currentAreas[0] != 0)
+				{
+					// Leaving every area: the handler counts the stay and the time goes to key 0.
+					if (OnAreaChanged != null)
+					{
+						OnAreaChanged(null);
+					}
+
+					_currentAreas = new List<int>() { 0 };
 				}
 			}
 
