@@ -41,7 +41,7 @@ namespace ZALRAZO.Tests.Activity
 		}
 
 		/// <summary>
-		/// A box placed in the scene on a table, and the scene-state screen of the settings
+		/// A box placed in the scene on a table (no distributor), and the scene-state screen of the settings
 		/// (its base, files and sessions pages with their labels, list buttons and browser).
 		/// </summary>
 		public SceneStateTests()
@@ -49,12 +49,6 @@ namespace ZALRAZO.Tests.Activity
 			box = Movable("Caisse", new Vector3(0.5f, 1.5f, 1.5f));
 			Pool(box);
 			Table();
-			// A distributor of boxes, beside the table.
-			GameObject distributor = World.Box("Distributeur", new Vector3(1.6f, 1.2f, 0.6f), Vector3.one, typeof(BasicDistributor));
-			distributor.transform.localScale = Vector3.one * 0.3f;
-			GameObject spawnable = Movable("Boite", Vector3.zero);
-			spawnable.transform.SetParent(Off("DistributorPrefabs", null).transform, false);
-			distributor.GetComponent<BasicDistributor>().prefab = spawnable;
 			GameObject go = UI("SceneState", null, typeof(UIWindow));
 			go.SetActive(false);
 			screen = go.AddComponent<SceneStateScreenSave>();

@@ -6,7 +6,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 {
     /// <summary>
     /// Keeps one cache entry per spawner, each holding the instances that spawner has created; the
-    /// list is created lazily on first registration or lookup.
+    /// list exists from the start, so a scene without a spawner has an empty one.
     /// </summary>
     public class DistributorSpawnedInstancesManager
     {
@@ -14,7 +14,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 
         public DistributorSpawnedInstancesManager()
         {
-            
+            distributorsSpawnCache = new List<DistributorSpawnedInstancesCache>();
         }
 
         public void RegisterDistributor(SnappingObjectDistributor distributor)
@@ -60,10 +60,6 @@ namespace ZALRAZO.Unity.XR.Snapping
             return null;
         }
 
-        /// <summary>
-        /// Unlike the lookups above, this and the following instance methods do not create the
-        /// list, so calling them before any registration throws.
-        /// </summary>
         public bool ContainsInstance(SnappingObjectDistributor distributor, ITargetMoveObject instanceToCheck)
         {
             var hasBeenFound = false;
