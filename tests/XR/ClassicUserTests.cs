@@ -42,6 +42,27 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
+		public void TheUserWalkingUpARampRisesOnIt()
+		{
+			World.Start(XRUser.Classic);
+			// A ramp turned 20 degrees, its top rising out of the floor at z 0.5.
+			Quaternion turn = Quaternion.Euler(-20, 0, 0);
+			Vector3 top = new Vector3(0, 0, 0.5f) + turn * new Vector3(0, 0, 1.5f);
+			GameObject ramp = World.Box("Ramp", top - turn * new Vector3(0, 0.1f, 0), new Vector3(2, 0.2f, 4), typeof(FloorCustomSlope));
+			ramp.transform.rotation = turn;
+			PlayerLoop.Step(2);
+
+			InputState.SetAxis("[XR]Vertical", 1);
+			PlayerLoop.Step(50);
+			InputState.SetAxis("[XR]Vertical", 0);
+			PlayerLoop.Step(2);
+
+			Vector3 foot = World.activeUser.footPosition;
+			Assert.InRange(foot.y, 0.4f, 1);
+			Assert.Equal(0.1f, ramp.transform.InverseTransformPoint(foot).y, 2);
+		}
+
+		[Fact]
 		public void ARightDragTurnsTheUser()
 		{
 			World.Start(XRUser.Classic);

@@ -67,6 +67,24 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
+		public void ARampSteeperThanItsLimitIsRefused()
+		{
+			World.Start(XRUser.Classic);
+			// A plate turned 60 degrees, rising away from the user where the arc comes down.
+			GameObject ramp = World.Box("Ramp", new Vector3(0, 0.4f, 2.5f), new Vector3(4, 0.05f, 1), typeof(FloorCustomSlope));
+			ramp.transform.rotation = Quaternion.Euler(-60, 0, 0);
+			var arc = Aim(60);
+
+			Assert.True(arc.hit);
+			Assert.False(arc.allowed);
+			Assert.Equal(60, Vector3.Angle(arc.targetNormal, Vector3.up), 1);
+			InputState.SetKey(KeyCode.T, false);
+			PlayerLoop.Step(60);
+
+			Assert.Equal(Vector3.zero, World.activeUser.footPosition);
+		}
+
+		[Fact]
 		public void ATeleportAskedDuringAnotherIsRefused()
 		{
 			World.Start(XRUser.Classic);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the colliders; each gives its world bounds (the box around its shape
-// placed by the transform), which the physics queries test.
+// placed by the transform), which the physics queries test, and the box the ray and sphere casts test: a box collider's
+// own box turned with its transform, the world bounds for the others.
 using System;
 
 namespace UnityEngine
@@ -15,6 +16,15 @@ namespace UnityEngine
 		public Bounds bounds => enabled && gameObject.activeInHierarchy ? WorldBounds() : new Bounds(transform.position, Vector3.zero);
 
 		internal virtual Bounds WorldBounds() => new Bounds(transform.position, Vector3.zero);
+
+		// The box the casts test: its world centre, its turn and its size along its own axes.
+		internal virtual void CastBox(out Vector3 position, out Quaternion rotation, out Vector3 size)
+		{
+			Bounds b = bounds;
+			position = b.center;
+			rotation = Quaternion.identity;
+			size = b.size;
+		}
 
 		// The world box around a local box placed by the transform.
 		internal Bounds WorldBoundsOfLocalBox(Vector3 center, Vector3 size)
@@ -34,6 +44,14 @@ namespace UnityEngine
 		public Vector3 size { get; set; } = Vector3.one;
 
 		internal override Bounds WorldBounds() => WorldBoundsOfLocalBox(center, size);
+
+		internal override void CastBox(out Vector3 position, out Quaternion rotation, out Vector3 size)
+		{
+			Vector3 s = transform.lossyScale;
+			position = transform.TransformPoint(center);
+			rotation = transform.rotation;
+			size = new Vector3(Math.Abs(this.size.x * s.x), Math.Abs(this.size.y * s.y), Math.Abs(this.size.z * s.z));
+		}
 	}
 
 	public class SphereCollider : Collider

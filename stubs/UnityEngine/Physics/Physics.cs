@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): Physics queries (rays, sphere casts, overlaps) tested against the
-// world bounds of the enabled colliders of active objects, with layer masks and triggers as asked; RaycastHit.
+// Stand-in for the Unity engine (UnityEngine): Physics queries of the enabled colliders of active objects, with layer
+// masks and triggers as asked: rays and sphere casts against each collider's cast box (a box collider's box as turned),
+// overlaps against the world bounds; RaycastHit.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,21 +42,25 @@ namespace UnityEngine
 				&& (layerMask & (1 << c.gameObject.layer)) != 0 && (hitTriggers || !c.isTrigger)).ToArray();
 		}
 
-		// A ray (swept by a sphere of that radius) against one collider's bounds; a ray starting inside misses, as in PhysX.
+		// A ray (swept by a sphere of that radius) against one collider's cast box, in the box's own axes; a ray starting
+		// inside misses, as in PhysX.
 		internal static bool RaycastCollider(Collider collider, Ray ray, float radius, float maxDistance, out RaycastHit hit)
 		{
 			hit = new RaycastHit();
-			Bounds bounds = collider.bounds;
+			collider.CastBox(out Vector3 position, out Quaternion rotation, out Vector3 size);
+			Quaternion toBox = Quaternion.Inverse(rotation);
+			Ray local = new Ray(toBox * (ray.origin - position), toBox * ray.direction);
+			Bounds bounds = new Bounds(Vector3.zero, size);
 			Bounds swept = bounds;
 			swept.Expand(radius * 2f);
-			if (swept.Contains(ray.origin) || !swept.IntersectRay(ray, out float distance) || distance > maxDistance)
+			if (swept.Contains(local.origin) || !swept.IntersectRay(local, out float distance) || distance > maxDistance)
 				return false;
-			Vector3 center = ray.GetPoint(distance);
+			Vector3 center = local.GetPoint(distance);
 			Vector3 normal = FaceNormal(swept, center);
 			hit.m_Collider = collider;
 			hit.distance = distance;
-			hit.normal = normal;
-			hit.point = radius > 0f ? bounds.ClosestPoint(center) : center;
+			hit.normal = rotation * normal;
+			hit.point = position + rotation * (radius > 0f ? bounds.ClosestPoint(center) : center);
 			return true;
 		}
 
