@@ -46,6 +46,19 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
+		public void TheColoursTheTrackerStepsNameHighlightInTheirOwnColour()
+		{
+			World.Start(XRUser.Classic);
+			GameObject go;
+			Model(out go);
+
+			NotifyManager.highlight.On(go, Color.cyan, true, false);
+			Assert.Equal(UnityEngine.Color.cyan, Emissive(go));
+			NotifyManager.highlight.On(go, Color.magenta, true, false);
+			Assert.Equal(UnityEngine.Color.magenta, Emissive(go));
+		}
+
+		[Fact]
 		public void ChildrenAreHighlightedWithTheirParent()
 		{
 			World.Start(XRUser.Classic);

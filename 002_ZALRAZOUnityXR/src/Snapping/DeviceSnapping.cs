@@ -23,7 +23,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 		public SnappingEvent OnRelease;
 		public SnappingEvent OnDestroy;
 
-		private Highlight.Color _highlightColor = Highlight.Color.Blue;
+		private Highlight.Color _highlightColor = Highlight.Color.blue;
 
 		public override Highlight.Color highlightColor
 		{

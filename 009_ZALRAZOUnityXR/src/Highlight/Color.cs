@@ -1,9 +1,9 @@
 namespace ZALRAZO.Unity.XR.Highlight
 {
 	/// <summary>
-	/// Highlight colours. Highlighter has one preset per colour from Clear to White; the other
-	/// names, which devices and targets give as their highlight colour, are aliases of a preset
-	/// (with no preset they would highlight in black).
+	/// Highlight colours. Highlighter has one preset per colour from Clear to deepSkyBlue; the
+	/// other names, which devices and targets give as their highlight colour, are aliases of a
+	/// preset (with no preset they would highlight in black).
 	/// </summary>
 	public enum Color
 	{
@@ -24,6 +24,9 @@ namespace ZALRAZO.Unity.XR.Highlight
 		Deepviolet,
 		Deeppink,
 		White,
+		cyan,
+		magenta,
+		deepSkyBlue,
 
 		/// <summary>
 		/// Target under a pointing device.
@@ -39,10 +42,9 @@ namespace ZALRAZO.Unity.XR.Highlight
 		Hover = Deepyellow,
 		GREEN = Green,
 		white = White,
-		/// <summary>
-		/// Measuring tape pointer.
-		/// </summary>
-		deepSkyBlue = Blue,
+		red = Red,
+		yellow = Yellow,
+		blue = Blue,
 		/// <summary>
 		/// Target of the colour picker.
 		/// </summary>

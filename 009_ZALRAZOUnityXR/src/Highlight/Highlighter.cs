@@ -151,6 +151,17 @@ namespace ZALRAZO.Unity.XR.Highlight
                 case Color.White:
                     unityColor = UnityEngine.Color.white;
                     break;
+                case Color.cyan:
+                    unityColor = UnityEngine.Color.cyan;
+                    break;
+                case Color.magenta:
+                    unityColor = UnityEngine.Color.magenta;
+                    break;
+                case Color.deepSkyBlue:
+                    unityColor.r = 0.0f;
+                    unityColor.g = 0.74901961f;
+                    unityColor.b = 1.0f;
+                    break;
             }
             return unityColor;
         }
@@ -248,6 +259,17 @@ namespace ZALRAZO.Unity.XR.Highlight
                     break;
                 case Color.White:
                     unityColor = UnityEngine.Color.white;
+                    break;
+                case Color.cyan:
+                    unityColor = UnityEngine.Color.cyan;
+                    break;
+                case Color.magenta:
+                    unityColor = UnityEngine.Color.magenta;
+                    break;
+                case Color.deepSkyBlue:
+                    unityColor.r = 0.0f;
+                    unityColor.g = 0.74901961f;
+                    unityColor.b = 1.0f;
                     break;
             }
             return unityColor;

@@ -1,5 +1,6 @@
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.Highlight;
+using Highlight = ZALRAZO.Unity.XR.Highlight;
 using ZALRAZO.Unity.XR.Tablet;
 using System.Collections.Generic;
 using UnityEngine;
@@ -67,7 +68,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
             }
         }
 
-        public XR.Highlight.Color color = XR.Highlight.Color.Yellow;
+        public Highlight.Color color = Highlight.Color.yellow;
 
         /// <summary>
         /// The user must already have both devices; their inputs are read later by

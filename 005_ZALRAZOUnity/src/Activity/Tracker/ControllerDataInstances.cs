@@ -1,5 +1,6 @@
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.Highlight;
+using Highlight = ZALRAZO.Unity.XR.Highlight;
 using UnityEngine;
 
 namespace ZALRAZO.Unity.Activity.Tracker
@@ -20,7 +21,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
         private ControllerData _caveControllerData;
         private ControllerData _classicControllerData;
 
-        public XR.Highlight.Color inputHighlightColor = XR.Highlight.Color.Blue;
+        public Highlight.Color inputHighlightColor = Highlight.Color.cyan;
 
         public static ControllerDataInstances instance
         {

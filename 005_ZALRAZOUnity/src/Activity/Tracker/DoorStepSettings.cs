@@ -16,7 +16,7 @@ namespace ZALRAZO.Unity.Activity.Tracker {
 			if(callingStep.currentLevel < maxLevelForHighlightBlink){
 				_blinking = new BlinkingElements(0.5f);
 				_blinking.includeChildrens = true;
-				_blinking.AddElement(moverBase.gameObject, XR.Highlight.Color.Pink);
+				_blinking.AddElement(moverBase.gameObject, XR.Highlight.Color.magenta);
 			}
 		}
 

@@ -28,7 +28,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
             base.StartStep(playerLevel);
 
             _blinking = new BlinkingElements(0.5f, -1);
-            _blinking.AddElement(timeClock.gameObject, HighlightColor.Red);
+            _blinking.AddElement(timeClock.gameObject, HighlightColor.red);
 
             timeClock.active = true;
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using ZALRAZO.Unity.XR;
+using Highlight = ZALRAZO.Unity.XR.Highlight;
 using ZALRAZO.Utils.JSON;
 
 namespace ZALRAZO.Unity.Activity.Tracker {
@@ -34,7 +35,7 @@ namespace ZALRAZO.Unity.Activity.Tracker {
                 for (int i = 0; i < typeRefData.specificObjects.Length; i++) {
                     _references[i] = typeRefData.specificObjects[i] as DeviceBase;
                     if (callingStep.currentLevel < maxLevelForHighlightBlink) {
-                        _blinking.AddElement(_references[i].gameObject, XR.Highlight.Color.Pink);
+                        _blinking.AddElement(_references[i].gameObject, Highlight.Color.magenta);
                     }
                 }
             }

@@ -110,7 +110,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
                 _blinking = new BlinkingElements(0.5f, -1);
                 for (int i = 0; i < surfaceObjects.Length; i++)
                 {
-                    _blinking.AddElement(surfaceObjects[i].gameObject, Color.Red);
+                    _blinking.AddElement(surfaceObjects[i].gameObject, Color.red);
                 }
             }
 

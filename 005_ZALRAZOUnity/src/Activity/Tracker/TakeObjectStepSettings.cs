@@ -79,7 +79,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
                     distributors[i].OnSpawnObject += OnDistributorSpawn;
                     if (isFromTablet == false && _blinking != null)
                     {
-                        _blinking.AddElement(distributors[i].gameObject, Color.Red);
+                        _blinking.AddElement(distributors[i].gameObject, Color.red);
                     }
                 }
             }
@@ -92,7 +92,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
                 if (_blinking != null)
                 {
                     _blinking = new BlinkingElements(0.5f, -1);
-                    _blinking.AddElement(movingObject.gameObject, Color.Red);
+                    _blinking.AddElement(movingObject.gameObject, Color.red);
                 }
             }
 

@@ -13,7 +13,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
         [SerializeField]
         private Sprite _sprite;
         [SerializeField]
-        private Color _highlightColor = Color.Yellow;
+        private Color _highlightColor = Color.yellow;
         [SerializeField]
         [Reorderable(false, false, false, false)]
         private GameObject[] _elementsToHighlight;
