@@ -1,7 +1,7 @@
 namespace ZALRAZO.Unity.XR
 {
 	public enum PointerEvent : int { Enter, Stay, Exit, Click,
-		// Names the devices send and the targets read for the same three events (coord/xrcore-mappings.md).
+		// Names the devices send and the targets read for the same three events.
 		In = Enter, ENTER = Enter, enter = Enter, OnEnter = Enter, OnPointerEnter = Enter, OnInteractionEnter = Enter, HoverEnter = Enter, Start = Enter, Over = Enter, down = Enter, POINTER_DOWN = Enter, onPrePoint = Enter,
 		STAY = Stay, stay = Stay, OVER = Stay, Hover = Stay, OnPointerHover = Stay, OnInteractionStay = Stay, HoverStay = Stay, Update = Stay, Trigger = Stay,
 		Out = Exit, EXIT = Exit, exit = Exit, OnExit = Exit, OnPointerExit = Exit, OnInteractionExit = Exit, HoverExit = Exit, Stop = Exit, Release = Exit }

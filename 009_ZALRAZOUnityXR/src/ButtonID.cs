@@ -4,8 +4,8 @@ namespace ZALRAZO.Unity.XR
 	/// Buttons of a controller. UserInput writes the physical ids (BUTTON_xx, ZONE_*, EXIT, RESET)
 	/// through each mapping, ControllerInput.AxisMap writes the axis ids (AxisHorizontal,
 	/// AxisVertical, Trigger, SwipeHorizontal, SwipeVertical). The other names are the ones the
-	/// readers use; each one is an alias of the value written for it (see
-	/// coord/xrcore-mappings.md), so a set holding BUTTON_01 also answers Contains(action).
+	/// readers use; each one is an alias of the value written for it, so a set holding BUTTON_01
+	/// also answers Contains(action).
 	/// ControllerInput.AxisMap starts a timer per id, so an axis id must never alias a physical
 	/// one.
 	/// </summary>

@@ -23,8 +23,8 @@ namespace ZALRAZO.Tests.Core
 	/// Part 001, the licence. The native License.Decrypt module and the dongle are not here, so
 	/// every serial is refused (the code's own error path); the licence tool that the registry
 	/// names is the refusing stand-in stubs/License/license. The licence server is never asked:
-	/// the code has no setting for its address (Network.cs:14), so every test that shows the panel
-	/// (which starts an activation) names the tool in the registry first.
+	/// the code has no setting for its address (Network.HOSTNAME is a constant), so every test that
+	/// shows the panel (which starts an activation) names the tool in the registry first.
 	/// </summary>
 	public class LicenseTests
 	{
@@ -102,7 +102,7 @@ namespace ZALRAZO.Tests.Core
 		static void Run(Action<string> test)
 		{
 			Loop.Fresh();
-			// One fixed place: the code keeps the first tool path it finds (Environment.cs:19-28).
+			// One fixed place: the code keeps the first tool path it finds (Environment.licenseExePath).
 			string tool = LicenceTool.path;
 			string log = Path.Combine(Loop.TempFolder(), "tool.log");
 			System.Environment.SetEnvironmentVariable("ZALRAZO_LICENSE_STANDIN_LOG", log);
@@ -277,7 +277,7 @@ namespace ZALRAZO.Tests.Core
 		}
 
 		/// <summary>
-		/// The XR 1-* developer licence clears the dongle error (DeveloperLicense.cs:251-254), so
+		/// The XR 1-* developer licence clears the dongle error (DeveloperLicense.LicenseValidate), so
 		/// its panel stays editable: the serial typed is filtered, grouped, validated on the thread
 		/// and refused (it is not the build's serial).
 		/// </summary>
