@@ -7,13 +7,13 @@ namespace ZALRAZO.Unity.Serialization
 {
   //Header added to serialized data files to allow for versioning them.
 
-	/// <summary>
-	/// version lets a reader detect files written in an older layout.
-	/// </summary>
+  /// <summary>
+  /// version lets a reader detect files written in an older layout.
+  /// </summary>
   [Serializable]
   public struct SerializationHeader : IEquatable<SerializationHeader>
   {
-		public		string	headerType;
+    public string headerType;
     public int version;
     public bool firstCreation;
 
