@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 
 namespace ZALRAZO.Unity
@@ -11,9 +10,6 @@ namespace ZALRAZO.Unity
         public enum SortAxis
         {
             None,
-            X,
-            Y,
-            Z,
         }
 
         public struct Result
@@ -35,8 +31,7 @@ namespace ZALRAZO.Unity
         /// <summary>
         /// Moves <paramref name="objects"/> so they are evenly spaced from the first to the last,
         /// on the axes where <paramref name="axes"/> is not 0; positions are taken in the space of
-        /// <paramref name="reference"/>'s parent. With a sort axis, the objects are first ordered by
-        /// their position on it; otherwise the array order is kept.
+        /// <paramref name="reference"/>'s parent, in the array order.
         /// </summary>
         public static Result Position(Transform reference, Transform[] objects, SortAxis sortAxis, Vector3 axes)
         {
@@ -46,11 +41,6 @@ namespace ZALRAZO.Unity
 
             Transform space = (reference != null) ? reference.parent : null;
             Transform[] ordered = objects;
-            if (sortAxis != SortAxis.None)
-            {
-                int axis = (int)sortAxis - 1;
-                ordered = objects.OrderBy(t => ToSpace(space, t.position)[axis]).ToArray();
-            }
 
             result.min = ToSpace(space, ordered[0].position);
             result.max = ToSpace(space, ordered[ordered.Length - 1].position);

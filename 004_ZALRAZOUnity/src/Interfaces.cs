@@ -27,9 +27,6 @@ namespace ZALRAZO.Unity
     /// </summary>
     public interface ISequence
     {
-        void Kill(bool complete = false);
-
-        void Complete(bool withCallbacks = true);
     }
 
     /// <summary>
@@ -37,7 +34,6 @@ namespace ZALRAZO.Unity
     /// </summary>
     public interface IInitable
     {
-        void Init();
     }
 
     /// <summary>

@@ -22,10 +22,5 @@ namespace ZALRAZO.Unity
         {
             return UnityEngine.Resources.FindObjectsOfTypeAll<T>();
         }
-
-        public static Object[] FindObjectsOfTypeAll(System.Type type)
-        {
-            return UnityEngine.Resources.FindObjectsOfTypeAll(type);
-        }
     }
 }

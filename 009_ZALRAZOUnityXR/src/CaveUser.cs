@@ -13,17 +13,6 @@ namespace ZALRAZO.Unity.XR
 	[AddComponentMenu("ZALRAZO/XR/Cave User")]
 	public sealed class CaveUser : UserBase
 	{
-		[NonSerialized]
-		static CaveUser _instance;
-
-		/// <summary>
-		/// The last CaveUser to run Awake.
-		/// </summary>
-		public static CaveUser instance
-		{
-			get { return _instance; }
-		}
-
 		/// <summary>
 		/// The multi-wall stereo rendering of the CAVE.
 		/// </summary>
@@ -87,7 +76,6 @@ namespace ZALRAZO.Unity.XR
 		protected override void Awake()
 		{
 			base.Awake();
-			_instance = this;
 
 			if (multiFacer == null)
 			{
@@ -96,15 +84,6 @@ namespace ZALRAZO.Unity.XR
 
 			base.right = rightRay;
 			base.left = leftRay;
-		}
-
-		protected override void OnDestroy()
-		{
-			if (_instance == this)
-			{
-				_instance = null;
-			}
-			base.OnDestroy();
 		}
 
 		#endregion

@@ -22,19 +22,6 @@ namespace ZALRAZO.Unity.XR
 		bool _fading;
 		Texture2D _texture;
 
-		/// <summary>
-		/// Colour shown now.
-		/// </summary>
-		public Color currentColor
-		{
-			get { return _currentColor; }
-		}
-
-		public bool isFading
-		{
-			get { return _fading; }
-		}
-
 		public void Execute(float duration)
 		{
 			_startColor = _currentColor;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -17,7 +16,6 @@ namespace ZALRAZO.Unity.XR
 
 		private BoxCollider _boxCollider;
 		private BaseRaycaster _raycasterSystem;
-		private readonly List<IUserDevice> _pointingDevices = new List<IUserDevice>();
 
 		/// <summary>
 		/// An inactive canvas takes no pointer, and its raycaster is off so the UI gets no event.
@@ -68,29 +66,13 @@ namespace ZALRAZO.Unity.XR
 		}
 
 		/// <summary>
-		/// Devices pointing at the canvas now.
-		/// </summary>
-		public List<IUserDevice> pointingDevices
-		{
-			get { return _pointingDevices; }
-		}
-
-		/// <summary>
-		/// Tracks the devices that enter and exit; true while the canvas is active.
+		/// True while the canvas is active; an exit is always taken.
 		/// </summary>
 		public bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null)
 		{
-			switch (pointer)
+			if (pointer == PointerEvent.Exit)
 			{
-				case PointerEvent.Enter:
-					if (active && userDevice != null && !_pointingDevices.Contains(userDevice))
-					{
-						_pointingDevices.Add(userDevice);
-					}
-					break;
-				case PointerEvent.Exit:
-					_pointingDevices.Remove(userDevice);
-					return true;
+				return true;
 			}
 			return active;
 		}
@@ -100,11 +82,6 @@ namespace ZALRAZO.Unity.XR
 		/// </summary>
 		public void OnInteract(IUserDevice userDevice)
 		{
-		}
-
-		void OnDisable()
-		{
-			_pointingDevices.Clear();
 		}
 
 		Transform IGameObject.transform

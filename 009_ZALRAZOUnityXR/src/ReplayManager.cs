@@ -111,24 +111,15 @@ namespace ZALRAZO.Unity.XR
 			get { return string.Format("[{0}]", _currentTick); }
 		}
 
-		private long _tick = 0;
-
 		/// <summary>
 		/// Tick of the recording being made, or of the frame being replayed. It starts again from
 		/// zero with RestartRecordFromZero and when the replay starts.
 		/// </summary>
-		public long tick
-		{
-			get { return _tick; }
-		}
+		private long _tick = 0;
 
 		/// <summary>
 		/// Last tick saved by the recording.
 		/// </summary>
-		public long lastRecordedTick
-		{
-			get { return _lastRecordedTick; }
-		}
 		private long _lastRecordedTick = -1;
 
 		#endregion

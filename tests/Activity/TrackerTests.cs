@@ -50,6 +50,15 @@ namespace ZALRAZO.Tests.Activity
 		}
 
 		/// <summary>
+		/// The directions the step's panel shows, or null while it is hidden.
+		/// </summary>
+		static string Directions()
+		{
+			UIDirections panel = Object.FindObjectOfType<UIDirections>();
+			return panel != null ? Get<RichText>(panel, "_directions").text : null;
+		}
+
+		/// <summary>
 		/// The anomaly search (one anomaly far behind) whose levelSequence is the sequence, at the
 		/// user level given; launched.
 		/// </summary>
@@ -80,14 +89,14 @@ namespace ZALRAZO.Tests.Activity
 
 			Assert.True(sequence.started);
 			Assert.Same(first, sequence.currentStep);
-			Assert.Equal("Allez à Porte", UIDirections.text);
+			Assert.Equal("Allez à Porte", Directions());
 			Assert.Equal("Porte: Allez à Porte", Shown(messageBox));
 			string logFolder = logs;
 
 			Walk(40);
 			PlayerLoop.Step(30);
 			Assert.Same(second, sequence.currentStep);
-			Assert.Equal("Allez à Armoire", UIDirections.text);
+			Assert.Equal("Allez à Armoire", Directions());
 			Walk(40);
 			PlayerLoop.Step(30);
 
@@ -128,13 +137,13 @@ namespace ZALRAZO.Tests.Activity
 			MoveTo(new Vector3(0, 0, 2));
 			PlayerLoop.Step(30);
 			Assert.Same(desk, sequence.currentStep);
-			Assert.Equal("Allez à Bureau", UIDirections.text);
+			Assert.Equal("Allez à Bureau", Directions());
 
 			// A harder level: its second step is the badge, which now starts.
 			sequence.IncreaseLevel();
 
 			Assert.Same(badge, sequence.currentStep);
-			Assert.Equal("Allez à Badge", UIDirections.text);
+			Assert.Equal("Allez à Badge", Directions());
 			Assert.Equal("Badge: Allez à Badge", Shown(messageBox));
 			MoveTo(new Vector3(3, 0, 2));
 			PlayerLoop.Step(30);

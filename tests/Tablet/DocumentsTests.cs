@@ -145,7 +145,6 @@ namespace ZALRAZO.Tests.Tablet
 			DocumentRow(row, 0).onClick.Invoke();
 
 			var template = DocumentsTemplates.GetTemplateOfType<SimpleImageTemplate>();
-			Assert.Same(plan, app.selectedDocument);
 			Assert.True(app.documentScreen.gameObject.activeSelf);
 			Assert.True(template.gameObject.activeSelf);
 			Assert.Same(plan.sprite, template.image.sprite);
@@ -184,7 +183,6 @@ namespace ZALRAZO.Tests.Tablet
 			plan.ForceOpen();
 
 			Assert.Equal(2.5f, template.zoom);
-			Assert.Same(plan, app.selectedDocument);
 		}
 
 		[Fact]
@@ -229,8 +227,6 @@ namespace ZALRAZO.Tests.Tablet
 			app.RemoveDocument(plan);
 			PlayerLoop.Step();
 
-			Assert.Null(app.selectedDocument);
-			Assert.Equal(new[] { "Autre", "Photo" }, app.documents.Select(d => d.documentName).OrderBy(n => n));
 			Assert.Equal(2, app.content.childCount);
 			Assert.Equal("Photo", Row(app, 1).subContent.GetChild(0).GetChild(0).GetComponent<Text>().text);
 			Assert.Equal(1, Row(app, 1).subContent.childCount);

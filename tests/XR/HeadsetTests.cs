@@ -78,7 +78,7 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
-		public void TheRiftThumbstickTeleportsAheadWithTheCameraFade()
+		public void TheRiftThumbstickTeleportsAhead()
 		{
 			World.Start(XRUser.Rift);
 			PlayerLoop.Step(2);
@@ -89,9 +89,6 @@ namespace ZALRAZO.Tests.XR
 			PlayerLoop.Step(60);
 
 			Assert.InRange(World.activeUser.footPosition.z, 1, 10);
-			var fade = World.activeUser.mainCamera.GetComponent<Fade>();
-			Assert.Equal(Color.clear, fade.currentColor);
-			Assert.False(fade.isFading);
 		}
 
 		[Fact]

@@ -11,12 +11,20 @@ namespace ZALRAZO.Tests.XR
 	/// </summary>
 	public class ReplayTests
 	{
+		/// <summary>
+		/// The tick of the recording being made, or of the frame being replayed.
+		/// </summary>
+		static long Tick()
+		{
+			return Members.Get<long>(ReplayManager.instance, "_tick");
+		}
+
 		static List<string> ClickATarget()
 		{
 			World.Start(XRUser.Classic);
 			var actions = new List<string>();
 			var target = World.Box("Target", new Vector3(0, 1.8f, 1.5f), Vector3.one, typeof(TargetDefaultEvent)).GetComponent<TargetDefaultEvent>();
-			target.OnActionDown.AddListener(device => actions.Add("action at tick " + ReplayManager.instance.tick));
+			target.OnActionDown.AddListener(device => actions.Add("action at tick " + Tick()));
 			InputState.mousePosition = new Vector3(960, 540, 0);
 			PlayerLoop.Step(2);
 			InputState.SetMouseButton(0, true);
@@ -33,7 +41,7 @@ namespace ZALRAZO.Tests.XR
 		{
 			var actions = ClickATarget();
 			Assert.Single(actions);
-			long recorded = ReplayManager.instance.tick;
+			long recorded = Tick();
 
 			ReplayManager.instance.state = ReplayManager.State.Replaying;
 			InputState.SetMouseButton(0, true);
@@ -46,7 +54,7 @@ namespace ZALRAZO.Tests.XR
 		public void ARecordingRestartedFromZeroReplaysNothing()
 		{
 			var actions = ClickATarget();
-			long recorded = ReplayManager.instance.tick;
+			long recorded = Tick();
 
 			ReplayManager.instance.RestartRecordFromZero(true, false);
 			ReplayManager.instance.state = ReplayManager.State.Replaying;

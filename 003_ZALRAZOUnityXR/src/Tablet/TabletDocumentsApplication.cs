@@ -38,9 +38,6 @@ namespace ZALRAZO.Unity.XR.Tablet
         private Dictionary<int, UIDocumentItem> _items;
         private IDocument _selectedDocument;
 
-        public IEnumerable<IDocument> documents { get { return _documents.AsReadOnly(); } }
-        public IDocument selectedDocument { get { return _selectedDocument; } }
-
         public override bool Init(UITablet uiTablet)
         {
             if (!_data.initDone)

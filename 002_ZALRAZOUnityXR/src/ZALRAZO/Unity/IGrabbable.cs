@@ -5,6 +5,5 @@ namespace ZALRAZO.Unity
     /// </summary>
     public interface IGrabbable
     {
-        bool grabbable { get; set; }
     }
 }

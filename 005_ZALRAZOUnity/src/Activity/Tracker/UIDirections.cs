@@ -19,24 +19,6 @@ namespace ZALRAZO.Unity.Activity.Tracker
         private RichText _directions;
         private Sprite _sprite;
 
-        /// <summary>
-        /// The text shown, or null while hidden.
-        /// </summary>
-        public static string text
-        {
-            get { return visible ? _instance._directions.text : null; }
-        }
-
-        public static Sprite sprite
-        {
-            get { return visible ? _instance._sprite : null; }
-        }
-
-        public static bool visible
-        {
-            get { return _instance != null && _instance.gameObject.activeSelf && _instance._directions != null; }
-        }
-
         private static UIDirections instance
         {
             get

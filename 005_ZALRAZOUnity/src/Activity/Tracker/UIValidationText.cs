@@ -29,24 +29,6 @@ namespace ZALRAZO.Unity.Activity.Tracker
             }
         }
 
-        public static bool visible
-        {
-            get { return _instance != null && _instance.gameObject.activeSelf; }
-        }
-
-        /// <summary>
-        /// The text shown, or null while hidden.
-        /// </summary>
-        public static string text
-        {
-            get { return visible && _instance._text != null ? _instance._text.text : null; }
-        }
-
-        public static Sprite sprite
-        {
-            get { return visible ? _instance._sprite : null; }
-        }
-
         /// <summary>
         /// With a parent, position is local to it; without one, it is the world position.
         /// </summary>

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using UnityEngine;
 
 namespace ZALRAZO.Unity
@@ -18,19 +17,12 @@ namespace ZALRAZO.Unity
     }
 
     /// <summary>
-    /// A canvas TextMesh Pro text seen without the TextMesh Pro types (font: a TMP_FontAsset,
-    /// spriteAsset: a TMP_SpriteAsset).
+    /// A canvas TextMesh Pro text seen without the TextMesh Pro types.
     /// </summary>
     public interface ITextMeshProUGUI_Wrapper : IGameObject
     {
         string text { get; set; }
         Color color { get; set; }
-        bool autoSize { get; set; }
-        float fontSize { get; set; }
-        float wordSpacing { get; set; }
-        ScriptableObject spriteAsset { get; set; }
-        ScriptableObject font { get; set; }
-        Tweener DOText(string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null);
     }
 
     /// <summary>
@@ -40,7 +32,6 @@ namespace ZALRAZO.Unity
     {
         string text { get; set; }
         bool interactable { get; set; }
-        Tweener DOText(string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null);
     }
 
     /// <summary>

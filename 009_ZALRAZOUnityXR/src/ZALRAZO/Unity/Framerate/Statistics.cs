@@ -17,24 +17,6 @@ namespace ZALRAZO.Unity.Framerate
 		float _renderingTime;
 		float _elapsedTime;
 
-		public float framerate
-		{
-			get { return _framerate; }
-		}
-
-		/// <summary>
-		/// Mean time of a frame, in milliseconds.
-		/// </summary>
-		public float renderingTime
-		{
-			get { return _renderingTime; }
-		}
-
-		public float elapsedTime
-		{
-			get { return _elapsedTime; }
-		}
-
 		/// <summary>
 		/// Counts one frame. time is the clock the window is measured on, deltaTime the frame's
 		/// duration (used before the first window ends), levelTime the time elapsed in the scene.
