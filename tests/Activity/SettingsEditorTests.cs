@@ -172,8 +172,9 @@ namespace ZALRAZO.Tests.Activity
 			Assert.Equal("Default_Administrator/ErrorActivities/visit_0.json", (string)list[ErrorActivity.TYPE]);
 			Assert.Equal(ActivityConfiguration.settings.settingsFileName, Get<InputField>(panel.basicActivitySettings, "_activityName").text);
 
-			// The trainer edits it: a name, random with 2 anomalies, validation by the trainee.
+			// The trainer edits it: a name, directions, random with 2 anomalies, validation by the trainee.
 			UIInput.Type(Get<InputField>(panel.basicActivitySettings, "_activityName"), " du mardi");
+			Get<Transform>(panel.basicActivitySettings, "_activityDirections").GetComponent<TMPro.TMP_InputField>().text = "Deux anomalies";
 			Get<UISliderButton>(panel, "_randomSlider").OnPointerDown(null);
 			Get<InputField>(panel, "_randomQuantity").text = "2";
 			Get<UISliderButton>(panel, "_userValidationSlider").OnPointerDown(null);
@@ -181,6 +182,7 @@ namespace ZALRAZO.Tests.Activity
 
 			ErrorActivitySettings saved = (ErrorActivitySettings)BaseFile.DeserializeBase(file);
 			Assert.Equal(ActivityConfiguration.settings.settingsFileName + " du mardi", saved.fileName);
+			Assert.Equal("Deux anomalies", saved.settingsDirections);
 			Assert.True(saved.isRandom);
 			Assert.Equal(2, saved.randomQuantity);
 			Assert.True(saved.canBeSelectedByTheUser);

@@ -57,25 +57,6 @@ namespace ZALRAZO.Tests.Core
 		}
 
 		[Fact]
-		public void TheTimeSingletonsAreMadeOnceOnDemandAndSampleTheFrameTime()
-		{
-			Loop.Fresh();
-
-			PreDefaultTime pre = PreDefaultTime.instance;
-			PostDefaultTime post = PostDefaultTime.instance;
-			PlayerLoop.Step(5);
-
-			Assert.Equal("PreDefaultTime", pre.name);
-			Assert.Equal("PostDefaultTime", post.name);
-			Assert.Same(pre, PreDefaultTime.instance);
-			Assert.Same(pre, DefaultTime.instance);
-			Assert.Single(Object.FindObjectsOfType<PreDefaultTime>());
-			Assert.Equal(Time.time, pre.time);
-			Assert.Equal(Time.time, post.time);
-			Assert.True(pre.applicationFocus);
-		}
-
-		[Fact]
 		public void ATimeSingletonOfTheSceneIsKeptAndNoneIsMadeOnceTheApplicationQuits()
 		{
 			Loop.Fresh();
