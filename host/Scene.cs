@@ -75,7 +75,7 @@ namespace ZALRAZO.Host
 
 		/// <summary>
 		/// The prefabs the code takes from the pool: the teleport arc and its markers, and the
-		/// licence panel; the blur shader of the headsets.
+		/// licence panel; the blur shader of the headsets; the outline materials.
 		/// </summary>
 		static void Pools()
 		{
@@ -90,6 +90,10 @@ namespace ZALRAZO.Host
 			}
 			pool.items.Add(LicensePanel(prefabs));
 			pools.AddComponent<ShaderPool>().items.Add(Shader.Find("Hidden/ZALRAZO/FastBlur"));
+			// The materials of the outline highlight (Outline).
+			MaterialPool materials = pools.AddComponent<MaterialPool>();
+			materials.items.Add(new Material(Shader.Find("Outline/Mask")) { name = "OutlineMask" });
+			materials.items.Add(new Material(Shader.Find("Outline/Fill")) { name = "OutlineFill" });
 		}
 
 		static GameObject LicensePanel(GameObject prefabs)
@@ -133,8 +137,10 @@ namespace ZALRAZO.Host
 			rig.SetActive(false);
 			GameObject head = Child(rig, "Head", typeof(Camera));
 			Child(rig, "Body");
-			GameObject right = Child(rig, "RightHand", new Vector3(0.2f, -0.3f, 0.3f));
-			GameObject left = Child(rig, "LeftHand", new Vector3(-0.2f, -0.3f, 0.3f));
+			// The hands are in sight, half a metre before the eyes, so that the wands and what
+			// the hands hold (the tablet) are on the screen, where the mouse points.
+			GameObject right = Child(rig, "RightHand", new Vector3(0.15f, -0.15f, 0.5f));
+			GameObject left = Child(rig, "LeftHand", new Vector3(-0.15f, -0.15f, 0.5f));
 			Device(right);
 			Device(left);
 			rig.AddComponent<UserInput>();

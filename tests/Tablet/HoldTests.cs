@@ -97,11 +97,30 @@ namespace ZALRAZO.Tests.Tablet
 			TabletScene.Hold(2, 55);
 			Assert.Equal(0.7f, tablet.root.GetComponent<Rigidbody>().mass);
 			Assert.True(tablet.root.GetComponent<Rigidbody>().isKinematic);
+			// The mouse leaves it (a tablet under the cursor holds still).
+			TabletScene.Aim(new Vector3(-1, 2, 2));
 			float y = tablet.root.transform.position.y;
 			PlayerLoop.Step(30);
 
 			Assert.Null(tablet.root.transform.parent);
 			Assert.NotEqual(y, tablet.root.transform.position.y);
+		}
+
+		[Fact]
+		public void TheTabletTakenWithTheMouseIsInSightAndItsButtonsAreClicked()
+		{
+			TabletScene.Start();
+			var tablet = new TabletScene(Place);
+			var clock = tablet.AddApplication<TabletTimeApplication>("Horloge");
+			clock.hourText = TabletScene.Text("Hour", clock.transform);
+			PlayerLoop.Step(2);
+			Take(tablet);
+			// It comes to the hand in 0.2 s.
+			PlayerLoop.Step(15);
+
+			TabletScene.Click(tablet.homeMenu.GetChild(0));
+
+			Assert.Same(clock, tablet.ui.currentApplication);
 		}
 
 		[Fact]

@@ -42,6 +42,10 @@ namespace ZALRAZO.Tests.Tools
 			Assert.Equal(new[] { Up, Front }, processed.data.Single(d => d.guid == 8).smoothedNormals.ToArray());
 		}
 
+		/// <summary>
+		/// The application (the scene that the host builds) reads the processed file as its outline
+		/// cache, and outlines a model with the materials of its pools.
+		/// </summary>
 		[Fact]
 		public void TheApplicationLoadsTheProcessedNormalsAsItsOutlineCache()
 		{
@@ -53,19 +57,17 @@ namespace ZALRAZO.Tests.Tools
 			OutlineDataFile.SaveAllOutlineData(folder, raw, new List<OutlineData> { new OutlineData(Outline.GenerateCustomHashCode(mesh), mesh.vertices.ToList(), mesh.normals.ToList()) }, OutlineDataFile.Type.raw);
 			ToolProcess.Run("OutlineProcess.exe", "--outlineFilename=" + raw, "--outlineOutput=" + Path.Combine(Outline.GetSaveFolder(), Outline.__OUTLINE_FILE));
 
-			var pool = new GameObject("Pools").AddComponent<MaterialPool>();
-			pool.items.Add(new Material(Shader.Find("Outline/Mask")) { name = "OutlineMask" });
-			pool.items.Add(new Material(Shader.Find("Outline/Fill")) { name = "OutlineFill" });
-			new GameObject("NotifyManager").AddComponent<NotifyManager>();
+			ZALRAZO.Tests.XR.World.Start(XRUser.Classic);
 			var shared = new Vector3(0, 1, 1).normalized;
 			var cached = NotifyManager.highlight.outlineData[Outline.GenerateCustomHashCode(mesh)];
 			Assert.Equal(new[] { shared, shared, Right }, cached.smoothedNormals.ToArray());
 
 			var model = new GameObject("Model");
 			model.AddComponent<MeshFilter>().sharedMesh = mesh;
-			model.AddComponent<MeshRenderer>();
-			model.AddComponent<Outline>().Init();
+			model.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+			NotifyManager.highlight.OnOutline(model, Color.red);
 			Assert.Same(cached.smoothedNormals, NotifyManager.highlight.outlineData[Outline.GenerateCustomHashCode(mesh)].smoothedNormals);
+			Assert.Equal(new[] { "Standard", "Outline/Mask", "Outline/Fill" }, model.GetComponent<MeshRenderer>().sharedMaterials.Select(m => m.shader.name));
 		}
 
 		[Fact]
