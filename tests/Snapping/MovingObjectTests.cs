@@ -153,14 +153,16 @@ namespace ZALRAZO.Tests.Snapping
 			SnappingSurface table = Rig.Table();
 			table.useUniqueDirection = true;
 			table.uniqueDirection = Vector3.up;
+			// A metre further, so that its front is in sight.
+			table.transform.position += Vector3.forward;
 			GameObject box = Rig.Movable("Box", new Vector3(0.5f, 1.5f, 1.5f));
 			PlayerLoop.Step(2);
 			Rig.Grab(box);
 
-			Rig.Aim(new Vector3(0, 0.5f, 1));
+			Rig.Aim(new Vector3(0, 0.8f, 2));
 			PlayerLoop.Step(3);
 			Assert.Equal(Color.red, SnappingOptions.GetVisualTarget(Side.Right).GetColor());
-			Rig.Aim(TableTop);
+			Rig.Aim(TableTop + Vector3.forward);
 			PlayerLoop.Step(3);
 
 			Assert.Equal(Color.green, SnappingOptions.GetVisualTarget(Side.Right).GetColor());

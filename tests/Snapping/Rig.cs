@@ -182,11 +182,14 @@ namespace ZALRAZO.Tests.Snapping
 		}
 
 		/// <summary>
-		/// The pointing hand takes the object (Handle); returns its DeviceSnapping.
+		/// The user points the mouse at the object and clicks (Handle): the hand takes it; returns
+		/// its DeviceSnapping.
 		/// </summary>
 		public static DeviceSnapping Grab(GameObject movable)
 		{
-			Interact(movable.GetComponent<ITargetMoveObject>(), ButtonID.Handle);
+			Aim(movable.transform.position);
+			PlayerLoop.Step(2);
+			Click();
 			return Object.FindObjectOfType<DeviceSnapping>();
 		}
 

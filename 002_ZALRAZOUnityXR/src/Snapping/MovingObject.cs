@@ -12,12 +12,14 @@ namespace ZALRAZO.Unity.XR.Snapping
     /// <summary>
     /// Use this class instead of <seealso cref="MovingTransform"/> <br/>
     /// This class allow selection/moving in XR
+    /// It is an ITargetDefault too: the hands' pointing devices (DeviceDefault) find it and take it
+    /// with Handle (GrabObjectWithDeviceDefault).
     /// </summary>
     [DisallowMultipleComponent]
     [RequireComponent(typeof(SnappingSettings))]
     [AddComponentMenu("ZALRAZO/Target/MovingObject [ITargetMoveObject]")]
     public class MovingObject : MonoBehaviour,
-        ITargetMoveObject, IColorable
+        ITargetMoveObject, ITargetDefault, IColorable
     {
         #region Elements
         /// <summary>
