@@ -55,6 +55,11 @@ namespace ZALRAZO.Host
 			scene.player.vive = scene.vive = Vive(scene.root);
 			scene.player.ui = scene.ui = UI(go);
 			scene.player.assistant = scene.assistant = Assistant(scene.root, scene.ui.GetComponent<UIRoot>());
+			// Every user rig holds the inventory of what its user wears (IUser.inventory).
+			foreach (UserBase rig in scene.root.GetComponentsInChildren<UserBase>(true))
+			{
+				rig.gameObject.AddComponent<Inventory>();
+			}
 			go.SetActive(true);
 			return scene;
 		}

@@ -44,5 +44,18 @@ namespace ZALRAZO.Tests
 				key.Flush();
 			}
 		}
+
+		/// <summary>
+		/// Registers the stand-in in the registry of another HOME too, for a program started with
+		/// that HOME: Mono keeps HKCU under $HOME/.mono/registry/CurrentUser, a folder per key
+		/// holding its values.xml, which is copied there.
+		/// </summary>
+		public static void Register(string home)
+		{
+			string key = Path.Combine(".mono", "registry", "CurrentUser", "software", "zalrazo", "tools");
+			string target = Path.Combine(home, key);
+			Directory.CreateDirectory(target);
+			File.Copy(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), key, "values.xml"), Path.Combine(target, "values.xml"), true);
+		}
 	}
 }

@@ -471,7 +471,8 @@ namespace ZALRAZO.Unity.XR
                     case State.Handled:
                         if (userDevice.input.buttonDown.Contains(ButtonID.TRIGGER_2))
                         {
-                            Release();
+                            // The hand lets it go, and its "release" runs Release.
+                            userDevice.activeUser.Release(gameObject);
                         }
                         break;
                     case State.Equipped:

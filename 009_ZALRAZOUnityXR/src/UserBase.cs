@@ -103,6 +103,7 @@ namespace ZALRAZO.Unity.XR
 			public Transform parent;
 			public bool layerApplied;
 			public int[] layers;
+			public bool targetLocked;
 		}
 
 		private readonly Dictionary<Side, GrabRecord> _grabbed = new Dictionary<Side, GrabRecord>();
@@ -864,9 +865,10 @@ namespace ZALRAZO.Unity.XR
 
 		/// <summary>
 		/// Puts gameObject in the hand of side (what that hand held is released first). When it
-		/// carries a device, that device takes the hand. The object is parented to the hand and
-		/// brought to it (tweened when animated); applyLayer puts it on the hand's layer. Sends
-		/// "grab" (device, side, object). Returns the device holding it, null when refused.
+		/// carries a device, that device takes the hand; else the hand's device, when it points at
+		/// the object, keeps it as its target until it is released. The object is parented to the
+		/// hand and brought to it (tweened when animated); applyLayer puts it on the hand's layer.
+		/// Sends "grab" (device, side, object). Returns the device holding it, null when refused.
 		/// </summary>
 		public virtual IUserDevice Grab(Side side, GameObject gameObject, bool applyLayer = true, bool animated = true)
 		{
@@ -904,6 +906,15 @@ namespace ZALRAZO.Unity.XR
 			else
 			{
 				record.device = record.previousDevice;
+			}
+
+			// The device that took the object by pointing at it keeps it as its target while the
+			// hand holds it (a held object's collider may be off, and the rays skip what the user
+			// holds), so the object's own way of being let go still gets that device's input.
+			if (record.device != null && !record.device.targetLocked && record.device.activeTargets.Exists(t => !IsDestroyed(t) && t.gameObject == gameObject))
+			{
+				record.device.targetLocked = true;
+				record.targetLocked = true;
 			}
 
 			Transform anchor = GetAnchor(side);
@@ -990,6 +1001,10 @@ namespace ZALRAZO.Unity.XR
 				return false;
 			}
 			_grabbed.Remove(side);
+			if (record.targetLocked && !IsDestroyed(record.device))
+			{
+				record.device.targetLocked = false;
+			}
 
 			GameObject go = record.gameObject;
 			if (go != null)

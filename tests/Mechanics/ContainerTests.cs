@@ -66,7 +66,7 @@ namespace ZALRAZO.Tests.Mechanics
 			Assert.Equal(2, Count("removed"));
 			Assert.Same(rig.Hand(Side.Right), tool.transform.parent);
 
-			rig.user.Release(tool.gameObject);
+			rig.Press(Side.Right, ButtonID.TRIGGER_2);
 			Assert.Equal(Tool.State.Stored, tool.state);
 			Assert.Equal(3, Count("added"));
 			PlayerLoop.Step(80);
@@ -191,7 +191,7 @@ namespace ZALRAZO.Tests.Mechanics
 			rig.Press(tool, ButtonID.TRIGGER_1);
 			Assert.Equal(Tool.State.Handled, tool.state);
 			Assert.Same(rig.Hand(Side.Right), tool.transform.parent);
-			rig.user.Release(tool.gameObject);
+			rig.Press(Side.Right, ButtonID.TRIGGER_2);
 			PlayerLoop.Step(60);
 
 			Assert.Equal(Tool.State.Settled, tool.state);
@@ -233,7 +233,7 @@ namespace ZALRAZO.Tests.Mechanics
 			rig.Press(toolbox, ButtonID.TRIGGER_1);
 			PlayerLoop.Step(60);
 			rig.Press(tool, ButtonID.TRIGGER_1);
-			rig.user.Release(tool.gameObject);
+			rig.Press(Side.Right, ButtonID.TRIGGER_2);
 			PlayerLoop.Step(80);
 			Assert.Equal(Tool.State.Stored, tool.state);
 

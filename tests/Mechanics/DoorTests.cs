@@ -67,7 +67,7 @@ namespace ZALRAZO.Tests.Mechanics
 			latch.target = door.gameObject;
 			PlayerLoop.Step();
 
-			rig.Press(latch, ButtonID.A);
+			rig.Press(latch, ButtonID.A, Side.Left);
 			PlayerLoop.Step(30);
 			Assert.True(door.locked);
 			Assert.False(door.active);
@@ -77,7 +77,7 @@ namespace ZALRAZO.Tests.Mechanics
 			PlayerLoop.Step(55);
 			Assert.Equal(MoverBase.State.Closed, door.state);
 
-			rig.Press(latch, ButtonID.A);
+			rig.Press(latch, ButtonID.A, Side.Left);
 			Assert.True(door.locked);
 			PlayerLoop.Step(30);
 			Assert.False(door.locked);

@@ -23,12 +23,12 @@ namespace ZALRAZO.Tests.Mechanics
 			World.Box("Wall", new Vector3(3, 1.2f, 1));
 			Assert.True(Physics.Raycast(new Ray(new Vector3(3, 1.2f, 0), Vector3.forward), out onWall, 10));
 			var checker = new GenericInteractionChecker(rig.right, typeof(RotatingDoor), typeof(SlidingDoor));
-			ButtonSet down = rig.Input(Side.Right).buttonDown;
 
 			Assert.False(new GenericInteractionChecker(rig.right, typeof(SlidingDoor), typeof(RotatorMover)).SingleRaycastUpdate(onDoor));
-			down.Add(ButtonID.Item1);
+			// The press that UserInput has just read, which the device passes on in this frame.
+			rig.Down(Side.Right, ButtonID.Item1, 1);
 			Assert.True(checker.SingleRaycastUpdate(onDoor));
-			down.Clear();
+			rig.Up(Side.Right, ButtonID.Item1);
 			Assert.Same(door, checker.target);
 			Assert.Contains(door, rig.right.activeTargets);
 			Assert.Equal(MoverBase.State.Opening, door.state);

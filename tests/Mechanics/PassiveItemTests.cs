@@ -31,7 +31,7 @@ namespace ZALRAZO.Tests.Mechanics
 			Vector3 toHead = (rig.user.head.transform.position - item.transform.position).normalized;
 			Assert.True(Vector3.Dot(item.transform.forward, toHead) > 0.999f);
 
-			rig.PressOn(item, rig.right, ButtonID.Touchpad);
+			rig.Press(Side.Right, ButtonID.Touchpad);
 			Assert.Equal(3f, item.GetComponent<Rigidbody>().mass);
 			Assert.Null(item.activeUser);
 			Assert.Null(item.transform.parent);
@@ -53,7 +53,7 @@ namespace ZALRAZO.Tests.Mechanics
 			Assert.Equal(45f, item.transform.localEulerAngles.z, 2);
 			Assert.Equal(new Vector3(0, 0.1f, 0), item.transform.localPosition);
 
-			rig.user.Release(item.gameObject);
+			rig.Press(Side.Right, ButtonID.Touchpad);
 			Assert.Null(item.GetComponent<Rigidbody>());
 		}
 	}

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using ZALRAZO.Unity;
@@ -10,8 +8,9 @@ using ZALRAZO.Unity.XR;
 namespace ZALRAZO.Tests.Mechanics
 {
 	/// <summary>
-	/// A fresh scene on the player loop with the program's managers, the messages sent on its bus,
-	/// and its prefab pool.
+	/// The application started as the host starts it, with the CAVE user (the scene that
+	/// host/Scene.cs builds, through the XR tests' World), the messages sent on its bus, and a
+	/// prefab pool for the part's prefabs.
 	/// </summary>
 	internal static class World
 	{
@@ -20,16 +19,15 @@ namespace ZALRAZO.Tests.Mechanics
 		static PrefabPool _pool;
 		static GameObject _prefabs;
 
-		public static void New()
+		/// <summary>
+		/// Starts the application; the scene holds the objects that scene makes, loaded before the
+		/// player wakes.
+		/// </summary>
+		public static void New(Action scene = null)
 		{
-			// The previous test's application closes first: XRPlayer keeps its chosen rig in statics
-			// until it quits.
-			Application.Quit();
-			PlayerLoop.Reset();
-			PlayerLoop.RunInitializers(typeof(ReplayManager).Assembly);
-			ReplayManager.GetOrCreateInstance();
+			XR.World.Start(XRUser.Cave, objects: scene);
 			messages.Clear();
-			NotifyManager.GetOrCreateInstance(true).OnMessage += (sender, message, parameters) => messages.Add(message);
+			NotifyManager.instance.OnMessage += (sender, message, parameters) => messages.Add(message);
 			_pool = null;
 		}
 
@@ -70,102 +68,33 @@ namespace ZALRAZO.Tests.Mechanics
 	}
 
 	/// <summary>
-	/// A hand controller whose buttons and trigger the test sets.
-	/// </summary>
-	internal sealed class Controller : IControllerInput
-	{
-		public Controller(string name) { this.name = name; }
-		public bool active { get; set; } = true;
-		public string name { get; }
-		public int pointerId => 0;
-		public IControllerInput opposite => null;
-		public ButtonSet buttonDouble { get; } = new ButtonSet();
-		public ButtonSet buttonDown { get; } = new ButtonSet();
-		public ButtonSet buttonUp { get; } = new ButtonSet();
-		public ButtonSet buttonPressed { get; } = new ButtonSet();
-		public ButtonSet buttonLongPress { get; } = new ButtonSet();
-		public float axisHorizontal => 0;
-		public float axisVertical => 0;
-		public float axisTrigger { get; set; }
-		public float padHorizontal => 0;
-		public float padVertical => 0;
-		public ZALRAZO.Unity.XR.Swapping.Info axisSwapResult => default(ZALRAZO.Unity.XR.Swapping.Info);
-		public bool padAltEnabled { get; set; }
-		public bool lockedPadAltSwitch { get; set; }
-		public ButtonID overlayButton { get; set; }
-		public int joystickID { get; set; }
-		public bool lockedButton { get; set; }
-		public bool lockedAxis { get; set; }
-		public void HapticFeedback(ushort durationMicroSec = 500) { }
-	}
-
-	/// <summary>
-	/// The rig's input: the two controllers the test presses (the device plug-in's place).
-	/// </summary>
-	public sealed class RigInput : MonoBehaviour, IUserInput
-	{
-		internal readonly Controller rightController = new Controller("right"), leftController = new Controller("left");
-		public bool locked { get; set; }
-		public Mapping mapping { get; set; }
-		public IControllerInput right => rightController;
-		public IControllerInput left => leftController;
-		public IControllerInput Get(Side side) => side == Side.Left ? (IControllerInput)leftController : rightController;
-		public ISteamVR_Wrapper steamVR_Wrapper => null;
-		public IOVR_Wrapper ovr_Wrapper => null;
-		public IPSMove_Wrapper psmove_Wrapper => null;
-	}
-
-	/// <summary>
-	/// A CAVE user standing at the origin and looking along +z: Head, RightHand and LeftHand with a
-	/// DeviceDefault each (pointing up to 2 m), an Inventory, and controllers the test presses.
-	/// The devices see the user once the rig has run two frames.
+	/// The CAVE user of the application: its wands point along the hands (Head, RightHand and
+	/// LeftHand, each with the scene's DeviceDefault), and their buttons are the joystick buttons
+	/// that UserInput reads for the PSMove wands (both wands on joystick 1).
 	/// </summary>
 	internal sealed class Rig
 	{
 		public readonly CaveUser user;
 		public readonly DeviceDefault right, left;
-		readonly RigInput _input;
 
-		Rig(CaveUser user, RigInput input, DeviceDefault right, DeviceDefault left)
+		Rig(CaveUser user)
 		{
 			this.user = user;
-			_input = input;
-			this.right = right;
-			this.left = left;
+			right = (DeviceDefault)user.rightDevice;
+			left = (DeviceDefault)user.leftDevice;
 		}
 
+		/// <summary>
+		/// The user of the application that World.New started, once its devices see it (two
+		/// frames).
+		/// </summary>
 		public static Rig Create()
 		{
-			var rig = new GameObject("Rig");
-			rig.SetActive(false);
-			Transform head = new GameObject("Head").transform;
-			head.SetParent(rig.transform);
-			head.localPosition = new Vector3(0, 1.7f, 0);
-			DeviceDefault right = Hand(rig, "RightHand", 0.3f), left = Hand(rig, "LeftHand", -0.3f);
-			rig.AddComponent<Inventory>();
-			var input = rig.AddComponent<RigInput>();
-			var user = rig.AddComponent<CaveUser>();
-			user.userPath = Path.Combine(Path.GetTempPath(), "zalrazo-tests", Guid.NewGuid().ToString("N"));
-			rig.SetActive(true);
 			PlayerLoop.Step(2);
-			return new Rig(user, input, right, left);
-		}
-
-		static DeviceDefault Hand(GameObject rig, string name, float x)
-		{
-			var hand = new GameObject(name);
-			hand.transform.SetParent(rig.transform);
-			hand.transform.localPosition = new Vector3(x, 1.2f, 0);
-			var device = new GameObject("Device");
-			device.transform.SetParent(hand.transform, false);
-			var deviceDefault = device.AddComponent<DeviceDefault>();
-			deviceDefault.click.active = true;
-			return deviceDefault;
+			return new Rig((CaveUser)NotifyManager.instance.activeUser);
 		}
 
 		public Transform Hand(Side side) => user.GetHand(side).transform;
-
-		public Controller Input(Side side) => side == Side.Left ? _input.leftController : _input.rightController;
 
 		/// <summary>
 		/// The hand half a metre in front of point (on -z), pointing at it.
@@ -187,16 +116,17 @@ namespace ZALRAZO.Tests.Mechanics
 		}
 
 		/// <summary>
-		/// The right hand points at target and presses button.
+		/// The hand of side points at target and presses button.
 		/// </summary>
-		public void Press(Component target, ButtonID button)
+		public void Press(Component target, ButtonID button, Side side = Side.Right)
 		{
-			PointAt(Side.Right, target.transform.position);
-			Press(Side.Right, button);
+			PointAt(side, target.transform.position);
+			Press(side, button);
 		}
 
 		/// <summary>
-		/// Presses button on the controller of side for one frame, then lets it go the next frame.
+		/// Presses button, then lets it go. Each runs two frames: the input that UserInput reads in
+		/// a frame reaches the devices in the next one.
 		/// </summary>
 		public void Press(Side side, ButtonID button)
 		{
@@ -204,36 +134,45 @@ namespace ZALRAZO.Tests.Mechanics
 			Up(side, button);
 		}
 
-		public void Down(Side side, ButtonID button)
+		public void Down(Side side, ButtonID button, int frames = 2)
 		{
-			Controller controller = Input(side);
-			controller.buttonDown.Add(button);
-			controller.buttonPressed.Add(button);
-			PlayerLoop.Step();
-			controller.buttonDown.Clear();
+			Set(side, button, true);
+			PlayerLoop.Step(frames);
 		}
 
 		public void Up(Side side, ButtonID button)
 		{
-			Controller controller = Input(side);
-			controller.buttonPressed.Remove(button);
-			controller.buttonUp.Add(button);
-			PlayerLoop.Step();
-			controller.buttonUp.Clear();
+			Set(side, button, false);
+			PlayerLoop.Step(2);
 		}
 
 		/// <summary>
-		/// A press that device hands to target directly (pointer enter, then interact), for targets
-		/// its ray cannot reach: things held in the user's own hands.
+		/// The wands' analog trigger.
 		/// </summary>
-		public void PressOn(ITargetInteractive target, IUserDevice device, ButtonID button)
+		public float trigger
 		{
-			target.OnPointer(PointerEvent.Enter, device);
-			Controller controller = Input(device.side);
-			controller.buttonDown.Add(button);
-			target.OnInteract(device);
-			controller.buttonDown.Clear();
-			target.OnPointer(PointerEvent.Exit, device);
+			set { InputState.SetAxis("[XR]TriggerL-J1", value); }
+		}
+
+		/// <summary>
+		/// The joystick button of the wand of side that UserInput maps to button (the analog
+		/// trigger for Trigger).
+		/// </summary>
+		static void Set(Side side, ButtonID button, bool down)
+		{
+			int number;
+			switch (button)
+			{
+				case ButtonID.BUTTON_01: number = 3; break;
+				case ButtonID.BUTTON_02: number = 0; break;
+				case ButtonID.BUTTON_05 when side == Side.Left: number = 1; break;
+				case ButtonID.BUTTON_11: number = 8; break;
+				case ButtonID.Trigger:
+					InputState.SetAxis("[XR]TriggerL-J1", down ? 1 : 0);
+					return;
+				default: throw new System.ArgumentException(button + " is on no button of the " + side + " wand");
+			}
+			InputState.SetKey("joystick 1 button " + number, down);
 		}
 	}
 }

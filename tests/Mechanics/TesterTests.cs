@@ -23,12 +23,17 @@ namespace ZALRAZO.Tests.Mechanics
 		private Rig rig;
 
 		/// <summary>
-		/// The tester with its probe, its screen and the scene's AudioManager, then the CAVE user
-		/// (the tester learns the user when the user arrives).
+		/// The application with the CAVE user, its scene holding the tester with its probe, its
+		/// screen and the AudioManager (the tester learns the user when the user arrives).
 		/// </summary>
 		private void Build()
 		{
-			World.New();
+			World.New(Scene);
+			rig = Rig.Create();
+		}
+
+		private void Scene()
+		{
 			AudioMixer mixer = AudioMixers.Create("Master", new[] { "Master", "Master/Ambient", "Master/SFX", "Master/Voices" }, new string[0]);
 			audio = new GameObject("AudioManager").AddComponent<AudioManager>();
 			audio.masterAudioMixer = mixer;
@@ -65,7 +70,6 @@ namespace ZALRAZO.Tests.Mechanics
 			screen.t24 = lamps[6];
 			screen.t12 = lamps[7];
 			display.SetActive(true);
-			rig = Rig.Create();
 		}
 
 		/// <summary>
@@ -153,12 +157,13 @@ namespace ZALRAZO.Tests.Mechanics
 			Bring(Side.Left, probe.snappingDetector, neutral.transform.position);
 			PlayerLoop.Step(2);
 
-			rig.Input(Side.Right).axisTrigger = 0.9f;
+			rig.trigger = 0.9f;
+			PlayerLoop.Step();
 			rig.Hand(Side.Right).position += new Vector3(0, 0.05f, 0);
 			PlayerLoop.Step(2);
 			Assert.Same(line, tester.snappedNode);
 
-			rig.Input(Side.Right).axisTrigger = 0;
+			rig.trigger = 0;
 			PlayerLoop.Step(2);
 			Assert.Null(tester.snappedNode);
 			Assert.Equal(Color.grey, screen.t230.color);

@@ -17,6 +17,8 @@ namespace ZALRAZO.Tests.XR
 				"--user", "Classic", "--frames", "360");
 
 			Assert.Contains("Summary: frames 360, active user ClassicUser, feet at (0.00, 0.00, 2.00), facing 0°, licence Invalid, panels open 1", lines);
+			// The online activation ran the licence program, not a request to the licence server.
+			Assert.DoesNotContain(lines, l => l.Contains("WebException"));
 		}
 
 		[Fact]

@@ -16,7 +16,11 @@ namespace ZALRAZO.Tests.XR
 	/// </summary>
 	internal static class World
 	{
-		public static Scene Start(XRUser user, bool assist = false)
+		/// <summary>
+		/// The scene of the host for user; objects makes what else the scene holds (the objects of
+		/// a part), loaded before the player wakes.
+		/// </summary>
+		public static Scene Start(XRUser user, bool assist = false, Action objects = null)
 		{
 			// The previous test's application closes first (XRPlayer keeps the chosen rig until then).
 			Application.Quit();
@@ -31,12 +35,13 @@ namespace ZALRAZO.Tests.XR
 			InputScript.ConnectDevices();
 			folder = TempFolder();
 			// A restart loads the scene again.
-			PlayerLoop.sceneBuilder = name => Build(user, assist);
-			return Build(user, assist);
+			PlayerLoop.sceneBuilder = name => Build(user, assist, objects);
+			return Build(user, assist, objects);
 		}
 
-		static Scene Build(XRUser user, bool assist)
+		static Scene Build(XRUser user, bool assist, Action objects)
 		{
+			objects?.Invoke();
 			Scene scene = Scene.Build(user, assist);
 			foreach (UserBase u in scene.root.GetComponentsInChildren<UserBase>(true))
 			{
@@ -85,12 +90,13 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		/// <summary>
-		/// Runs Host.exe as a user does, with HOME in a temporary folder; returns its output
-		/// (standard output, then standard error).
+		/// Runs Host.exe as a user does, with HOME in a temporary folder where the licence program
+		/// stand-in is registered; returns its output (standard output, then standard error).
 		/// </summary>
 		public static string[] RunHost(string input, params string[] args)
 		{
 			string home = TempFolder();
+			LicenceTool.Register(home);
 			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe");
 			var info = new ProcessStartInfo("mono", string.Join(" ", new[] { exe }.Concat(args).Concat(new[] { "--input", "-" }).Select(a => "\"" + a + "\"")))
 			{
