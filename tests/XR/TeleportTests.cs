@@ -71,7 +71,7 @@ namespace ZALRAZO.Tests.XR
 		{
 			World.Start(XRUser.Classic);
 			// A plate turned 60 degrees, rising away from the user where the arc comes down.
-			GameObject ramp = World.Box("Ramp", new Vector3(0, 0.4f, 2.5f), new Vector3(4, 0.05f, 1), typeof(FloorCustomSlope));
+			GameObject ramp = World.Box("Ramp", new Vector3(0, 0.4f, 4), new Vector3(4, 0.05f, 1), typeof(FloorCustomSlope));
 			ramp.transform.rotation = Quaternion.Euler(-60, 0, 0);
 			var arc = Aim(60);
 
