@@ -74,8 +74,8 @@ namespace ZALRAZO.Host
 		}
 
 		/// <summary>
-		/// The prefabs the code takes from the pool: the teleport arc and its markers, and the
-		/// licence panel; the blur shader of the headsets.
+		/// The prefabs the code takes from the pool: the teleport arc and its markers, the
+		/// licence panel and the tooltip bubble; the blur shader of the headsets.
 		/// </summary>
 		static void Pools()
 		{
@@ -89,6 +89,7 @@ namespace ZALRAZO.Host
 				pool.items.Add(Child(prefabs, name, typeof(MeshFilter), typeof(MeshRenderer)));
 			}
 			pool.items.Add(LicensePanel(prefabs));
+			pool.items.Add(Tooltip(prefabs));
 			pools.AddComponent<ShaderPool>().items.Add(Shader.Find("Hidden/ZALRAZO/FastBlur"));
 		}
 
@@ -106,6 +107,13 @@ namespace ZALRAZO.Host
 			license.message = Child(panel, "Message", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
 			license.legal = Child(panel, "Legal", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
 			return panel;
+		}
+
+		static GameObject Tooltip(GameObject prefabs)
+		{
+			GameObject bubble = Child(prefabs, "Tooltip", typeof(RectTransform), typeof(Canvas), typeof(Tooltip));
+			bubble.GetComponent<Tooltip>().label = Child(bubble, "Label", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+			return bubble;
 		}
 
 		/// <summary>

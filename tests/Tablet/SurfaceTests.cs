@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Unity.XR.Tablet;
 
@@ -42,7 +43,7 @@ namespace ZALRAZO.Tests.Tablet
 
 		static Tooltip Tooltip(DeviceSurface surface)
 		{
-			return Object.FindObjectOfType<Tooltip>();
+			return TabletScene.Get<Transform>(surface, "_tooltipParent").GetComponentInChildren<Tooltip>();
 		}
 
 		[Fact]
@@ -57,14 +58,14 @@ namespace ZALRAZO.Tests.Tablet
 			Point(Square[0]);
 			Point(Square[1]);
 			Assert.Equal("0m²", Tooltip(surface).text);
-			Assert.False(Tooltip(surface).shown);
+			Assert.False(Tooltip(surface).enabled);
 			Point(Square[2]);
 			Assert.Equal("0.50m²", Tooltip(surface).text);
 			Point(Square[3]);
 
 			Assert.Equal(4, surface.pointersCount);
 			Assert.Equal("1.00m²", Tooltip(surface).text);
-			Assert.True(Tooltip(surface).shown);
+			Assert.True(Tooltip(surface).enabled);
 			Assert.Equal("1.00m²", surface.toolModelUI.text);
 			Assert.Equal("Surface actuelle 1.00m²", popup.surfaceLabel.text);
 			Assert.Equal(4, GameObject.Find("SurfaceMesh").GetComponent<MeshFilter>().sharedMesh.vertexCount);

@@ -14,48 +14,8 @@ using ZALRAZO.Unity.XR.Tablet;
 namespace ZALRAZO.Tests.Tablet
 {
 	/// <summary>
-	/// The tooltip bubble of the scene's pool (the project has only its interface): it holds its
-	/// text and whether it is shown.
-	/// </summary>
-	public sealed class Tooltip : MonoBehaviour, ITooltip
-	{
-		public Transform anchor { get; private set; }
-		public string text { get; set; }
-		public bool shown;
-
-		bool ITooltip.enabled
-		{
-			get { return shown; }
-		}
-
-		public void Show(bool delayed = false)
-		{
-			shown = true;
-		}
-
-		public void Hide(bool delayed = false)
-		{
-			shown = false;
-		}
-
-		public void MakeAnchor()
-		{
-			if (anchor == null)
-			{
-				anchor = new GameObject("Anchor").transform;
-				anchor.position = transform.position;
-			}
-		}
-
-		void Awake()
-		{
-			MakeAnchor();
-		}
-	}
-
-	/// <summary>
 	/// The classic user's scene (the host's, through World) plus what a scene of part 003 holds:
-	/// SnappingOptions and the "ClickDelay", "VisualTarget" and "Tooltip" prefabs in a pool; and a
+	/// SnappingOptions and the "ClickDelay" and "VisualTarget" prefabs in a pool; and a
 	/// tablet as its prefab is made: the body (TabletBehaviour, DeviceTablet, a 30 x 20 cm
 	/// collider, the lock screen), and in front of it the world-space canvas (InteractiveCanvas,
 	/// WorldRaycaster; 1000 x 600 units of 0.3 mm) holding the UITablet with its background, home
@@ -102,7 +62,6 @@ namespace ZALRAZO.Tests.Tablet
 			Child("Mark", visualTarget.transform, typeof(MeshFilter), typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = Material();
 			visualTarget.AddComponent<VisualTarget>();
 			pool.items.Add(visualTarget);
-			pool.items.Add(Child("Tooltip", prefabs.transform, typeof(Tooltip)));
 		}
 
 		/// <summary>
