@@ -10,11 +10,12 @@ namespace ZALRAZO.Unity.XR
 	{
 		/// <summary>
 		/// Sphere-casts ray with the settings' radius and distance and sets the device's activeHit.
-		/// Hits on the device's own user, and on objects in the layers named by passThrough, are
-		/// skipped. With targetSearch, the first hit carrying an active T (on its object or a
-		/// parent) is the target; with targetCount, the first hit counts whatever it is, so a
-		/// non-target in front hides the targets behind it. Without a target, activeHit is the
-		/// first hit (or no hit) and default(T) is returned.
+		/// Hits on the device's own user (its rig and what its hands hold, but for a target that a
+		/// held device carries, as the sheet the tablet prints) and on objects in the layers named
+		/// by passThrough are skipped. With targetSearch, the first hit carrying an active T (on
+		/// its object or a parent) is the target; with targetCount, the first hit counts whatever
+		/// it is, so a non-target in front hides the targets behind it. Without a target,
+		/// activeHit is the first hit (or no hit) and default(T) is returned.
 		/// </summary>
 		public static T RaycastSinglePass<T>(this DeviceBase device, DeviceSphereCastSettings settings, Ray ray, string[] passThrough = null, bool targetSearch = true, bool targetCount = true) where T : ITargetInteractive
 		{
@@ -33,7 +34,7 @@ namespace ZALRAZO.Unity.XR
 					{
 						continue;
 					}
-					if (user != null && hit.collider.transform.IsChildOf(user))
+					if (user != null && hit.collider.transform.IsChildOf(user) && !IsCarried(hit.collider.GetComponentInParent<T>(), hit.collider.GetComponentInParent<IUserDevice>()))
 					{
 						continue;
 					}
@@ -63,6 +64,11 @@ namespace ZALRAZO.Unity.XR
 
 			device.activeHit = firstHit;
 			return default(T);
+		}
+
+		private static bool IsCarried(ITargetInteractive target, IUserDevice device)
+		{
+			return target != null && device != null && target.transform != device.transform && target.transform.IsChildOf(device.transform);
 		}
 
 		private static bool IsPassThrough(GameObject go, string[] passThrough)

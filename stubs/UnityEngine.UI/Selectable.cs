@@ -1,5 +1,5 @@
-// Stand-in for Unity UI (UnityEngine.UI): Selectable (interactable, colours, selection) and Button, whose onClick
-// runs when it is clicked through the event system (IPointerClickHandler) or invoked.
+// Stand-in for Unity UI (UnityEngine.UI): Selectable (interactable, colours, selection; it takes the presses on it) and
+// Button, whose onClick runs when it is clicked through the event system (IPointerClickHandler) or invoked.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -38,7 +38,7 @@ namespace UnityEngine.UI
 		public Sprite pressedSprite { get => m_PressedSprite; set => m_PressedSprite = value; }
 	}
 
-	public class Selectable : UIBehaviour
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
 	{
 		public enum Transition
 		{
@@ -77,6 +77,16 @@ namespace UnityEngine.UI
 		}
 
 		public virtual bool IsInteractable() => m_Interactable;
+
+		/// <summary>Takes the press, as Unity's does, so that the click of its release comes back to it and not to a
+		/// parent that handles presses.</summary>
+		public virtual void OnPointerDown(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnPointerUp(PointerEventData eventData)
+		{
+		}
 
 		/// <summary>Makes this object the selected one of the current event system.</summary>
 		public virtual void Select()

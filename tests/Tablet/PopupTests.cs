@@ -31,9 +31,12 @@ namespace ZALRAZO.Tests.Tablet
 		static TabletMessageBoxPopup MessageBox(TabletScene tablet)
 		{
 			var box = tablet.AddPopup<TabletMessageBoxPopup>("MessageBox");
+			// The buttons in a row at the foot of the box.
+			float x = -350;
 			foreach (string button in new[] { "_abort", "_cancel", "_ignore", "_no", "_ok", "_retry", "_yes", "_close" })
 			{
-				TabletScene.Set(box, button, TabletScene.Button(button, box.transform));
+				TabletScene.Set(box, button, TabletScene.Button(button, box.transform, new Vector2(x, -220)));
+				x += 100;
 			}
 			TabletScene.Set(box, "_popupClip", AudioClip.Create("Popup", 4410, 1, 44100, false));
 			TabletScene.Set(box, "_title", TabletScene.UI("Title", box.transform, typeof(TextMeshProUGUI_Wrapper)).transform);
@@ -61,6 +64,7 @@ namespace ZALRAZO.Tests.Tablet
 			TabletScene tablet = Tablet();
 			TabletMessageBoxPopup box = MessageBox(tablet);
 			PlayerLoop.Step();
+			tablet.Hold(Side.Left);
 			Assert.False(box.gameObject.activeSelf);
 			Assert.False(tablet.topUIs.gameObject.activeSelf);
 			var answers = new List<DialogResult>();
@@ -68,7 +72,6 @@ namespace ZALRAZO.Tests.Tablet
 			box.ShowMessageBox("Attention au sol glissant", "Sécurité", null, MessageBoxButtons.OK, answers.Add);
 			Assert.True(box.gameObject.activeSelf);
 			Assert.True(tablet.topUIs.gameObject.activeSelf);
-			Assert.False(tablet.behaviour.locked);
 			Assert.True(tablet.ui.GetComponent<AudioSource>().isPlaying);
 			Assert.Equal("Sécurité", TabletScene.Get<Transform>(box, "_title").GetComponent<TextMeshProUGUI_Wrapper>().text);
 			Assert.True(Button(box, "_ok").gameObject.activeSelf);
@@ -79,12 +82,11 @@ namespace ZALRAZO.Tests.Tablet
 			PlayerLoop.Step(6);
 			Assert.Equal("Attention au sol glissant", Shown(box));
 
-			Button(box, "_ok").onClick.Invoke();
+			TabletScene.Click(Button(box, "_ok"));
 
 			Assert.Equal(DialogResult.OK, Assert.Single(answers));
 			Assert.False(box.gameObject.activeSelf);
 			Assert.False(tablet.topUIs.gameObject.activeSelf);
-			Assert.True(tablet.behaviour.locked);
 			Assert.False(TabletScene.Get<GameObject>(box, "_notificationButton").activeSelf);
 		}
 
@@ -96,7 +98,9 @@ namespace ZALRAZO.Tests.Tablet
 			PlayerLoop.Step();
 			var answers = new List<DialogResult>();
 
+			// Shown on the tablet out of the hand, the box unlocks its screen until it closes.
 			box.ShowNotificationMessageBox("Portez vos gants", "Consigne", true, null, true, MessageBoxButtons.YesNo, answers.Add);
+			Assert.False(tablet.behaviour.locked);
 			Assert.False(Button(box, "_yes").gameObject.activeSelf);
 			// A word every 0.1 s.
 			PlayerLoop.Step(20);
@@ -105,6 +109,7 @@ namespace ZALRAZO.Tests.Tablet
 			Button(box, "_no").onClick.Invoke();
 			GameObject reopen = TabletScene.Get<GameObject>(box, "_notificationButton");
 			Assert.Equal(DialogResult.No, Assert.Single(answers));
+			Assert.True(tablet.behaviour.locked);
 			Assert.True(reopen.activeSelf);
 
 			box.ShowLastNotification();

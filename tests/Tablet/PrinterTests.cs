@@ -10,12 +10,12 @@ namespace ZALRAZO.Tests.Tablet
 {
 	/// <summary>
 	/// Job B4: the printer application shows the pictures of a category; the user picks one and
-	/// prints it: the sheet slides out of the tablet in 3 s with the printer's sound, then the
-	/// user takes it (its copy, made from the document's prefab) or deletes it.
+	/// prints it: the sheet slides out of the side of the tablet in 3 s with the printer's sound,
+	/// then the user takes it (its copy, made from the document's prefab) or deletes it.
 	/// </summary>
 	public class PrinterTests
 	{
-		static readonly Vector3 Out = new Vector3(0, -0.25f, 0);
+		static readonly Vector3 Out = new Vector3(0.3f, 0, 0);
 
 		static TabletPrinterApplication Printer(out TabletScene tablet, TabletPrinterApplication.ViewType view = TabletPrinterApplication.ViewType.image, int documents = 2)
 		{
@@ -94,7 +94,7 @@ namespace ZALRAZO.Tests.Tablet
 			Assert.True(Assert.Single(AudioManager.instance.audioSourcePool).isPlaying);
 			PlayerLoop.Step(75);
 			Assert.Empty(printed);
-			Assert.Equal(Out.y / 2, sheet.transform.localPosition.y, 1);
+			Assert.Equal(Out.x / 2, sheet.transform.localPosition.x, 2);
 			PlayerLoop.Step(80);
 
 			Assert.Equal(new object[] { sheet }, printed);
@@ -104,8 +104,10 @@ namespace ZALRAZO.Tests.Tablet
 			Assert.Equal("Plan", sheet.targetDefaultObject.name);
 			var taken = new List<IUserDevice>();
 			sheet.targetDefaultObject.GetComponent<TargetDefaultEvent>().OnActionDown.AddListener(taken.Add);
-			ZALRAZO.Tests.Snapping.Rig.Interact(sheet, ButtonID.TRIGGER_POINTER);
-			PlayerLoop.Step();
+			// Unity sizes the box collider added to the sheet to its mesh: an A4 sheet.
+			sheet.GetComponent<BoxCollider>().size = new Vector3(0.21f, 0.297f, 0.001f);
+			TabletScene.Aim(sheet.transform.position);
+			TabletScene.Press(0);
 			Assert.Equal(new[] { TabletScene.user.rightDevice }, taken);
 			Assert.True(sheet == null);
 			Assert.False(Button(printer, "_deleteButton").gameObject.activeSelf);
