@@ -27,6 +27,7 @@ namespace ZALRAZO.Tests.Tablet
 			app.spherePreview = TabletScene.Child("Sphere", app.transform).transform;
 			app.showPreview = false;
 			var categories = TabletScene.UI("Categories", app.transform, typeof(ApplicationCategoryData)).GetComponent<ApplicationCategoryData>();
+			categories.transform.localPosition = new Vector3(-400, 0, 0);
 			Transform strip = TabletScene.UI("Strip", categories.transform).transform;
 			TabletScene.Set(categories, "_categoryContent", strip);
 			categories.defaultCategory = Category("Autres", strip);
@@ -58,10 +59,12 @@ namespace ZALRAZO.Tests.Tablet
 			return element;
 		}
 
+		/// <summary>
+		/// The user's click on the element (the category panel stands apart, on the left).
+		/// </summary>
 		static void Click(ObjectPickerElement element)
 		{
-			element.GetComponent<Button>().onClick.Invoke();
-			PlayerLoop.Step();
+			TabletScene.Click(element);
 		}
 
 		[Fact]
