@@ -147,6 +147,22 @@ namespace ZALRAZO.Tests.Tablet
 		}
 
 		[Fact]
+		public void AFileThatIsNoVideoIsNotConverted()
+		{
+			Message();
+			string text = Path.Combine(_folder, "notes.mp4");
+			File.WriteAllText(text, "pas une vidéo");
+			Environment.CurrentDirectory = _folder;
+			bool? result = null;
+
+			FFmpegConverter.CreateConverter(text, new FFmpegConverter.Quality(5, 5), ok => result = ok);
+			Wait(() => result != null);
+
+			Assert.False(result);
+			Assert.False(File.Exists(Path.Combine(_folder, "notes.ogv")));
+		}
+
+		[Fact]
 		public void CancellingAConversionStopsFfmpegAndDeletesTheUnfinishedFile()
 		{
 			UIMessage message = Message();

@@ -77,13 +77,12 @@ namespace ZALRAZO.Unity
             {
                 if (_process != null)
                 {
-                    // The exit callback receives true on any process exit, whether or not the
-                    // conversion succeeded.
+                    // The exit callback tells whether ffmpeg made the converted file.
                     if (_process.HasExited)
                     {
                         if (_onExitEvent != null)
                         {
-                            _onExitEvent.Invoke(true);
+                            _onExitEvent.Invoke(_process.ExitCode == 0 && File.Exists(_outputFile));
                         }
                         _hasStarted = false;
                         Destroy(gameObject);
