@@ -216,7 +216,7 @@ namespace ZALRAZO.Tests.Tablet
 
 		// --- C3 Movie player ---------------------------------------------------------------------
 
-		static MoviePlayer Player()
+		MoviePlayer Player()
 		{
 			GameObject go = TabletScene.UI("Movie", null, typeof(AudioSource), typeof(RawImage), typeof(MoviePlayer));
 			var player = go.GetComponent<MoviePlayer>();
@@ -225,9 +225,17 @@ namespace ZALRAZO.Tests.Tablet
 			TabletScene.Set(player, "_playSprite", TabletScene.Sprite("Play"));
 			TabletScene.Set(player, "_pauseSprite", TabletScene.Sprite("Pause"));
 			TabletScene.Set(player, "_playPauseImage", TabletScene.UI("PlayPause", go.transform, typeof(Image)).GetComponent<Image>());
-			player.movie = new WWW("file:///videos/consignes.ogv").GetMovieTexture();
+			player.movie = Movie("consignes.ogv", 1);
 			PlayerLoop.Step();
 			return player;
+		}
+
+		/// <summary>
+		/// A movie of some seconds, loaded from its file as the directions application does.
+		/// </summary>
+		MovieTexture Movie(string name, int seconds)
+		{
+			return new WWW("file:///" + Clip(name, seconds)).GetMovieTexture();
 		}
 
 		static string Icon(MoviePlayer player)
@@ -240,6 +248,8 @@ namespace ZALRAZO.Tests.Tablet
 		{
 			MoviePlayer player = Player();
 			Assert.Same(player.movie, player.rawImage.texture);
+			Assert.Equal(new[] { 160, 120 }, new[] { player.movie.width, player.movie.height });
+			Assert.Equal(1, player.audioSource.clip.length, 2);
 			Assert.Equal("Play", Icon(player));
 
 			player.PlayPause();
@@ -250,8 +260,8 @@ namespace ZALRAZO.Tests.Tablet
 			Assert.False(player.isPlaying);
 			PlayerLoop.Step(50);
 			player.PlayPause();
-			// 1 s played, 1 s paused: the 5 s end comes 4 s later.
-			PlayerLoop.Step(190);
+			// 1 s played, 1 s paused: the end, 5 s after the movie's 1 s, comes 5 s later.
+			PlayerLoop.Step(240);
 			Assert.True(player.isPlaying);
 			PlayerLoop.Step(15);
 
@@ -266,14 +276,16 @@ namespace ZALRAZO.Tests.Tablet
 			player.PlayPause();
 			PlayerLoop.Step(10);
 
-			player.movie = new WWW("file:///videos/autre.ogv").GetMovieTexture();
+			player.movie = Movie("autre.ogv", 3);
 
 			Assert.False(player.isPlaying);
 			Assert.Equal("Play", Icon(player));
 			Assert.Equal("autre", player.audioSource.clip.name);
 			player.PlayPause();
-			PlayerLoop.Step(240);
+			PlayerLoop.Step(390);
 			Assert.True(player.isPlaying);
+			PlayerLoop.Step(15);
+			Assert.False(player.isPlaying);
 		}
 	}
 }
