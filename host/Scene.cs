@@ -112,6 +112,7 @@ namespace ZALRAZO.Host
 		static GameObject Tooltip(GameObject prefabs)
 		{
 			GameObject bubble = Child(prefabs, "Tooltip", typeof(RectTransform), typeof(Canvas), typeof(Tooltip));
+			bubble.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
 			bubble.GetComponent<Tooltip>().label = Child(bubble, "Label", typeof(RectTransform), typeof(Text)).GetComponent<Text>();
 			return bubble;
 		}
