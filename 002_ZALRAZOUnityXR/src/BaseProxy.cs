@@ -193,7 +193,12 @@ namespace ZALRAZO.Unity.XR
 			if (pointer == PointerEvent.Exit)
 			{
 				Debug.Log("EXIT");
-				SetRaycastAcrossTarget(null, userDevice);
+				if (_raycastAcrossTarget != null)
+				{
+					_raycastAcrossTarget.OnPointer(PointerEvent.Exit, userDevice);
+					NotifyManager.highlight.Off(_raycastAcrossTarget.gameObject);
+					_raycastAcrossTarget = null;
+				}
 				NotifyManager.highlight.Off(interactiveTarget.gameObject);
 			}
 
