@@ -245,6 +245,7 @@ namespace ZALRAZO.Unity.XR
             {
                 _currentSequence.Kill(complete);
                 _currentSequence = null;
+                _isMoving = false;
             }
         }
         public void Complete(bool withCallbacks = true)
@@ -253,6 +254,7 @@ namespace ZALRAZO.Unity.XR
             {
                 _currentSequence.Complete(withCallbacks);
                 _currentSequence = null;
+                _isMoving = false;
             }
         }
 
