@@ -401,8 +401,8 @@ namespace ZALRAZO.Unity.XR.Ordering
 					origin + parent.up * targetSize.y, origin + parent.forward*targetSize.z + parent.up*targetSize.y };
 				case Face.DOWN:
 					return new Vector3[]{
-					origin, origin + parent.forward * targetSize.z,
-					origin + parent.up * targetSize.y, origin + parent.forward * targetSize.z + parent.up * targetSize.y };
+					origin, origin + parent.right * targetSize.x,
+					origin + parent.forward * targetSize.z, origin + parent.right * targetSize.x + parent.forward * targetSize.z };
 				case Face.UP:
 					return new Vector3[]{
 					origin, origin + parent.right*targetSize.x,
@@ -413,8 +413,8 @@ namespace ZALRAZO.Unity.XR.Ordering
 					origin + parent.up * targetSize.y, origin + parent.right * targetSize.x + parent.up * targetSize.y };
 				case Face.FRONT:
 					return new Vector3[]{
-					origin, origin + parent.forward * targetSize.z,
-					origin + parent.up * targetSize.y, origin + parent.forward * targetSize.z + parent.up * targetSize.y };
+					origin, origin + parent.right * targetSize.x,
+					origin + parent.up * targetSize.y, origin + parent.right * targetSize.x + parent.up * targetSize.y };
 			}
 			return null;
 		}
