@@ -51,6 +51,27 @@ namespace ZALRAZO.Tests.Snapping
 		}
 
 		[Fact]
+		public void AnElementOfAnInactiveContextIsDeletedOnce()
+		{
+			Rig.Start();
+			int[] deleted;
+			DeletableElement element = Element(out deleted);
+			typeof(DeletableElement).GetField("_linkedContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.SetValue(element, new GameObject("Context").AddComponent<ContextualProps>());
+			PlayerLoop.Step(2);
+			Rig.Aim(Place);
+			PlayerLoop.Step(2);
+
+			InputState.SetMouseButton(0, true);
+			PlayerLoop.Step(60);
+			InputState.SetMouseButton(0, false);
+			PlayerLoop.Step(80);
+
+			Assert.True(element == null);
+			Assert.Equal(1, deleted[0]);
+		}
+
+		[Fact]
 		public void LettingGoOfTheTriggerEarlyStartsTheSecondAgain()
 		{
 			Rig.Start();

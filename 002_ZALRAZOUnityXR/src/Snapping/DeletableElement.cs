@@ -13,6 +13,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 
         [SerializeField, Validator.Optional] private ContextualProps _linkedContext = null;
         private Collider _collider;
+        private bool _deleting = false;
         public string _replayId = null;
 
         protected Dictionary<IControllerInput, ClickEventData> _grabEvents = new Dictionary<IControllerInput, ClickEventData>();
@@ -128,6 +129,10 @@ namespace ZALRAZO.Unity.XR.Snapping
 
         private void DeleteAnimation()
         {
+            if (_deleting)
+                return;
+            _deleting = true;
+
             active = false;
 
             Sequence question = DOTween.Sequence();
