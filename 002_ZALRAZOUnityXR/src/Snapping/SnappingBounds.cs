@@ -195,9 +195,11 @@ namespace ZALRAZO.Unity.XR.Snapping
                 }
             }
 
-            // With no vertex inside, this divides by zero and the center becomes NaN on every
-            // axis.
-            _localPointsCenter /= _targetPoints.Count;
+            // With no vertex inside, the center of the bounds is used instead.
+            if (_targetPoints.Count > 0)
+                _localPointsCenter /= _targetPoints.Count;
+            else
+                _localPointsCenter = bounds.center;
 
             localPoints = _targetPoints.ToArray();
 
