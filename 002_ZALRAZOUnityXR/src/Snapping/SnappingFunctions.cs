@@ -45,7 +45,7 @@ namespace ZALRAZO.Unity.XR.Snapping
 			
 			MethodInfo methodInfo = _getComponentMethod.MakeGenericMethod (type);
 			object o = methodInfo.Invoke (transform, null);
-			if (o == null) {
+			if (o == null || (o is UnityEngine.Object && (UnityEngine.Object)o == null)) {
 				if (transform.parent == null)
 					value = false;
 				else
@@ -73,13 +73,13 @@ namespace ZALRAZO.Unity.XR.Snapping
             MethodInfo methodInfo = _getComponentMethod.MakeGenericMethod(type);
             component = methodInfo.Invoke(transform, null);
             // Exact type comparison, so a subclass of an excluded type still matches.
-            if (component == null || (exclusions != null && exclusions.Contains(component.GetType())))
+            if (component == null || (component is UnityEngine.Object && (UnityEngine.Object)component == null) || (exclusions != null && exclusions.Contains(component.GetType())))
             {
                 component = null;
                 if (transform.parent == null)
                     value = false;
                 else
-                    value = GetRecursiveUpComponent(transform.parent, type, out component);
+                    value = GetRecursiveUpComponent(transform.parent, type, out component, exclusions);
             }
             return value;
         }
