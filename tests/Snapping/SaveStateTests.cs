@@ -33,6 +33,22 @@ namespace ZALRAZO.Tests.Snapping
 		}
 
 		[Fact]
+		public void AnObjectHoldingAnotherIsDestroyedWhileTheSceneHoldsObjects()
+		{
+			Rig.Start(() => new[] { Rig.Movable("Placed", new Vector3(-0.5f, 1.5f, 1.5f)) });
+			GameObject box = Rig.Movable("Box", new Vector3(0.5f, 1.5f, 1.5f));
+			GameObject inner = Rig.Movable("Inner", new Vector3(0.5f, 1.7f, 1.5f));
+			inner.transform.SetParent(box.transform, true);
+			PlayerLoop.Step(2);
+
+			SnappingOptions.Destroy(box.GetComponent<MovingObject>());
+			PlayerLoop.Step();
+
+			Assert.True(box == null);
+			Assert.True(inner == null);
+		}
+
+		[Fact]
 		public void ASceneObjectIsHiddenAtItsStartPlaceAndRestoredOnItsMountPoint()
 		{
 			GameObject box = null;

@@ -114,6 +114,7 @@ namespace ZALRAZO.Unity.XR.Snapping
                 // Includes inactive children, and walks the array backwards so that nested
                 // settings are handled before the objects that hold them.
                 SnappingSettings[] snappingSettings = target.transform.GetComponentsInChildren<SnappingSettings>(true);
+                HashSet<SnappingSettings> handled = new HashSet<SnappingSettings>();
                 for (int index = snappingSettings.Length - 1; index > - 1; index--)
                 {
                     if (!instance.sceneSnappingObjects.ContainsKey(snappingSettings[index].gameObject))
@@ -130,6 +131,7 @@ namespace ZALRAZO.Unity.XR.Snapping
                                 ReplayManager.instance.Unregister(settingsReplayables[j]);
                             }
                             GameObject.Destroy(snappingSettings[index].gameObject);
+                            handled.Add(snappingSettings[index]);
                         }
                     }
                     else
@@ -148,10 +150,10 @@ namespace ZALRAZO.Unity.XR.Snapping
                 // now. If one still holds nested settings at this point, it only logs.
                 for (int index = snappingSettings.Length - 1; index > -1; index--)
                 {
-                    if (!instance.sceneSnappingObjects.ContainsKey(snappingSettings[index].gameObject))
+                    if (!instance.sceneSnappingObjects.ContainsKey(snappingSettings[index].gameObject) && !handled.Contains(snappingSettings[index]))
                     {
                         SnappingSettings[] setts = snappingSettings[index].GetComponentsInChildren<SnappingSettings>(true);
-                        if (setts.Length == 1)
+                        if (setts.Count(s => !handled.Contains(s)) == 1)
                         {
                             IReplayable[] settingsReplayables = snappingSettings[index].GetComponentsInChildren<IReplayable>(true);
                             for (int j = 0; j < settingsReplayables.Length; j++)
@@ -159,6 +161,7 @@ namespace ZALRAZO.Unity.XR.Snapping
                                 ReplayManager.instance.Unregister(settingsReplayables[j]);
                             }
                             GameObject.Destroy(snappingSettings[index].gameObject);
+                            handled.Add(snappingSettings[index]);
                         }
                         else
                         {
