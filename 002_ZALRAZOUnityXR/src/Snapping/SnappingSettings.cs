@@ -856,6 +856,7 @@ namespace ZALRAZO.Unity.XR.Snapping
                 }
                 else
                 {
+					selectedBounds = potenziale[0];
 					SnappingBounds.GetSubBounds(selectedBounds, potenziale, subSnappingBounds);
                 }
                 lastBounds = selectedBounds;
