@@ -45,15 +45,15 @@ namespace ZALRAZO.Unity.XR.Snapping
             bool diffCheck = this.isValid == ssd.isValid && this.guid == ssd.guid;
             if (diffCheck)
             {
-                // The lists count as equal only when both sides hold the same list instance. The
-                // loop then compares each entry as an array reference.
-                diffCheck = ReferenceEquals(this.localPoints, ssd.localPoints) &&
-                            this.localPoints != null && this.localPoints.Count == ssd.localPoints.Count;
-                if (diffCheck)
+                // The lists count as equal when both are null, or when they hold the same number of
+                // entries. The loop then compares each entry point by point.
+                diffCheck = this.localPoints == null ? ssd.localPoints == null :
+                            ssd.localPoints != null && this.localPoints.Count == ssd.localPoints.Count;
+                if (diffCheck && this.localPoints != null)
                 {
                     for (int i = 0; i < this.localPoints.Count; i++)
                     {
-                        if (this.localPoints[i] != ssd.localPoints[i])
+                        if (!PointsEqual(this.localPoints[i], ssd.localPoints[i]))
                         {
                             diffCheck = false;
                             break;
@@ -63,11 +63,11 @@ namespace ZALRAZO.Unity.XR.Snapping
 
                 if (diffCheck)
                 {
-                    // The centers follow the same rule: both sides must hold the same array.
+                    // The centers follow the same rule: both null, or equal length and equal values.
                     // Vector3 != uses Unity's approximate comparison.
-                    diffCheck = ReferenceEquals(this.localCenters, ssd.localCenters) && this.localCenters != null &&
-                                this.localCenters.Length == ssd.localCenters.Length;
-                    if (diffCheck)
+                    diffCheck = this.localCenters == null ? ssd.localCenters == null :
+                                ssd.localCenters != null && this.localCenters.Length == ssd.localCenters.Length;
+                    if (diffCheck && this.localCenters != null)
                     {
                         for (int i = 0; i < this.localCenters.Length; i++)
                         {
@@ -84,23 +84,36 @@ namespace ZALRAZO.Unity.XR.Snapping
             return diffCheck;
         }
 
+        private static bool PointsEqual(Vector3[] a, Vector3[] b)
+        {
+            if (a == null || b == null)
+                return a == b;
+            if (a.Length != b.Length)
+                return false;
+            for (int j = 0; j < a.Length; j++)
+            {
+                if (a[j] != b[j])
+                    return false;
+            }
+            return true;
+        }
+
         public override int GetHashCode()
         {
             unchecked // Overflow is fine, just wrap
             {
                 int hash = 17;
-                // The guid and the flag are hashed by value, but the list and array add only their
-                // reference hashes. So snapshots that hold separate collections usually hash
-                // differently.
+                // The guid and the flag are hashed by value, and the list and array add only their
+                // sizes, so equal snapshots hash alike.
                 hash = hash * 23 + (this.guid != null ? this.guid.GetHashCode() : 0);
                 hash = hash * 23 + this.isValid.GetHashCode();
                 if (this.localPoints != null)
                 {
-                    hash = hash * 23 + this.localPoints.GetHashCode();
+                    hash = hash * 23 + this.localPoints.Count;
                 }
                 if (this.localCenters != null)
                 {
-                    hash = hash * 23 + this.localCenters.GetHashCode();
+                    hash = hash * 23 + this.localCenters.Length;
                 }
                 
                 return hash;
