@@ -112,20 +112,30 @@ namespace ZALRAZO.Unity.XR.Snapping
 
             if (grabClips != null)
             {
-                hash = hash * 23 + grabClips.GetHashCode();
+                hash = hash * 23 + HashClips(grabClips);
             }
 
             if (releaseClips != null)
             {
-                hash = hash * 23 + releaseClips.GetHashCode();
+                hash = hash * 23 + HashClips(releaseClips);
             }
 
             if (snapClips != null)
             {
-                hash = hash * 23 + snapClips.GetHashCode();
+                hash = hash * 23 + HashClips(snapClips);
             }
 
             return hash;
+        }
+
+        private static int HashClips(string[] clips)
+        {
+            int h = 19;
+            foreach (var clip in clips)
+            {
+                h = h * 31 + (clip == null ? 0 : clip.GetHashCode());
+            }
+            return h;
         }
     }
 }
