@@ -99,7 +99,7 @@ namespace ZALRAZO.Unity
 				if (info[i].HasAttribute(typeof(NonSerializedAttribute)))
                     continue;
 
-                sb.Append(info[i].GetValue(o));
+                sb.Append(EscapeCell(info[i].GetValue(o)));
                 sb.Append(__SEP);
             }
 
@@ -112,12 +112,20 @@ namespace ZALRAZO.Unity
                 var x = properties[i].GetGetMethod();
                 if (x != null)
                 {
-                    sb.Append(x.Invoke(o, null));
+                    sb.Append(EscapeCell(x.Invoke(o, null)));
                     sb.Append(__SEP);
                 }
             }
 
             return sb.ToString();
+        }
+
+        private static string EscapeCell(object value)
+        {
+            string s = value == null ? string.Empty : (value.ToString() ?? string.Empty);
+            if (s.IndexOfAny(new[] { ';', '\n', '\r' }) >= 0)
+                return "\"" + s.Replace("\"", "\"\"") + "\"";
+            return s;
         }
     }
 
