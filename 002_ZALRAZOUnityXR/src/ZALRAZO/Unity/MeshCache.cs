@@ -84,7 +84,7 @@ namespace ZALRAZO.Unity {
                         convertedNormals = new Vector3[vertexCount];
 
                         for(var i = 0; i < vertexCount; i++) {
-                            convertedNormals[i] = transform.TransformDirection(normals[i]);
+                            convertedNormals[i] = i < normals.Count ? transform.TransformDirection(normals[i]) : Vector3.zero;
                             convertedVertices[i] = transform.TransformPoint(vertices[i]);
                         }
                     }
@@ -149,7 +149,7 @@ namespace ZALRAZO.Unity {
 
             for(var i = 0; i < vertexCount; i++) {
                 convertedVertices[i] = this.transform.TransformPoint(vertices[i]);
-                convertedNormals[i] = this.transform.TransformDirection(normals[i]);
+                convertedNormals[i] = i < normals.Count ? this.transform.TransformDirection(normals[i]) : Vector3.zero;
             }
 
             uvs = new Vector2[mesh.uv.Length];
@@ -192,6 +192,7 @@ namespace ZALRAZO.Unity {
 
         public static void SaveAllMeshData(List<MeshCache> data) {
             try {
+                Directory.CreateDirectory(GetSaveFolder());
                 using(Stream s = File.Create(Path.Combine(GetSaveFolder(), "meshData.dat"))) {
                     var b = LazyBinaryFormatter.Create();
                     b.Serialize(s, data);
@@ -294,7 +295,8 @@ namespace ZALRAZO.Unity {
                 }
             }
             this.transform = cache.transform;
-
+            mesh = cache.mesh;
+            hashCode = cache.hashCode;
         }
 
         #region Logging
