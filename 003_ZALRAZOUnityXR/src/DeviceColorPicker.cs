@@ -564,10 +564,10 @@ namespace ZALRAZO.Unity.XR
 			public override int GetHashCode()
 			{
 				int hash = 13;
-				// Throws NullReferenceException when any id is null, while Equals accepts nulls.
-				hash = (hash * 7) + selectedTarget.GetHashCode();
-				hash = (hash * 7) + highlightedTarget.GetHashCode();
-				hash = (hash * 7) + interactiveCanvas.GetHashCode();
+				// Null ids hash as 0, consistent with Equals accepting nulls.
+				hash = (hash * 7) + (selectedTarget == null ? 0 : selectedTarget.GetHashCode());
+				hash = (hash * 7) + (highlightedTarget == null ? 0 : highlightedTarget.GetHashCode());
+				hash = (hash * 7) + (interactiveCanvas == null ? 0 : interactiveCanvas.GetHashCode());
 				return hash;
 			}
 
