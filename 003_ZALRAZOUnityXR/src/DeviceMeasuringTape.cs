@@ -149,7 +149,7 @@ namespace ZALRAZO.Unity.XR
                     {
                         // While a canvas is hovered, the ruler being edited is hidden so it
                         // doesn't cover the UI. It is shown again when the canvas is left.
-                        if (_selectedRuler < _rulers.Count)
+                        if (_selectedRuler >= 0 && _selectedRuler < _rulers.Count)
                         {
                             _rulers[_selectedRuler].gameObject.SetActive(false);
                         }
@@ -157,7 +157,7 @@ namespace ZALRAZO.Unity.XR
                     }
                     else
                     {
-                        if (_selectedRuler < _rulers.Count)
+                        if (_selectedRuler >= 0 && _selectedRuler < _rulers.Count)
                         {
                             _rulers[_selectedRuler].gameObject.SetActive(true);
                         }
@@ -627,8 +627,11 @@ namespace ZALRAZO.Unity.XR
                 // With keepMeasures, only the selected ruler (the one still being placed) is
                 // destroyed. Finished measures stay in the scene with the standard font and the
                 // default shader, so they no longer draw as an overlay.
-                Destroy(_rulers[_selectedRuler].gameObject);
-                _rulers.RemoveAt(_selectedRuler);
+                if (_selectedRuler >= 0 && _selectedRuler < _rulers.Count)
+                {
+                    Destroy(_rulers[_selectedRuler].gameObject);
+                    _rulers.RemoveAt(_selectedRuler);
+                }
                 _selectedRuler = _rulers.Count - 1;
 
                 ClearTargets();
@@ -675,13 +678,19 @@ namespace ZALRAZO.Unity.XR
                     hit = args[i];
                     // The selected ruler is hidden while a door or button is targeted, and shown
                     // again for any other hit.
-                    _rulers[_selectedRuler].gameObject.SetActive(false);
+                    if (_selectedRuler >= 0 && _selectedRuler < _rulers.Count)
+                    {
+                        _rulers[_selectedRuler].gameObject.SetActive(false);
+                    }
                     return false;
                 }
                 else
                 {
                     target = null;
-                    _rulers[_selectedRuler].gameObject.SetActive(true);
+                    if (_selectedRuler >= 0 && _selectedRuler < _rulers.Count)
+                    {
+                        _rulers[_selectedRuler].gameObject.SetActive(true);
+                    }
                     interactiveCanvas = args[i].collider.GetComponent<InteractiveCanvas>();
 
                     if (interactiveCanvas != null)
@@ -982,9 +991,15 @@ namespace ZALRAZO.Unity.XR
             {
                 if (_onEdit)
                 {
-                    Destroy(_rulers[_selectedRuler - 1].gameObject);
-                    _rulers.RemoveAt(_selectedRuler - 1);
-                    if (_selectedRuler == _rulers.Count - 2)
+                    int last = _rulers.Count - 2;
+                    Destroy(_rulers[last].gameObject);
+                    _rulers.RemoveAt(last);
+                    if (_selectedRuler == last)
+                    {
+                        _onEdit = false;
+                        _selectedRuler = _rulers.Count - 1;
+                    }
+                    else if (_selectedRuler > last)
                         _selectedRuler--;
                 }
                 else

@@ -199,5 +199,31 @@ namespace ZALRAZO.Tests.Tablet
 			Assert.Equal(Ruler.State.Finished, ruler.state);
 			Assert.Same(tape, TabletScene.user.rightDevice);
 		}
+
+		[Fact]
+		public void DeleteLastWhileMovingAPointOfTheFirstMeasureDeletesTheLastMeasureAndKeepsTheMove()
+		{
+			TabletScene tablet;
+			DeviceMeasuringTape tape = Tape(out tablet);
+			var popup = tablet.topUIs.GetPopup<TabletMeasuringTapePopup>();
+			Tools.Take(tape);
+			popup.p2pSlider.OnPointerDown(null);
+			foreach (float y in new[] { 1.8f, 1.3f })
+			{
+				TabletScene.Aim(new Vector3(0, y, 1.95f));
+				TabletScene.Trigger();
+				TabletScene.Aim(new Vector3(0.5f, y, 1.95f));
+				TabletScene.Trigger();
+			}
+			Ruler first = Rulers(tape)[0];
+			TabletScene.Aim(first.pointer02Position);
+			TabletScene.Trigger();
+
+			popup.OnClickDeleteLast();
+
+			Assert.Equal(2, tape.rulersCount);
+			Assert.Same(first, Rulers(tape)[0]);
+			Assert.Equal(Ruler.State.MovingEdit, first.state);
+		}
 	}
 }
