@@ -423,11 +423,11 @@ namespace ZALRAZO.Unity.XR {
 						this._laser.gameObject.SetActive(true);
 					}
 					// A later hit within snappingRadius of the first plane hit snaps to it. Vertex
-					// snapping is then applied, and the result is reprojected onto the plane.
+					// snapping is then applied if enabled, and the result is reprojected onto the plane.
 					if (Vector3.Distance(hit.point, nextPlaneCollision) <= snappingRadius)
 					{
 						hit.point = nextPlaneCollision;
-						_laser.position = _vertexVisualizer.CheckVertexSnapping(hit);
+						_laser.position = useVertexSnapping ? _vertexVisualizer.CheckVertexSnapping(hit) : hit.point;
 						this._laser.position = nextPlane.plane.ProjectPointOnPlane(this._laser.position);
 					}
 					else
