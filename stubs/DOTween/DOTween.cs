@@ -134,6 +134,12 @@ namespace DG.Tweening
 
 	public static class TweenExtensions
 	{
+		/// <summary>Whether the tween is alive: neither completed nor killed.</summary>
+		public static bool IsActive(this Tween t)
+		{
+			return t.active;
+		}
+
 		/// <summary>Stops a playing tween for good; with complete, it first jumps to its end. A tween inside a sequence is left to its sequence.</summary>
 		public static void Kill(this Tween t, bool complete = false)
 		{

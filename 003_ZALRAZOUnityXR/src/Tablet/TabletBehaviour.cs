@@ -171,7 +171,7 @@ namespace ZALRAZO.Unity.XR.Tablet
 
         private void Update()
         {
-            if (_state == State.Dropped)
+            if ((_state == State.Dropped) && ((_currentSequence == null) || !_currentSequence.IsActive()))
             {
                 if (droppedAnimation.active == true)
                 {
