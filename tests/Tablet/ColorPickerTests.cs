@@ -92,6 +92,22 @@ namespace ZALRAZO.Tests.Tablet
 		}
 
 		[Fact]
+		public void AnotherObjectSelectedShowsTheFirstSwatchAgain()
+		{
+			TabletScene tablet;
+			ColorableMono chair;
+			Picker(out tablet, out chair, "seat_editable");
+			ColorableMono stool = Tools.Chair(new Vector3(0.8f, 1.5f, 2.5f), "seat_editable");
+			PlayerLoop.Step();
+			Select(chair);
+			Swatch(tablet, 2);
+
+			Select(stool);
+
+			Assert.Equal("Couleur actuelle: Rouge", TabletScene.Get<Text>(Popup(tablet), "_colorNameLabel").text);
+		}
+
+		[Fact]
 		public void ResetBringsBackTheColoursOfBefore()
 		{
 			TabletScene tablet;

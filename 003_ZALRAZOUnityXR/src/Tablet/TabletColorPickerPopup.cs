@@ -258,9 +258,17 @@ namespace ZALRAZO.Unity.XR.Tablet
                     _colorCategories[i].gameObject.SetActive(false);
                 }
             }
-            // Requires at least one category, otherwise indexing 0 throws; turning it on fires
-            // OnChangeCategory through the toggle group.
-            _colorCategories[0].isOn = true;
+            // With at least one category, the first is turned on, which fires OnChangeCategory
+            // through the toggle group; if it was already on, OnChangeCategory is called directly.
+            if (categories.Length > 0)
+            {
+                bool wasOn = _colorCategories[0].isOn;
+                _colorCategories[0].isOn = true;
+                if (wasOn)
+                {
+                    OnChangeCategory(0);
+                }
+            }
             _currentCategory = 0;
         }
 
