@@ -271,10 +271,10 @@ namespace ZALRAZO.Unity.XR.Tablet
                     child.GetChild(0).GetComponent<UISubAdvancedImageEntity>().SetSprites(_closedSpriteNormal, _closedSpriteHighlight);
                 }
 
-                // The click handler keeps the position the item was added at; removing an earlier
-                // item later shifts the lists but not this captured index.
-                int saveIndex = _items.Count;
-                _switcherButton.onClick.AddListener(() => { SelectDocument(saveIndex); });
+                // The click handler looks up the item's current position, so removing an earlier
+                // item later still selects the right entry.
+                Transform saveItem = clone.transform;
+                _switcherButton.onClick.AddListener(() => { SelectDocument(_items.IndexOf(saveItem)); });
                 _items.Add(clone.transform);
             }
         }
