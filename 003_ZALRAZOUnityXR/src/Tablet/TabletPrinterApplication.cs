@@ -310,6 +310,11 @@ namespace ZALRAZO.Unity.XR.Tablet
         {
             base.HideApplication();
             // Hiding the app destroys any printed document still attached to it.
+            if (_currentSequence != null)
+            {
+                _currentSequence.Kill();
+                _currentSequence = null;
+            }
             if (currentDocumentRep != null)
             {
                 Destroy(currentDocumentRep.gameObject);
