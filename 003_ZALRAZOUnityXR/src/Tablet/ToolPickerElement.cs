@@ -25,13 +25,13 @@ namespace ZALRAZO.Unity.XR.Tablet {
 
 		/// <summary>
 		/// The button hides itself when there is no device; a device without ITargetInteractive
-		/// leaves _target null and its active check throws.
+		/// leaves _target null and is set up as an active one.
 		/// </summary>
 		public void Init(UITopUIs uiTopUIs) {
 			_uiTopUIs = uiTopUIs;
 			if(device != null) {
 				_target = device.GetComponent<ITargetInteractive>();
-				if(_target.active) {
+				if(_target == null || _target.active) {
 					var deviceBase = device.GetComponent<DeviceBase>();
 					var type = deviceBase.GetType();
 					// Hands the popup host to a device field named uiTopUIs, public or private,
