@@ -59,8 +59,9 @@ namespace ZALRAZO.Unity.XR.Tablet
                     if (_childEntities[i].transform == this.transform)
                     {
                         var list = _childEntities;
-                        // At most one entry sits on this transform, since the copy loop below
-                        // skips it; with a list of one, the new array is empty.
+                        // The array is sized for one entry on this transform and trimmed after
+                        // the copy loop below, which skips every such entry; with a list of one,
+                        // the new array is empty.
                         _childEntities = new UISubAdvancedEntityBase[list.Length - 1];
                         int k = 0;
                         for (int j = 0; j < list.Length; ++j)
@@ -71,6 +72,7 @@ namespace ZALRAZO.Unity.XR.Tablet
                                 ++k;
                             }
                         }
+                        System.Array.Resize(ref _childEntities, k);
                         // Only the first match triggers the copy; the copy loop has already
                         // skipped every entry on this transform.
                         break;
