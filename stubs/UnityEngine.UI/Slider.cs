@@ -44,6 +44,11 @@ namespace UnityEngine.UI
 			set => Set(value);
 		}
 
+		public float normalizedValue
+		{
+			get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value);
+		}
+
 		void Set(float input)
 		{
 			float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);

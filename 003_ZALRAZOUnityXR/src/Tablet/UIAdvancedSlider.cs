@@ -54,7 +54,7 @@ namespace ZALRAZO.Unity.XR.Tablet
 
         private void Update()
         {
-            if (_previewObject.gameObject.activeInHierarchy)
+            if (_previewObject.gameObject.activeInHierarchy && _eventUICamera != null)
             {
                 var position = Input.mousePosition;
                 // The depth recorded at the last pointer enter is reused so the screen point maps
@@ -74,7 +74,7 @@ namespace ZALRAZO.Unity.XR.Tablet
                 // Local y and z are zeroed so the preview follows the track and only its x
                 // changes.
                 _previewObject.localPosition = new Vector3(_previewObject.localPosition.x, 0, 0);
-                percentage = _slider.value / (_slider.minValue + _slider.maxValue);
+                percentage = _slider.normalizedValue;
             }
             else
             {
