@@ -86,10 +86,16 @@ namespace ZALRAZO.Unity.XR.Tablet
         {
             this.state = state;
             _currentDocument = document;
-            // Without a cached text, the label keeps whatever the previous document showed.
+            if (newType.HasValue)
+                type = newType.Value;
+            // Without a cached text, the label is cleared.
             if (cachedTexts.ContainsKey(document))
             {
                 _validationText.text = cachedTexts[document];
+            }
+            else
+            {
+                _validationText.text = string.Empty;
             }
             if (cachedStates.ContainsKey(document))
             {
@@ -124,10 +130,6 @@ namespace ZALRAZO.Unity.XR.Tablet
             {
                 UpdateState();
             }
-            // The new type is stored only after the buttons are laid out, so it applies from the
-            // next update.
-            if (newType.HasValue)
-                type = newType.Value;
         }
 
         /// <summary>
