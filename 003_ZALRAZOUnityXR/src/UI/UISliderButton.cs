@@ -63,6 +63,7 @@ namespace ZALRAZO.Unity.XR.UI
             set
             {
                 _interactable = value;
+                SetInteractable(value);
             }
         }
         #endregion
@@ -166,8 +167,14 @@ namespace ZALRAZO.Unity.XR.UI
 
         private void SetInteractable(bool value)
         {
+            if (!_initDone)
+            {
+                Init();
+            }
+
             if (!value)
             {
+                Complete();
                 _image.color = disabledColor;
             }
             else
