@@ -165,6 +165,7 @@ namespace ZALRAZO.Unity.XR
                     if (vertices.Count > 0)
                     {
                         TryAddTransform(hit.collider.transform, vertices);
+                        cacheType = CacheType.transform;
                         containsKey = true;
                     }
                 }
