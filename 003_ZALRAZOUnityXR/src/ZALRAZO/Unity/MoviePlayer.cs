@@ -53,7 +53,7 @@ namespace ZALRAZO.Unity {
 				_movie = value;
 				rawImage.texture = _movie;
 				if(audioSource.isPlaying) audioSource.Stop();
-				audioSource.clip = _movie.audioClip;
+				audioSource.clip = _movie != null ? _movie.audioClip : null;
 				_playPauseImage.sprite = _playSprite;
 				_startPlayTime = 0;
 				_startPauseTime = 0;
