@@ -163,7 +163,7 @@ namespace ZALRAZO.Unity
               item.AddForce(vSpeed, ForceMode.Acceleration);
               break;
             case Mode.AddRelativeForceWithImpulse:
-              item.AddRelativeForce(vSpeed / 10.0f, ForceMode.Impulse);
+              item.AddRelativeForce(Quaternion.Inverse(item.rotation) * vSpeed / 10.0f, ForceMode.Impulse);
               break;
           }
         }

@@ -62,6 +62,18 @@ namespace ZALRAZO.Tests.Core
 		}
 
 		[Fact]
+		public void RelativeImpulsesPushATurnedBodyAlongTheBelt()
+		{
+			Belt(Conveyor.Mode.AddRelativeForceWithImpulse, out Rigidbody crate);
+			crate.rotation = Quaternion.Euler(0, 90, 0);
+
+			Loop.Seconds(0.6f);
+
+			Assert.True(crate.velocity.x > 0.1f);
+			Assert.Equal(0f, crate.velocity.z, 3);
+		}
+
+		[Fact]
 		public void SwitchedOffItStopsTheBodiesAndRampsDownAndSetVelocityDrivesTheirVelocity()
 		{
 			Conveyor conveyor = Belt(Conveyor.Mode.SetVelocity, out Rigidbody crate);

@@ -62,6 +62,12 @@ namespace UnityEngine
 			set => transform.position = value;
 		}
 
+		public Quaternion rotation
+		{
+			get => transform.rotation;
+			set => transform.rotation = value;
+		}
+
 		public void MovePosition(Vector3 position) => transform.position = position;
 
 		public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
