@@ -44,6 +44,8 @@ namespace ZALRAZO.Unity
     public CubicArea(CubicArea area)
     {
       this.isLocal = area.isLocal;
+      name = area.name;
+      color = area.color;
       _center = area._center;
       rotation = area.rotation;
       size = area.size;
@@ -64,7 +66,7 @@ namespace ZALRAZO.Unity
     {
       Quaternion quaternion = Quaternion.Euler(rotation);
       if (this.isLocal && (UnityEngine.Object) linkedTransform != (UnityEngine.Object) null)
-        quaternion = Quaternion.Inverse(quaternion) * linkedTransform.rotation;
+        quaternion = linkedTransform.rotation * quaternion;
       return quaternion;
     }
 
@@ -160,8 +162,8 @@ namespace ZALRAZO.Unity
 
     public Collider[] FindInside(Transform linkedTransform)
     {
-      // The box is axis-aligned at full size, so the rotation is not applied here.
-      return Physics.OverlapBox(GetCenter(linkedTransform), size / 2);
+      // The box covers the full size and is oriented by the area's rotation.
+      return Physics.OverlapBox(GetCenter(linkedTransform), size / 2, GetRotation(linkedTransform));
     }
 
     private Vector3 ApplyRotation(Vector3 f, Vector3 u, Vector3 r, Vector3 p)

@@ -74,5 +74,17 @@ namespace ZALRAZO.Tests.Core
 			Assert.True(onBench.isInside(new Vector3(8.8f, 0, 10)));
 			Assert.False(onBench.isInside(new Vector3(8.8f, 0, 0)));
 		}
+
+		[Fact]
+		public void ALocalAreaTurnsByItsOwnRotationOnTopOfItsTransform()
+		{
+			Loop.Fresh();
+			Transform bench = new GameObject("Bench").transform;
+			bench.rotation = Quaternion.Euler(0, 90, 0);
+			CubicArea area = new CubicArea(Vector3.zero, new Vector3(0, 45, 0), new Vector3(1, 1, 4), true, bench);
+
+			Assert.True(area.isInside(Quaternion.Euler(0, 135, 0) * Vector3.forward * 1.8f));
+			Assert.False(area.isInside(Quaternion.Euler(0, 45, 0) * Vector3.forward * 1.8f));
+		}
 	}
 }
