@@ -226,10 +226,9 @@ namespace ZALRAZO.Unity
                                         }
                                         if (this.type == Type.Inside || this.type == Type.Both)
                                         {
-                                            // Replaces the local matrix with its inverse for the
-                                            // inside mesh, so this drawing is not placed the way
-                                            // the outside mesh is.
-                                            Gizmos.matrix = this.transform.localToWorldMatrix.inverse;
+                                            // Uses the same local matrix for the inside mesh, so
+                                            // this drawing is placed the way the outside mesh is.
+                                            Gizmos.matrix = gameObject.transform.localToWorldMatrix;
                                             Gizmos.DrawMesh(collider.sharedMesh, Vector3.zero, Quaternion.identity, Vector3.one * -(1.0f + scaleOffset));
                                         }
                                     }
