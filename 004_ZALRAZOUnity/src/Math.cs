@@ -37,7 +37,7 @@ namespace ZALRAZO.Unity
 			return Math3d.V3Equal (a, b);
 		}
 		public int GetHashCode (Vector3 a) {
-			return a.GetHashCode ();
+			return 0;
 		}
 	}
 
@@ -46,7 +46,7 @@ namespace ZALRAZO.Unity
 			return Math3d.V2Equal (a, b);
 		}
 		public int GetHashCode (Vector2 a) {
-			return a.GetHashCode ();
+			return 0;
 		}
 	}
 	public class V3ComparerPrecision : IEqualityComparer<Vector3> {
@@ -60,7 +60,7 @@ namespace ZALRAZO.Unity
 			return Math3d.V3Equal (a, b, _sqrPrecision);
 		}
 		public int GetHashCode (Vector3 a) {
-			return a.GetHashCode ();
+			return 0;
 		}
 	}
 
