@@ -239,9 +239,12 @@ namespace ZALRAZO.Unity
                             // first one with a public static isPlaying setter ends the type scan.
                             if(type.FullName.Contains("EditorApplication"))
                             {
-                                unityEditorApplicationSetIsPlaying = type
-                                    .GetProperty("isPlaying", BindingFlags.Static | BindingFlags.Public)
-                                        .GetSetMethod();
+                                var isPlayingProperty = type
+                                    .GetProperty("isPlaying", BindingFlags.Static | BindingFlags.Public);
+                                if(isPlayingProperty != null)
+                                {
+                                    unityEditorApplicationSetIsPlaying = isPlayingProperty.GetSetMethod();
+                                }
                                 if(unityEditorApplicationSetIsPlaying != null)
                                 {
                                     break;
