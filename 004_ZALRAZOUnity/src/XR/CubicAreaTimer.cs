@@ -103,6 +103,8 @@ namespace ZALRAZO.Unity.XR
 					if (area == cubicArea)
 					{
 						isInside = true;
+						if (wasAlreadyInArea && _lastEnterTime > 0)
+							_currentTimer += (Time.time - _lastEnterTime);
 						_lastEnterTime = Time.time;
 						_isInside = true;
 						break;
