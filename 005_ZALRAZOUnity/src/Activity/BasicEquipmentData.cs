@@ -77,12 +77,12 @@ namespace ZALRAZO.Unity.Activity
                             break;
                         }
                     }
-                    bool isOut = false;
+                    bool isOut = true;
                     for(int i = 0; i < actualAreas.Count; i++)
                     {
-                        if(actualAreas[i].hash != area.hash)
+                        if(actualAreas[i].hash == area.hash)
                         {
-                            isOut = true;
+                            isOut = false;
                             break;
                         }
                     }
