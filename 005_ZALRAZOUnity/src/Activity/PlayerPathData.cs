@@ -227,7 +227,7 @@ namespace ZALRAZO.Unity.Activity
         /// <see cref="PlayerPathData"/>; otherwise, <c>false</c>.</returns>
         public override bool Equals(object obj)
         {
-            return base.Equals(obj);
+            return (obj is PlayerPathData) && (this == (PlayerPathData)obj);
         }
 
         /// <summary>
@@ -262,7 +262,10 @@ namespace ZALRAZO.Unity.Activity
             {
                 return false;
             }
-            return (ppd1.GetHashCode() == ppd2.GetHashCode());
+            return ppd1.position.Equals(ppd2.position) && ppd1.footPosition.Equals(ppd2.footPosition)
+                && ppd1.rotation.Equals(ppd2.rotation) && ppd1.headPosition.Equals(ppd2.headPosition)
+                && ppd1.headRotation.Equals(ppd2.headRotation) && ppd1.isTeleport == ppd2.isTeleport
+                && ppd1.time.Equals(ppd2.time) && ppd1.totalTime.Equals(ppd2.totalTime);
         }
 
         /// <summary>
