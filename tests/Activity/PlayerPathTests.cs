@@ -105,6 +105,28 @@ namespace ZALRAZO.Tests.Activity
 		}
 
 		[Fact]
+		public void J12_TheSliderTakesTheReplayToItsEndAndPlayAfterTheEndStartsItOver()
+		{
+			recorder.StartRecording();
+			Walk(40);
+			Vector3 end = user.footPosition;
+			recorder.StopRecording();
+			recorder.OpenBrowser();
+			Pick(recorder.fileBrowser, Ppd);
+
+			recorder.replay.timeSlider.value = 1;
+			recorder.replay.OnClickSlider();
+			Assert.Equal(end.z, user.footPosition.z, 1);
+
+			// Played, it stops on its last frame; played again, it starts over.
+			recorder.replay.PlayPause();
+			PlayerLoop.Step(5);
+			recorder.replay.PlayPause();
+			PlayerLoop.Step(30);
+			Assert.InRange(user.footPosition.z, 0.5f, end.z - 0.3f);
+		}
+
+		[Fact]
 		public void J11_ASecondRecordingWritesItsOwnFile()
 		{
 			recorder.StartRecording();

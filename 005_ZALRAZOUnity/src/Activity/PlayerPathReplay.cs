@@ -199,6 +199,8 @@ namespace ZALRAZO.Unity.Activity
             transform.rotation = Quaternion.identity;
             fileInfoButton.onClick.RemoveAllListeners();
             fileInfoButton.onClick.AddListener(() => { OnClickFileInfo(); });
+            _data.Clear();
+            _areaData.Clear();
             totalTime = 0f;
         }
 
@@ -282,6 +284,11 @@ namespace ZALRAZO.Unity.Activity
             else
             {
                 _pause = !_pause;
+                if (!_pause && _nextIndex >= _data.Count)
+                {
+                    Stop();
+                    _pause = false;
+                }
 
                 if (_pause)
                 {
@@ -328,6 +335,7 @@ namespace ZALRAZO.Unity.Activity
 
             for (int i = 0; i < _data.Count; i++)
             {
+                totalTimeSoFar += _data[i].time;
                 if (totalTimeSoFar >= timeToReach)
                 {
                     if (i > 0)
@@ -342,7 +350,7 @@ namespace ZALRAZO.Unity.Activity
                     {
                         // The target is at time zero, so the position is clamped into the first
                         // segment between frames 0 and 1.
-                        _currentTime = _data[1].time - (totalTimeSoFar - timeToReach);
+                        _currentTime = 0f;
                         _nextIndex = 1;
                         _currentIndex = 0;
                         if (OnFrameChanged != null)
@@ -351,8 +359,6 @@ namespace ZALRAZO.Unity.Activity
                     }
                     break;
                 }
-
-                totalTimeSoFar += _data[i].time;
             }
 
             // If the target is beyond the summed time, the loop never breaks and the previous
@@ -491,6 +497,7 @@ namespace ZALRAZO.Unity.Activity
         public void Exit(bool fromScript = false)
         {
             _lineRenderer.positionCount = 0;
+            _totalPositions = 0;
             _playing = false;
             _pause = false;
 
