@@ -82,6 +82,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
     public float maxBlinkTime = -1;
 
     private float _nextBlinkEvent = float.PositiveInfinity;
+    private bool _timedOut;
 
     public BlinkingElements(float blinkRate = .5f, float maxBlinkTime = -1)
     {
@@ -106,6 +107,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
     public void Start()
     {
       active = true;
+      _timedOut = false;
       _startTime = Time.time;
       _state = false;
       // Setting this to 0 makes the first Blink toggle immediately, which turns the highlights on.
@@ -115,8 +117,9 @@ namespace ZALRAZO.Unity.Activity.Tracker
 
     public void Blink()
     {
-      // Elements added after StopBlink restart blinking on the next Blink call.
-      if (!active && _elements.Count > 0)
+      // After StopBlink the next Blink call restarts blinking; after the time limit, only an
+      // element added since restarts it.
+      if (!active && !_timedOut && _elements.Count > 0)
       {
         Start();
       }
@@ -125,6 +128,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
       if (maxBlinkTime > -1 && Time.time >= _startTime + maxBlinkTime)
       {
         StopBlink();
+        _timedOut = true;
         return;
       }
 
@@ -245,6 +249,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
         if (!Contains(go))
         {
           _elements.Add(new ColorTuple(go, color));
+          _timedOut = false;
         }
       }
     }
