@@ -132,14 +132,18 @@ namespace ZALRAZO.Unity.Activity.Tracker {
         public void DisableEvaluatingChilds() {
             List<XR.Snapping.SnappingSettings> childsToEvaluate = GetChildsToEvaluate();
             for (int i = 0; i < childsToEvaluate.Count; i++) {
-                childsToEvaluate[i].active = false;
+                if (!IGameObjectHelper.IsDestroyed(childsToEvaluate[i])) {
+                    childsToEvaluate[i].active = false;
+                }
             }
         }
 
         public void EnableEvaluatingChilds() {
             List<XR.Snapping.SnappingSettings> childsToEvaluate = GetChildsToEvaluate();
             for (int i = 0; i < childsToEvaluate.Count; i++) {
-                childsToEvaluate[i].active = true;
+                if (!IGameObjectHelper.IsDestroyed(childsToEvaluate[i])) {
+                    childsToEvaluate[i].active = true;
+                }
             }
         }
     }
