@@ -43,8 +43,8 @@ namespace ZALRAZO.Unity.Activity.Tracker {
                 Vector3 localPosition = upVector * 0.05f;
                 directionsData.ShowDirections(null, _controller, localPosition);
             }
-            else {
-                directionsData.ShowDirections(null, _firstButtonInstance);
+            else if (_firstButtonInstance != null || _controller != null) {
+                directionsData.ShowDirections(null, _firstButtonInstance != null ? _firstButtonInstance : _controller);
             }
             UIDirections.lookAtUser = true;
         }
