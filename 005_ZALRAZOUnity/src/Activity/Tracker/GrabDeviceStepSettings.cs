@@ -86,8 +86,8 @@ namespace ZALRAZO.Unity.Activity.Tracker {
         }
 
         /// <summary>
-        /// Reads both hands' devices from the active user. Type mode calls GetType on each, so both
-        /// hands must hold a device there.
+        /// Reads both hands' devices from the active user. Type mode calls GetType on each held
+        /// device and skips an empty hand.
         /// </summary>
         bool ValidateDevice() {
             bool validation = false;
@@ -109,10 +109,10 @@ namespace ZALRAZO.Unity.Activity.Tracker {
                     break;
                 case TypeReferenceSettingsData.ValidationType.types:
                     for (int i = 0; i < typeRefData.allowedTypes.Length; i++) {
-                        if (leftDevice.GetType().Name == typeRefData.allowedTypes[i]) {
+                        if (leftDevice != null && leftDevice.GetType().Name == typeRefData.allowedTypes[i]) {
                             validation = true;
                         }
-                        if (rightDevice.GetType().Name == typeRefData.allowedTypes[i]) {
+                        if (rightDevice != null && rightDevice.GetType().Name == typeRefData.allowedTypes[i]) {
                             validation = true;
                         }
                     }
