@@ -34,7 +34,7 @@ namespace ZALRAZO.Unity.Activity.Tracker {
 
         /// <summary>
         /// Type mode compares class names only, so a subclass with another name does not match. It
-        /// reads currentApplication's type, so an application must be open.
+        /// reads currentApplication's type, so no match occurs while no application is open.
         /// </summary>
         bool ValidatePanel() {
             bool validation = false;
@@ -50,7 +50,7 @@ namespace ZALRAZO.Unity.Activity.Tracker {
                     break;
                 case TypeReferenceSettingsData.ValidationType.types:
                     for (int i = 0; i < typeRefData.allowedTypes.Length; i++) {
-                        if (typeRefData.allowedTypes[i] == _uiTablet.currentApplication.GetType().Name) {
+                        if (_uiTablet.currentApplication != null && typeRefData.allowedTypes[i] == _uiTablet.currentApplication.GetType().Name) {
                             validation = true;
                             break;
                         }
