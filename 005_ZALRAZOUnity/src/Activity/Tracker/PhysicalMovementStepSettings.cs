@@ -63,8 +63,8 @@ namespace ZALRAZO.Unity.Activity.Tracker {
 
             UIDirections.upVector = Vector3.up;
 
-            // The distance argument starts at 0.
-            directionsData.UpdateArguments(new ArgumentTuple("distance", 0));
+            // The distance argument is the asked distance.
+            directionsData.UpdateArguments(new ArgumentTuple("distance", askedDistance));
         }
 
         /// <summary>
