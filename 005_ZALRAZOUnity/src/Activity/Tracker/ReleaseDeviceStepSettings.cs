@@ -48,8 +48,8 @@ namespace ZALRAZO.Unity.Activity.Tracker
         {
             bool result = false;
 
-            // Either device may be null or not a DeviceBase; the "types" branch reads GetType on
-            // both without a null check.
+            // Either device may be null or not a DeviceBase; the "types" branch skips a null
+            // device.
             DeviceBase leftSelectedDevice = NotifyManager.instance.activeUser.leftDevice as DeviceBase;
             DeviceBase rightSelectedDevice = NotifyManager.instance.activeUser.rightDevice as DeviceBase;
 
@@ -82,12 +82,12 @@ namespace ZALRAZO.Unity.Activity.Tracker
                     // namespaces all match.
                     for (int i = 0; i < typeRefData.allowedTypes.Length; i++)
                     {
-                        if (leftSelectedDevice.GetType().Name == typeRefData.allowedTypes[i])
+                        if (leftSelectedDevice != null && leftSelectedDevice.GetType().Name == typeRefData.allowedTypes[i])
                         {
                             result = false;
                         }
 
-                        if (rightSelectedDevice.GetType().Name == typeRefData.allowedTypes[i])
+                        if (rightSelectedDevice != null && rightSelectedDevice.GetType().Name == typeRefData.allowedTypes[i])
                         {
                             result = false;
                         }
