@@ -19,7 +19,8 @@ namespace ZALRAZO.Unity.Activity.Tracker
         public override void StartStep(ITrackerStep callingStep, int stepIndex)
         {
             base.StartStep(callingStep, stepIndex);
-            // _valid is never reset, so a capture from a previous run still counts.
+            // Each run needs a new capture.
+            _valid = false;
             scanner.OnCapture += CaptureImage;
         }
 
