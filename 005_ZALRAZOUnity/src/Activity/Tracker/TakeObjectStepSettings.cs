@@ -87,9 +87,8 @@ namespace ZALRAZO.Unity.Activity.Tracker
             {
                 lastSelectedTarget = movingObject.GetComponent<ITargetMoveObject>();
 
-                // _blinking is usually null at this point, so the single moving object is rarely
-                // highlighted.
-                if (_blinking != null)
+                // A blinker is created only when none exists, so an existing one is not overwritten.
+                if (_blinking == null)
                 {
                     _blinking = new BlinkingElements(0.5f, -1);
                     _blinking.AddElement(movingObject.gameObject, Color.red);
