@@ -157,6 +157,18 @@ namespace ZALRAZO.Tests.Activity
 		}
 
 		[Fact]
+		public void J18_ASecondSaveWithoutALoadedFileIsAddedToTheFileOfTheFirst()
+		{
+			Place(Near);
+			screen.Save();
+			Place(Far);
+			screen.Save();
+
+			string file = Assert.Single(Directory.GetFiles(Saves, "*.json"));
+			Assert.Equal(2, Read(file).sessions.Count);
+		}
+
+		[Fact]
 		public void J18_AFileElsewhereIsSavedToAndLoadedFromThroughTheBrowserAndByItsIndex()
 		{
 			Place(Near);

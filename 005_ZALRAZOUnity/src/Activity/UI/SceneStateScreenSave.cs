@@ -293,14 +293,15 @@ namespace ZALRAZO.Unity.Activity.UI
                 // On cache des panels.
                 for (int i = _currentFiles.Count; i < _fileInstances.Count; i++)
                 {
-                    // Buttons that were hidden before are not shown again when the list grows
-                    // back. The update loop only sets the text.
+                    // Buttons that were hidden before are shown again by the update loop when
+                    // the list grows back.
                     _fileInstances[i].SetActive(false);
                 }
 
                 // On met à jour le set.
                 for (int i = 0; i < _currentFiles.Count; i++)
                 {
+                    _fileInstances[i].SetActive(true);
                     _fileInstances[i].transform.GetChild(0).GetComponent<ITextMeshProUGUI_Wrapper>().text = Path.GetFileNameWithoutExtension(_currentFiles[i]);
                 }
             }
@@ -342,6 +343,7 @@ namespace ZALRAZO.Unity.Activity.UI
                         // On met à jour le set.
                         for (int i = 0; i < sFile.sessions.Count; i++)
                         {
+                            _sessionInstances[i].SetActive(true);
                             _sessionInstances[i].transform.GetChild(0).GetComponent<ITextMeshProUGUI_Wrapper>().text = string.Format("Session {0} du {1} réalisée par {2}", i + 1, sFile.sessions[i].date, sFile.sessions[i].user);
                         }
 
@@ -426,8 +428,8 @@ namespace ZALRAZO.Unity.Activity.UI
 
                 SaveStateFile sFile;
                 // Once a file is loaded, every save appends a new session to that same file.
-                // Without a loaded file, a new file is named after the current minute, so two
-                // first saves in the same minute share one path.
+                // Without a loaded file, a new file is named after the current minute and becomes
+                // the loaded one.
                 if (_currentFile != null)
                 {
                     sFile = _currentFile;
@@ -443,6 +445,8 @@ namespace ZALRAZO.Unity.Activity.UI
                     // On repasse en création.
                     sFile = new SaveStateFile();
                     sFile.header = default(SerializationHeader);
+                    _currentFile = sFile;
+                    _currentSession = 0;
                 }
 
                 // This list is a per-save cache for CheckIfParentIsSpawnedInstance. It is cleared
@@ -842,6 +846,28 @@ namespace ZALRAZO.Unity.Activity.UI
                 else
                 {
                     Debug.LogWarningFormat("Unable to find the distributor with guid == {0}", session.distributorEntries[i].distributorGuid);
+                }
+            }
+
+            // Moved objects that rest on a spawned instance are placed now that the instances
+            // and their surfaces exist.
+            for (int i = 0; i < session.movedSnappingSettings.Count; i++)
+            {
+                if (session.movedSnappingSettings[i].isParentedToSpawnedInstance)
+                {
+                    SnappingSettings settings = FindSceneSnappingsettings(session.movedSnappingSettings[i].replayId);
+                    if (settings != null && !string.IsNullOrEmpty(session.movedSnappingSettings[i].surfaceParentGuid))
+                    {
+                        SnappingSurface surface = FindSnappingSurface(session.movedSnappingSettings[i].surfaceParentGuid);
+                        if (surface != null)
+                        {
+                            settings.transform.SetParent(surface.transform);
+                            settings.transform.localPosition = session.movedSnappingSettings[i].localPosition;
+                            settings.transform.localScale = session.movedSnappingSettings[i].localScale;
+                            settings.transform.localEulerAngles = session.movedSnappingSettings[i].localRotation;
+                        }
+                        SnappingOptions.instance.sceneSnappingObjects[settings.gameObject].hasMoved = true;
+                    }
                 }
             }
 
