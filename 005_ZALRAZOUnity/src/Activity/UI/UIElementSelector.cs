@@ -61,7 +61,7 @@ namespace ZALRAZO.Unity.Activity.UI {
 			// Inactive families are included too. Buttons are matched to families by index, so
 			// both lists must come from the same children in the same order.
 			_families = familyContent.GetComponentsInChildren<IMonoFamilyData>(true);
-			UIAdvancedButton[] buttons = familyContent.GetComponentsInChildren<UIAdvancedButton>();
+			UIAdvancedButton[] buttons = familyContent.GetComponentsInChildren<UIAdvancedButton>(true);
 			List<int> hashList = new List<int>(_families.Length);
 
 			for (int i = 0; i < _families.Length; i++) {
