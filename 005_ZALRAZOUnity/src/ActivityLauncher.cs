@@ -358,9 +358,12 @@ namespace ZALRAZO.Unity {
                 position -= scoreContainer.distanceBetween / 2.0f * (maxScore - score); // assuming a distribution along x
                 scoreContainer.transform.localPosition = position; // update container position
 
-                // If no activity matches id, the Moving step fails on the activity's star slots
-                // and scoringAnimationDone stays false.
-                ScoreAnimate(targetActivity, score, State.Showing);
+                // If no activity matches id, no stars are animated and a new score is accepted
+                // at once.
+                if (targetActivity != null)
+                    ScoreAnimate(targetActivity, score, State.Showing);
+                else
+                    scoringAnimationDone = true;
 
                 // Record score
                 ActivityData.instance.RecordActivity(id, score);

@@ -121,5 +121,19 @@ namespace ZALRAZO.Tests.Activity
 			Assert.Equal(Vector3.zero, first.transform.parent.localScale);
 			Assert.Equal(Vector3.zero, second.transform.parent.localScale);
 		}
+
+		[Fact]
+		public void J13_AScoreOfAnActivityWithoutAScreenDoesNotDropTheNextScores()
+		{
+			Screen(ID.Activity01, ID.None, 0, 0);
+			launcher.gameObject.SetActive(true);
+			PlayerLoop.Step(160);
+
+			launcher.SetScore(ID.Activity02, 4);
+			PlayerLoop.Step(250);
+			launcher.SetScore(ID.Activity01, 3);
+
+			Assert.Equal(3, ActivityData.instance.GetLast(ID.Activity01).score);
+		}
 	}
 }
