@@ -132,6 +132,7 @@ namespace ZALRAZO.Unity
 
             Texture2D t = new Texture2D(tb.width, tb.height, TextureFormat.ARGB32, false);
             t.SetPixels(b);
+            t.Apply();
 
             if (compress)
             {
