@@ -23,6 +23,10 @@ namespace ZALRAZO.Unity {
 		/// </summary>
 		public void BuildTimeLine(int steps, IntEvent clickEvent) {
 			if (steps > _elements.Count) {
+				for (int i = 0; i < _elements.Count; i++) {
+					_elements[i].SetActive(true);
+				}
+
 				for (int i = _elements.Count; i < steps; i++) {
 					GameObject go = Instantiate<GameObject>(_elementPrefab);
 					go.transform.SetParent(transform);
