@@ -360,6 +360,7 @@ namespace ZALRAZO.Unity.XR.UI
                 }
                 else
                 {
+                    rootPath = XREnvironment.userRootPath;
                     root = new DirectoryInfo(XREnvironment.userRootPath).Root.FullName;
                 }
             }
