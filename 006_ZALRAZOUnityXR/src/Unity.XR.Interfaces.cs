@@ -95,8 +95,8 @@ namespace ZALRAZO.Unity.XR {
             int hash = 17;
 
             hash = hash * 23 + color.GetHashCode();
-            hash = hash * 23 + name.GetHashCode();
-            hash = hash * 23 + materialName.GetHashCode();
+            hash = hash * 23 + (name != null ? name.GetHashCode() : 0);
+            hash = hash * 23 + (materialName != null ? materialName.GetHashCode() : 0);
 
             return hash;
 
