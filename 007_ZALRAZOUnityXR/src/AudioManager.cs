@@ -151,6 +151,7 @@ namespace ZALRAZO.Unity.XR
         {
             AudioSource audioSource = GetFreeAudioSource();
 
+            audioSource.transform.SetParent(transform);
             audioSource.transform.position = position;
             SetAudioSourceAttributes(ref audioSource, audioGroup, volume, pitch, minDistance, maxDistance);
 
@@ -248,6 +249,7 @@ namespace ZALRAZO.Unity.XR
         {
             AudioSource audioSource = GetFreeAudioSource();
 
+            audioSource.transform.SetParent(transform);
             audioSource.transform.position = position;
             SetAudioSourceAttributes(ref audioSource, audioGroup, volume, pitch, minDistance, maxDistance, true);
 
@@ -351,12 +353,12 @@ namespace ZALRAZO.Unity.XR
         }
 
         /// <summary>
-        /// Polls every frame until the source stops, then notifies listeners. A looped or destroyed
-        /// source would keep this running or fault on access.
+        /// Polls every frame until the source stops or is destroyed, then notifies listeners. A
+        /// looped source would keep this running.
         /// </summary>
         private System.Collections.IEnumerator OnAudioClipPlayed(AudioSource playingAudioSource)
         {
-            while (playingAudioSource.isPlaying)
+            while (playingAudioSource != null && playingAudioSource.isPlaying)
             {
                 yield return null;
             }

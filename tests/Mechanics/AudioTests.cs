@@ -61,6 +61,39 @@ namespace ZALRAZO.Tests.Mechanics
 		}
 
 		[Fact]
+		public void AOneShotWhoseTargetIsDestroyedWhilePlayingIsAnnouncedAsOver()
+		{
+			World.New();
+			PoolAudioManager();
+			var target = new GameObject("Target");
+
+			AudioManager.instance.PlayOneShot(AudioClip.Create("bip", 4410, 1, 44100, false), target.transform);
+			Object.Destroy(target);
+			PlayerLoop.Step(3);
+
+			Assert.Contains("audioclip_played", World.messages);
+		}
+
+		[Fact]
+		public void ALoopAtAPositionOnASourceThatFollowedATargetKeepsPlayingWhenTheTargetGoes()
+		{
+			World.New();
+			PoolAudioManager();
+			AudioClip clip = AudioClip.Create("bip", 4410, 1, 44100, false);
+			var target = new GameObject("Target");
+			AudioManager manager = AudioManager.instance;
+			manager.PlayOneShot(clip, target.transform);
+			PlayerLoop.Step(10);
+
+			AudioSource loop = manager.PlayLoop(clip, new Vector3(1, 2, 3));
+			Object.Destroy(target);
+			PlayerLoop.Step(2);
+
+			Assert.True(loop != null && loop.isPlaying);
+			Assert.Equal(new Vector3(1, 2, 3), loop.transform.position);
+		}
+
+		[Fact]
 		public void TheFirstManagerStaysAndWithoutOneOrAPrefabThereIsNone()
 		{
 			World.New();
