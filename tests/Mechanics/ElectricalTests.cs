@@ -28,14 +28,14 @@ namespace ZALRAZO.Tests.Mechanics
 			return component;
 		}
 
-		private static ElectricalSensor Circuit(out ElectricalNode a, out ElectricalNode b, out ElectricalNode c, bool wired = true)
+		private static ElectricalSensor Circuit(out ElectricalNode a, out ElectricalNode b, out ElectricalNode c, bool wired = true, ElectricalNode neutral = null)
 		{
 			ElectricalNode na = a = Node("A"), nb = b = Node("B"), nc = c = Node("C");
 			Asleep<ElectricalWire>("Wire", w => { w.connectedNodes.Add(na); w.connectedNodes.Add(nb); });
 			var generator = new GameObject("Generator").AddComponent<ElectricalGenerator>();
 			generator.outputNodes.Add(a);
 			generator.outputPotentials.Add(Potential.Line1);
-			return Asleep<ElectricalSensor>("Sensor", s => { s.inputLine1 = nb; s.outputLine1 = nc; s.wired = wired; });
+			return Asleep<ElectricalSensor>("Sensor", s => { s.inputLine1 = nb; s.inputNeutral = neutral; s.outputLine1 = nc; s.wired = wired; });
 		}
 
 		[Fact]
@@ -74,6 +74,25 @@ namespace ZALRAZO.Tests.Mechanics
 			Assert.Equal(Potential.Neutral, c.potential);
 			Assert.False(sensor.powered);
 			Assert.Equal(1, off);
+		}
+
+		[Fact]
+		public void ASensorIsPoweredOnlyOnceItsNeutralTooHasItsPotential()
+		{
+			World.New();
+			ElectricalNode a, b, c, neutral = Node("N");
+			ElectricalSensor sensor = Circuit(out a, out b, out c, neutral: neutral);
+			int on = 0;
+			sensor.OnPowerOn.AddListener(() => on++);
+
+			PlayerLoop.Step();
+			Assert.Equal(Potential.Line1, b.potential);
+			Assert.False(sensor.powered);
+			Assert.Equal(0, on);
+
+			neutral.SetNodePotential(Potential.Neutral);
+			Assert.True(sensor.powered);
+			Assert.Equal(1, on);
 		}
 
 		[Fact]

@@ -48,14 +48,17 @@ namespace ZALRAZO.Unity.XR.ElectricalSystem
         }
 
         /// <summary>
-        /// Only the input that changed is checked and copied to its output, so powered reflects
-        /// just that one input rather than all four.
+        /// Only the input that changed is copied to its output, while powered reflects
+        /// all assigned inputs.
         /// </summary>
         private void OnNodeChanged(ElectricalNode sender)
         {
             if (wired)
             {
-                bool isPowered = true;
+                bool isPowered = (!inputLine1 || inputLine1.potential == Potential.Line1)
+                    && (!inputLine2 || inputLine2.potential == Potential.Line2)
+                    && (!inputLine3 || inputLine3.potential == Potential.Line3)
+                    && (!inputNeutral || inputNeutral.potential == Potential.Neutral);
 
                 if (ReferenceEquals(sender, inputLine1))
                 {
