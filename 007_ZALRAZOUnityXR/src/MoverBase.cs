@@ -103,13 +103,16 @@ namespace ZALRAZO.Unity.XR
 
                     _state = value;
 
-                    // The portal opens as soon as opening starts, but only closes once fully
+                    // The portal opens as soon as the mover leaves Closed, but only closes once fully
                     // Closed. That keeps it open for the whole time the mover is partly open.
                     if (portal)
                     {
                         switch (_state)
                         {
                             case State.Opening:
+                            case State.Opened:
+                            case State.Closing:
+                            case State.Moving:
                                 portal.open = true;
                                 break;
                             case State.Closed:
