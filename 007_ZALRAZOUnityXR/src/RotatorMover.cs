@@ -164,8 +164,9 @@ namespace ZALRAZO.Unity.XR
 		{
 			// Sums the signed per-axis differences before taking the absolute value, so opposite
 			// differences on two axes can cancel out.
-			float distanceToOpen = openedRotation.x - transform.localEulerAngles.x + (openedRotation.y - transform.localEulerAngles.y) + (openedRotation.z - transform.localEulerAngles.z);
-			float distanceToClose = closedRotation.x - transform.localEulerAngles.x + (closedRotation.y - transform.localEulerAngles.y) + (closedRotation.z - transform.localEulerAngles.z);
+			Vector3 current = GetPivotRotation().eulerAngles;
+			float distanceToOpen = Mathf.DeltaAngle(current.x, openedRotation.x) + Mathf.DeltaAngle(current.y, openedRotation.y) + Mathf.DeltaAngle(current.z, openedRotation.z);
+			float distanceToClose = Mathf.DeltaAngle(current.x, closedRotation.x) + Mathf.DeltaAngle(current.y, closedRotation.y) + Mathf.DeltaAngle(current.z, closedRotation.z);
 			distanceToOpen = Mathf.Abs(distanceToOpen);
 			distanceToClose = Mathf.Abs(distanceToClose);
 			// When both distances are equal and within snapAngle, both branches run, so Open is

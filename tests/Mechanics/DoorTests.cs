@@ -119,6 +119,29 @@ namespace ZALRAZO.Tests.Mechanics
 		}
 
 		[Fact]
+		public void ARotatingDoorLetGoJustPastItsClosedAngleSnapsShut()
+		{
+			World.New();
+			Rig rig = Rig.Create();
+			var door = Door<RotatingDoor>("Door", new Vector3(0, 1.2f, 1));
+			door.snapAngle = 10;
+			door.speed = 50;
+			PlayerLoop.Step();
+
+			rig.Touch(Side.Right, door.GetComponent<Collider>());
+			rig.Down(Side.Right, ButtonID.Item1);
+			Assert.Equal(MoverBase.State.Moving, door.state);
+			rig.Hand(Side.Right).position = door.transform.position + Quaternion.Euler(0, -3, 0) * Vector3.right * 0.3f;
+			PlayerLoop.Step(20);
+			Assert.Equal(357f, door.transform.localEulerAngles.y, 0);
+			rig.Up(Side.Right, ButtonID.Item1);
+			PlayerLoop.Step(55);
+
+			Assert.Equal(MoverBase.State.Closed, door.state);
+			Assert.Equal(0f, door.transform.localEulerAngles.y, 2);
+		}
+
+		[Fact]
 		public void OpeningADoorFirstOpensTheMoversItIsConstrainedBy()
 		{
 			World.New();
