@@ -147,12 +147,12 @@ namespace ZALRAZO.Unity.XR
         }
 
         /// <summary>
-        /// Local position is reset to offset every frame, so any centre found by autoFindCenter is
-        /// lost on the first Update.
+        /// Local position is reset to offset every frame, unless autoFindCenter placed the anchor.
         /// </summary>
         private void Update()
         {
-            mainAnchor.transform.localPosition = offset;
+            if (!autoFindCenter)
+                mainAnchor.transform.localPosition = offset;
         }
 
         private void LateUpdate()
@@ -298,6 +298,8 @@ namespace ZALRAZO.Unity.XR
             if (base.Add(item))
             {
                 item.gameObject.transform.DOKill(false);
+                // A running close is completed, so the other items do not stop halfway down.
+                Kill(_state == State.Closing);
 
                 GameObject anchor = new GameObject();
                 anchor.name = "Anchor";
@@ -329,6 +331,7 @@ namespace ZALRAZO.Unity.XR
             // Only a stored item is removed (base.Remove sends "removed"); its parent is then
             // destroyed as its anchor.
             if (!base.Remove(item)) return false;
+            bool closed = _state == State.Closed;
             Kill();
 
             GameObject anchor = item.gameObject.transform.parent.gameObject;
@@ -337,8 +340,9 @@ namespace ZALRAZO.Unity.XR
 
             Destroy(anchor);
 
-            // Re-fans the remaining items without the -80 turn, even when the box was closed.
-            Open(true);
+            // Re-fans the remaining items without the -80 turn, unless the box was closed.
+            if (!closed)
+                Open(true);
 
             result = true;
 

@@ -79,6 +79,23 @@ namespace ZALRAZO.Tests.Mechanics
 		}
 
 		[Fact]
+		public void AToolTakenFromTheClosedToolboxLeavesItClosedWithTheOthersInside()
+		{
+			World.New();
+			var toolbox = World.Box("Toolbox", new Vector3(0, 0.5f, 1)).AddComponent<Toolbox>();
+			Tool wrench = NewTool("Wrench", Tool.Type.Device), pliers = NewTool("Pliers", Tool.Type.Device);
+			PlayerLoop.Step();
+			Assert.True(wrench.Store() && pliers.Store());
+			PlayerLoop.Step(60);
+
+			Assert.True(wrench.Settle());
+			PlayerLoop.Step(60);
+
+			Assert.Equal(Toolbox.State.Closed, toolbox.state);
+			Assert.True(Vector3.Distance(toolbox.transform.position, pliers.transform.position) < 1e-3f);
+		}
+
+		[Fact]
 		public void EquipmentGoesToItsSlotIsWornInTheInventoryAndTakenOff()
 		{
 			World.New();
