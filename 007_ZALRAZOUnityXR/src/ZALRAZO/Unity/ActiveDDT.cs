@@ -459,11 +459,15 @@ namespace ZALRAZO.Unity
                                         Grab(Side.RIGHT, userDevice.activeUser);
                                         _passiveDDT.Grab(Side.LEFT, userDevice.activeUser);
                                     }
-                                    // If the grab did not succeed, the item has already been taken
-                                    // out of the container and is not put back.
+                                    // If the grab did not succeed, the item is put back into the
+                                    // container, or counts as dropped if the container refuses it.
                                     if (state != State.Handled)
                                     {
                                         Debug.Log("{0} Grab failed - return to stored state");
+                                        if (!Store())
+                                        {
+                                            state = State.Dropped;
+                                        }
                                     }
                                 }                                                                                     
                                 break;
