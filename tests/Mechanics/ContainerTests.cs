@@ -147,6 +147,23 @@ namespace ZALRAZO.Tests.Mechanics
 		}
 
 		[Fact]
+		public void EquipmentWithNothingRenderedIsWornAtOnce()
+		{
+			World.New();
+			Rig rig = Rig.Create();
+			Tool gloves = NewTool("Gloves", Tool.Type.Equipement);
+			var worn = new GameObject("Gloves worn");
+			gloves.gameObject.AddComponent<ReplaceAnimation>().replacer = worn;
+			PlayerLoop.Step();
+
+			Assert.True(gloves.Equip(Side.Right, rig.user));
+
+			Assert.Equal(Tool.State.Equipped, gloves.state);
+			Assert.True(worn.activeSelf);
+			Assert.False(gloves.gameObject.activeSelf);
+		}
+
+		[Fact]
 		public void EachToolTakesTheNearestEnabledContainerOfItsKind()
 		{
 			World.New();

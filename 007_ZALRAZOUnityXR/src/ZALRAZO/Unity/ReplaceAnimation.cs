@@ -40,7 +40,7 @@ namespace ZALRAZO.Unity
             Vector3 rightHandPosition = user.rightHand.transform.InverseTransformPoint(middle);
 
             Sequence sequence = DOTween.Sequence();
-            // This needs at least one instance. Play leaves the list empty when neither this
+            // This needs at least one instance. Play does not call this when neither this
             // object nor any child has a MeshRenderer.
             sequence.Append(_instances[0].transform.DOLocalMove(localPosition, duration / 2f).SetEase(Ease.OutExpo));
             sequence.Join(_instances[0].transform.DOLocalRotate(localRotation, duration / 2f, RotateMode.FastBeyond360));
@@ -145,6 +145,14 @@ namespace ZALRAZO.Unity
                 j++;
             }
 
+            if (_instances.Count == 0)
+            {
+                _instances = null;
+                replacer.SetActive(true);
+                gameObject.SetActive(false);
+                return;
+            }
+
             // The sequence is stored so a later Play or Revert can complete it first.
             Sequence sequence = Pull(user);
             currentSequence = sequence;
@@ -170,7 +178,7 @@ namespace ZALRAZO.Unity
                 for (int j = 0; j < _instances.Count; j++)
                 {
                     _instances[j].gameObject.SetActive(true);
-                    _instances[j].transform.parent = transform.parent.transform;
+                    _instances[j].transform.parent = transform.parent;
                     // Copies restart from the right hand whichever side played.
                     _instances[j].transform.position = user.rightHand.transform.position;
                 }
