@@ -129,10 +129,10 @@ namespace ZALRAZO.Unity.XR
 
 
                 // Camera rotation (joysticks)
-                if (h2 > Mathf.Epsilon) // Yaw
+                if (Mathf.Abs(h2) > Mathf.Epsilon) // Yaw
                     user.Rotate(transform.up, Time.deltaTime * h2 * rotateSpeed);
 
-                if (v2 > Mathf.Epsilon) // Pitch
+                if (Mathf.Abs(v2) > Mathf.Epsilon) // Pitch
                     user.mainCamera.transform.RotateAround(user.mainCamera.transform.position, transform.right, Time.deltaTime * v2 * rotateSpeed);
 
                 UpdateTeleportation(Side.Right, rightTeleporter);

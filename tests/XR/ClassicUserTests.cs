@@ -83,6 +83,21 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
+		public void WithAltTheHorizontalAxisTurnsTheUserLeftToo()
+		{
+			World.Start(XRUser.Classic);
+			PlayerLoop.Step(2);
+
+			World.Tap(KeyCode.LeftAlt);
+			InputState.SetAxis("[XR]Horizontal", -1);
+			PlayerLoop.Step(50);
+			InputState.SetAxis("[XR]Horizontal", 0);
+
+			float yaw = ((MonoBehaviour)World.activeUser).transform.eulerAngles.y;
+			Assert.InRange(yaw, 181, 359);
+		}
+
+		[Fact]
 		public void TheCollaborativeViewTurnsTheCameraOffAndLocksTheUser()
 		{
 			var scene = World.Start(XRUser.Classic);
