@@ -421,6 +421,14 @@ namespace ZALRAZO.Unity.XR
 					// In 3D mode the mouse still chooses the target point, but the ray starts from
 					// the hand, so pointer and wand agree on where they land.
 					var debuggerRay = mainCamera.ScreenPointToRay(mousePosition);
+					// With an unlimited distance the target point lies at infinity, so the hand
+					// ray runs parallel to the mouse ray and needs no offset.
+					if (float.IsInfinity(device.distance))
+					{
+						ray.origin = GetHand(side).transform.position;
+						ray.direction = debuggerRay.direction;
+						break;
+					}
 					var destination = debuggerRay.origin + debuggerRay.direction * device.distance;
 
 					ray.origin = GetHand(side).transform.position;
