@@ -254,10 +254,9 @@ namespace ZALRAZO.Unity.XR
                     // The TOP and TPS modes reuse the FPS smoothing settings.
                     if ( topMouseZoom.Begin( Time.smoothDeltaTime, FPS.smooth ) )
                     {
-                        // Right-drag zoom scales vertical drag by the size of horizontal drag, so
-                        // a purely vertical drag does not zoom. The 0.001 keeps it gentle, for
-                        // example a 10 by 10 drag with sensitivity 10 changes the size by 0.001.
-                        user.mainCamera.orthographicSize += -topMouseZoom.smoothDelta.y * Mathf.Abs( topMouseZoom.smoothDelta.x ) * scrollSensitivity * 0.001f;
+                        // Right-drag zoom follows the vertical drag. The 0.001 keeps it gentle, for
+                        // example a vertical drag of 10 with sensitivity 10 changes the size by 0.1.
+                        user.mainCamera.orthographicSize += -topMouseZoom.smoothDelta.y * scrollSensitivity * 0.001f;
                         topMouseZoom.End( FPS.smoothEpsilon );
                     }
 
