@@ -525,9 +525,8 @@ namespace ZALRAZO.Unity.XR
                 }
 
                 if (isPressed) {
-                    // Pressed is reported only while exactly one source holds the button; a count
-                    // of 2 or more adds nothing.
-                    if (_buttonCount[buttonID] == 1) {
+                    // Pressed is reported while at least one source holds the button.
+                    if (_buttonCount[buttonID] > 0) {
                         _buttonPressed.Add(buttonID);
                     }
                     // A pressed report shows the button is still held, so it is no longer a

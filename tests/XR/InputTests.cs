@@ -65,6 +65,24 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
+		public void AButtonHeldByTwoSourcesStaysPressedWhenOneLetsGo()
+		{
+			World.Start(XRUser.Rift);
+			PlayerLoop.Step(2);
+
+			// The Rift's B button is touched while pressed, and both map to ZONE_CENTER: letting the
+			// press go keeps the touch.
+			OVRInput.SetTouch(OVRInput.Touch.Two, true);
+			OVRInput.SetButton(OVRInput.Button.Two, true);
+			PlayerLoop.Step(3);
+			OVRInput.SetButton(OVRInput.Button.Two, false);
+			PlayerLoop.Step();
+
+			Assert.Contains(ButtonID.ZONE_CENTER, Input.right.buttonPressed);
+			Assert.DoesNotContain(ButtonID.ZONE_CENTER, Input.right.buttonUp);
+		}
+
+		[Fact]
 		public void EscapeSavesTheUserAndQuits()
 		{
 			World.Start(XRUser.Classic);
