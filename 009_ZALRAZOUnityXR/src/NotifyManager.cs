@@ -108,8 +108,12 @@ namespace ZALRAZO.Unity.XR
         public event EmptyEvent OnReloadSettings;
         public void DoReloadSettings()
         {
-            instance.activeUser.Load();
-            instance.collaborativeUser.Load();
+            if(instance.activeUser != null) {
+                instance.activeUser.Load();
+            }
+            if(instance.collaborativeUser != null) {
+                instance.collaborativeUser.Load();
+            }
             if(OnReloadSettings != null) {
                 OnReloadSettings();
             }
