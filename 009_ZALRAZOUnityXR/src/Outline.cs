@@ -228,6 +228,8 @@ namespace ZALRAZO.Unity.XR
                         // remove Materials if found
                         for (int matIdx = materials.Count - 1; matIdx > -1; matIdx--)
                         {
+                            if (materials[matIdx] == null)
+                                continue;
                             if (materials[matIdx].name.Contains("OutlineMask"))
                             {
                                 materials.RemoveAt(matIdx);
@@ -311,6 +313,8 @@ namespace ZALRAZO.Unity.XR
 
                 for (int matIdx = 0; matIdx < materials.Count; matIdx++)
                 {
+                    if (materials[matIdx] == null)
+                        continue;
                     if (materials[matIdx].name.Contains("OutlineMask"))
                     {
                         hasOutlineMask = true;
@@ -641,6 +645,7 @@ namespace ZALRAZO.Unity
             }
             catch (System.IO.IOException)
             {
+                throw;
             }
         }
 
