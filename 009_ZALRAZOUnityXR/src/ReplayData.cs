@@ -148,9 +148,8 @@ namespace ZALRAZO.Unity.XR
             _lastFrameSaved = false;
 
 			// Consecutive equal frames are not duplicated; the tick still gets a keyframe pointing
-			// at the last stored frame, and with an empty list the first keyframe points at -1
-			// when fd equals default(T).
-			if(!fd.Equals(frameData.LastOrDefault())) {
+			// at the last stored frame, and the first frame is always stored.
+			if(frameData.Count == 0 || !fd.Equals(frameData.LastOrDefault())) {
 				// Save followed data
 				frameData.Add(fd);
 
