@@ -51,6 +51,22 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
+		public void AnObjectUnderAScaledParentIsReplayedAtItsSize()
+		{
+			World.Start(XRUser.Classic);
+			var parent = new GameObject("Parent");
+			parent.transform.localScale = new Vector3(2, 2, 2);
+			var item = new GameObject("Item", typeof(ReplayTransform));
+			item.transform.SetParent(parent.transform, false);
+			PlayerLoop.Step(5);
+
+			ReplayManager.instance.state = ReplayManager.State.Replaying;
+			PlayerLoop.Step(3);
+
+			Assert.Equal(Vector3.one, item.transform.localScale);
+		}
+
+		[Fact]
 		public void ARecordingRestartedFromZeroReplaysNothing()
 		{
 			var actions = ClickATarget();
