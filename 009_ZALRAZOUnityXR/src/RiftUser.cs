@@ -99,7 +99,7 @@ namespace ZALRAZO.Unity.XR
 
                 if (version > 0 && version <= JSON_VERSION)
                 {
-                    float h = settingsNode["height"].AsFloat;
+                    playerSettings.height = settingsNode["height"].AsFloat;
                 }
 				
                 int v = appNode["version"].GetInt(0);

@@ -120,5 +120,20 @@ namespace ZALRAZO.Tests.XR
 
 			Assert.Equal(GroundOrigin.TrackedTarget, user.trackingSettings.groundOrigin);
 		}
+
+		[Fact]
+		public void TheRiftHeightIsSavedAndLoadedBack()
+		{
+			World.Start(XRUser.Rift);
+			PlayerLoop.Step(2);
+			var user = (RiftUser)World.activeUser;
+
+			user.playerSettings.height = 1.65f;
+			user.Save();
+			user.playerSettings.height = 1.8f;
+			user.Load();
+
+			Assert.Equal(1.65f, user.height, 3);
+		}
 	}
 }
