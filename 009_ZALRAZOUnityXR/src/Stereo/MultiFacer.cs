@@ -565,9 +565,12 @@ namespace ZALRAZO.Unity.XR.Stereo {
                         Type? typeVal = null;
 
                         if(version >= 2 && version <= 4) {
-                            // Enum.Parse throws on an unknown or missing type name instead of
-                            // returning false.
-                            typeVal = (Type)Enum.Parse(typeof(Type), node["type"]);
+                            // An unknown or missing type name leaves typeVal null, so the load
+                            // returns false.
+                            Type parsedType;
+                            if(Enum.TryParse<Type>(node["type"], out parsedType)) {
+                                typeVal = parsedType;
+                            }
                             if(typeVal == Type.CaveCustom) {
                                 settings = new CaveSettings();
                                 settings.width = node["custom"]["width"].AsFloat;
