@@ -24,9 +24,9 @@ namespace ZALRAZO.Unity.XR.Stereo {
         #region Monobehaviour
         void OnValidate() {
             if(gameObject.activeInHierarchy && custom != null) {
-                // Only negative counts are corrected; zero passes through and would divide by zero
+                // Counts below one are corrected, since zero would divide by zero
                 // in the rect math.
-                if(custom.displayCount<0) {
+                if(custom.displayCount<1) {
                     custom.displayCount=1;
                 }
                 // Keeps the collaborative slot within 0..displayCount, where 0 means none.
