@@ -137,9 +137,9 @@ namespace ZALRAZO.Unity.XR.Stereo
 			transform.localPosition = Vector3.zero;
 			transform.localRotation = Quaternion.identity;
 
-			// The plane's collider is disabled so the screen does not take part in physics or
+			// The quad's collider is disabled so the screen does not take part in physics or
 			// raycasts.
-			var s = GameObject.CreatePrimitive(PrimitiveType.Plane);
+			var s = GameObject.CreatePrimitive(PrimitiveType.Quad);
 			s.name = name;
 			s.GetComponent<MeshCollider>().enabled = false;
 			s.GetComponent<MeshRenderer>().material = sender.material;
