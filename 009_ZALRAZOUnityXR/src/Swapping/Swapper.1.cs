@@ -82,6 +82,7 @@ namespace ZALRAZO.Unity.XR.Swapping
 					_startSequenceInit = false;
 					_lastValue         = horizontal;
 					_startTime         = Time.time;
+					_lastCrank         = 0;
 				}
 			}
 			else
@@ -93,6 +94,7 @@ namespace ZALRAZO.Unity.XR.Swapping
 				_startSequenceInit = false;
 				_lastValue         = vertical;
 				_startTime         = Time.time;
+				_lastCrank         = 0;
 			}
 		}
 
