@@ -620,7 +620,7 @@ namespace ZALRAZO.Unity.XR
                         spherecastDirection = previousDirection;
                         spherecastDistance = previousDirection.magnitude;
 
-                        spherecastOrigin -= _user.radius * spherecastDirection;
+                        spherecastOrigin -= _user.radius * spherecastDirection.normalized;
                     }
 
                     _sphereCastColliders = Physics.SphereCastAll(spherecastOrigin, _user.radius, spherecastDirection.normalized, spherecastDistance);
@@ -655,7 +655,7 @@ namespace ZALRAZO.Unity.XR
                                         // Puts the marker where the sphere touches the wall plus
                                         // one radius. The zero normal marks it as a wall hit, not
                                         // a floor hit.
-                                        targetPosition = spherecastOrigin + spherecastDirection * (hit.distance + _user.radius);
+                                        targetPosition = spherecastOrigin + spherecastDirection.normalized * (hit.distance + _user.radius);
                                         targetNormal = Vector3.zero;
                                         allowed = false;
                                         update = true;
