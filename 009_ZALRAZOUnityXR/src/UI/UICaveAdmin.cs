@@ -73,6 +73,16 @@ namespace ZALRAZO.Unity.XR.UI
 		{
 			if(MultiFacer.instance != null)
 			{
+				// A saved custom layout keeps its type and settings and takes the current slider values.
+				MultiFacer.Type type;
+				MultiFacer.CaveSettings savedSettings;
+				if (MultiFacer.LoadType(out type, out savedSettings) && type == MultiFacer.Type.CaveCustom)
+				{
+					savedSettings.capAngle = capAngle.value;
+					savedSettings.capHeight = capHeight.value;
+					MultiFacer.SaveType(MultiFacer.Type.CaveCustom, savedSettings);
+					return;
+				}
 				// A collaborativePosition of 0 saves as CaveCapCollaborative and any other value
 				// as CaveCapCollaborativeType0, with the current slider values.
 				if(MultiFacer.instance.activeSettings.collaborativePosition == 0)
