@@ -81,8 +81,10 @@ namespace ZALRAZO.Unity.XR.UI
 
 		protected override bool InternalPrevious()
 		{
-			// Cleared before moving up so the parent listing is judged afresh by its own manifest.
-			insideUserDir = false;
+			// Cleared before moving up only when leaving the folder that holds the manifest, so the
+			// parent listing is judged afresh by its own manifest.
+			if ((path != null) && (Directory.GetFiles(path, fileMask, SearchOption.TopDirectoryOnly).Length > 0))
+				insideUserDir = false;
 			return (base.InternalPrevious());
 		}
 
