@@ -601,7 +601,7 @@ namespace ZALRAZO.Unity.XR
                         ApplyJoystickButtonMapping(_right, 5, ButtonID.BUTTON_04, _right.joystickID);
                         // Restart
                         ApplyJoystickButtonMapping(_right, 6, ButtonID.BUTTON_05, _right.joystickID);
-                        ApplyJoystickButtonMapping(_right, 7, ButtonID.BUTTON_05, _right.joystickID);
+                        ApplyJoystickButtonMapping(_right, 7, ButtonID.BUTTON_06, _right.joystickID);
                         ApplyJoystickButtonMapping(_right, 8, ButtonID.BUTTON_11, _right.joystickID);
                         // Pads
                         ApplyJoystickButtonMapping(_right, 0, ButtonID.ZONE_BOTTOM, _right.joystickID);
