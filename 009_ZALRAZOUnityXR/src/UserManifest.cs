@@ -4,6 +4,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Linq;
+using System.Globalization;
 using ZALRAZO.Unity;
 using ZALRAZO.Unity.XR;
 using ZALRAZO.Utils;
@@ -132,6 +133,13 @@ namespace ZALRAZO.Unity.XR
                             time = node["time"];
                             authorName = node["author"]["name"];
                             authorCompany = node["author"]["company"];
+                            firstname = node["user"]["firstname"];
+                            lastname = node["user"]["lastname"];
+                            DateTime parsedBirthdate;
+                            if (DateTime.TryParseExact(node["user"]["birthdate"], "yyyy/MM/dd", null, DateTimeStyles.None, out parsedBirthdate))
+                            {
+                                birthdate = parsedBirthdate;
+                            }
 
                             // Enum.Parse throws on an unknown or missing gender; the catch logs
                             // it, and the fields already read stay set.

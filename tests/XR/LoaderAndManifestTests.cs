@@ -46,6 +46,24 @@ namespace ZALRAZO.Tests.XR
 		}
 
 		[Fact]
+		public void AUserManifestLoadedAndSavedAgainKeepsTheUser()
+		{
+			PlayerLoop.Reset();
+			string file = Path.Combine(World.TempFolder(), "Ann Smith", "manifest.json");
+			new UserManifest.Data { firstname = "Ann", lastname = "Smith", birthdate = new System.DateTime(1990, 5, 12) }.Save(file);
+
+			var loaded = new UserManifest.Data();
+			loaded.Load(file);
+			loaded.Save();
+			var again = new UserManifest.Data();
+			again.Load(file);
+
+			Assert.Equal("Ann", again.firstname);
+			Assert.Equal("Smith", again.lastname);
+			Assert.Equal(new System.DateTime(1990, 5, 12), again.birthdate);
+		}
+
+		[Fact]
 		public void TheDistFileDefinesAreRewrittenAndReadBack()
 		{
 			PlayerLoop.Reset();
