@@ -595,6 +595,7 @@ namespace ZALRAZO.Unity.XR
             if (_currentSequence != null)
             {
                 _currentSequence.Kill(complete);
+                _currentSequence = null;
             }
         }
 
