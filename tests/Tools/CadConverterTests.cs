@@ -123,5 +123,24 @@ namespace ZALRAZO.Tests.Tools
 			Assert.Contains(missing, l => l.Contains("--serial="));
 			Assert.Contains(missing, l => l.EndsWith("|#ERROR#|Missing serial"));
 		}
+
+		[Fact]
+		public void BinaryStlWhoseHeaderBeginsWithSolidIsReadAsBinary()
+		{
+			var data = new MemoryStream();
+			using (var writer = new BinaryWriter(data))
+			{
+				writer.Write(Encoding.ASCII.GetBytes("solid part".PadRight(80)));
+				writer.Write(1u);
+				foreach (var f in new float[] { 0, 0, 1, 0, 0, 0, 2, 0, 0, 0, 2, 0 })
+				{
+					writer.Write(f);
+				}
+				writer.Write((ushort)0);
+			}
+			var mesh = Assert.Single(Convert(ToolProcess.TempFolder(), "solid.stl", data.ToArray()).meshDatas);
+
+			Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 0), new Vector3(0, 2, 0) }, mesh.vertices.ToArray());
+		}
 	}
 }

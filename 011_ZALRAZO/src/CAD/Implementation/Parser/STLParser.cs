@@ -91,6 +91,18 @@ namespace ZALRAZO.CAD.Implementation.Parser
                 bytes[i] = (byte)bs.ReadByte ();
 			}
 			string s = Encoding.UTF8.GetString(bytes);
+			// A binary file holds exactly 84 bytes plus 50 bytes per facet in its stored count.
+			if (bs.Length >= 84) {
+				bs.Seek (80, SeekOrigin.Begin);
+				long facets = 0;
+				for (int i = 0; i < 4; i++) {
+					facets |= (long)bs.ReadByte () << (8 * i);
+				}
+				if (84 + facets * 50 == bs.Length) {
+					stream.Seek (0, SeekOrigin.Begin);
+					return Type.Binary;
+				}
+			}
 			stream.Position = 0;
 			// The match is case-sensitive and needs the trailing space. Anything else, including a
 			// file shorter than six bytes, is treated as binary.

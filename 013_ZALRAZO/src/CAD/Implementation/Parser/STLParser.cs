@@ -61,8 +61,9 @@ namespace ZALRAZO.CAD.Implementation.Parser
         #region Data Processing
 
         /// <summary>
-        /// A zero byte in the 80-byte header means binary. Otherwise the file is treated as ASCII
-        /// only when it starts with the exact text "solid " (including the space).
+        /// A zero byte in the 80-byte header, or a length that matches the stored facet count,
+        /// means binary. Otherwise the file is treated as ASCII only when it starts with the exact
+        /// text "solid " (including the space).
         /// </summary>
         private Type GetFileType(Stream stream)
         {
@@ -90,6 +91,22 @@ namespace ZALRAZO.CAD.Implementation.Parser
                 bArray[i] = (byte)bf.ReadByte();
             }
             string startString = Encoding.UTF8.GetString(bArray);
+
+            // A binary file holds exactly 84 bytes plus 50 bytes per facet in its stored count.
+            if (bf.Length >= 84)
+            {
+                bf.Seek(80, SeekOrigin.Begin);
+                long facets = 0;
+                for (i = 0; i < 4; i++)
+                {
+                    facets |= (long)bf.ReadByte() << (8 * i);
+                }
+                if (84 + facets * 50 == bf.Length)
+                {
+                    stream.Seek(0, SeekOrigin.Begin);
+                    return Type.Binary;
+                }
+            }
 
             // Important, reset the overall file stream to prevent parse error
             stream.Position = 0;
