@@ -197,6 +197,7 @@ namespace ZALRAZO.CAD
 					catch (OutOfMemoryException exception)
 					{
 						Logging.Message(string.Format("Exception: {0}", exception.Message));
+						throw;
 					}
 					Logging.Text("Serializing", "Done");
 				}
