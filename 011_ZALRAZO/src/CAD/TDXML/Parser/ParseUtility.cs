@@ -17,7 +17,9 @@ namespace ZALRAZO.CAD.TDXML.Parser
 	{
 		public static string GetName(XDocument data)
 		{
-			XElement xelement = data.XPathSelectElement("Model_3dxml");
+			XmlNamespaceManager nsmanger = new XmlNamespaceManager(new NameTable());
+			nsmanger.AddNamespace("3dxml", "http://www.3ds.com/xsd/3DXML");
+			XElement xelement = data.XPathSelectElement("3dxml:Model_3dxml", nsmanger);
 			return xelement.Value;
 		}
 
