@@ -87,5 +87,24 @@ namespace ZALRAZO.Tests.Tools
 			Assert.True(File.Exists(garbage));
 			Assert.False(File.Exists(output));
 		}
+
+		[Fact]
+		public void AnItemThatCannotBeSmoothedKeepsTheInputAndWritesNothing()
+		{
+			var folder = ToolProcess.TempFolder();
+			var raw = Path.Combine(folder, "raw.dat");
+			var output = Path.Combine(folder, "out", "outline.dat");
+			var data = new List<OutlineData>
+			{
+				new OutlineData(7, new List<Vector3> { Up, Up }, new List<Vector3>()),
+				new OutlineData(8, new List<Vector3> { Right, Up }, new List<Vector3> { Up, Front }),
+			};
+			OutlineDataFile.SaveAllOutlineData(folder, raw, data, OutlineDataFile.Type.raw);
+
+			ToolProcess.Run("OutlineProcess.exe", "--outlineFilename=" + raw, "--outlineOutput=" + output);
+
+			Assert.True(File.Exists(raw));
+			Assert.False(File.Exists(output));
+		}
 	}
 }

@@ -15,6 +15,7 @@ namespace OutlineProcess
     {
         const int taskPerCPU = 7;
         static Thread[] _threads;
+        static volatile bool _processFailed;
         static void Main(string[] args)
         {
             string filename = null;
@@ -78,8 +79,9 @@ namespace OutlineProcess
                           }
                           catch (Exception e)
                           {
-                              // An exception ends this part's loop; its later items keep their
-                              // loaded data and are still saved. guid holds the item that failed.
+                              // An exception ends this part's loop; nothing is saved and the input
+                              // is kept. guid holds the item that failed.
+                              _processFailed = true;
                               SystemProcess.Logging.Error("Exception {0} while processing data =>{1}", e.Message, guid);
                           }
 
@@ -106,6 +108,11 @@ namespace OutlineProcess
                     }
                 } while (allThreadDone == false);
 
+                if (_processFailed)
+                {
+                    SystemProcess.Logging.Error("Processing failed, input kept =>{0}", filename);
+                    return;
+                }
                 SystemProcess.Logging.Text("Final process", "...");
                 List<OutlineData> dataa = new List<OutlineData>();
                 for (int i = 0; i < parts.Count; i++)
