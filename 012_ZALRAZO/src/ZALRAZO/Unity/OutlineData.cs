@@ -155,7 +155,7 @@ namespace ZALRAZO.Unity
       }
       catch (IOException)
       {
-        return;
+        throw;
       }
 
     }
