@@ -202,7 +202,7 @@ namespace ZALRAZO.Unity.Serialization
       {
         Logging.Error(e.Message);
       }
-      return (T)Convert.ChangeType(baseFile, typeof(T));
+      return (T)(object)baseFile;
     }
 
     public static BaseFile DeserializeBase(string file)
