@@ -142,5 +142,15 @@ namespace ZALRAZO.Tests.Tools
 
 			Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 0), new Vector3(0, 2, 0) }, mesh.vertices.ToArray());
 		}
+
+		[Fact]
+		public void AsciiStlValuesMaySitSeveralSpacesOrATabApart()
+		{
+			const string spaced = "solid tri\nfacet normal  0 0\t1\nouter loop\nvertex  0  0  0\nvertex\t1 0 0\nvertex 0   1 0\nendloop\nendfacet\nendsolid tri\n";
+			var mesh = Assert.Single(Convert(ToolProcess.TempFolder(), "spaced.stl", Encoding.ASCII.GetBytes(spaced)).meshDatas);
+
+			Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0) }, mesh.vertices.ToArray());
+			Assert.All(mesh.normals, n => Assert.Equal(new Vector3(0, 0, 1), n));
+		}
 	}
 }

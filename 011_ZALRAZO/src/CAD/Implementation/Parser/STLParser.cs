@@ -412,9 +412,9 @@ namespace ZALRAZO.CAD.Implementation.Parser
 
 		private static Vector3 AsciiVertexParse(string str){
 
-			// Tokens must be separated by single spaces, with the keyword at index 0.
+			// Tokens are separated by runs of spaces or tabs, with the keyword at index 0.
 			// InvariantCulture makes '.' the decimal mark whatever the system locale is.
-			string[] ss = str.Split (' ');
+			string[] ss = str.Split (new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 			Vector3 v = new Vector3 () {
 				x = float.Parse (ss [1], System.Globalization.CultureInfo.InvariantCulture),
 				y = float.Parse (ss [2], System.Globalization.CultureInfo.InvariantCulture),
@@ -425,7 +425,7 @@ namespace ZALRAZO.CAD.Implementation.Parser
 		private static Vector3 AsciiNormalParse(string str){
 
 			// The line has the form "facet normal x y z", so the numbers start at index 2.
-			string[] ss = str.Split (' ');
+			string[] ss = str.Split (new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 			Vector3 v = new Vector3 () {
 				x = float.Parse (ss [2], System.Globalization.CultureInfo.InvariantCulture),
 				y = float.Parse (ss [3], System.Globalization.CultureInfo.InvariantCulture),

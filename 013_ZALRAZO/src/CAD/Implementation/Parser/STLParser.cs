@@ -441,9 +441,9 @@ namespace ZALRAZO.CAD.Implementation.Parser
 
         private static Vector3 AsciiVertexParse(string str)
         {
-            // Splits on single spaces, so the line must use single spacing: "vertex x y z" takes
+            // Splits on runs of spaces or tabs: "vertex x y z" takes
             // the values from pieces 1 to 3.
-            string[] pieces = str.Split(' ');
+            string[] pieces = str.Split(new[] { ' ', '\t' }, System.StringSplitOptions.RemoveEmptyEntries);
 
             Vector3 o = new Vector3
             {
@@ -458,7 +458,7 @@ namespace ZALRAZO.CAD.Implementation.Parser
         private static Vector3 AsciiNormalParse(string str)
         {
             // Values are in pieces 2 to 4 because the line reads "facet normal x y z".
-            string[] pieces = str.Split(' ');
+            string[] pieces = str.Split(new[] { ' ', '\t' }, System.StringSplitOptions.RemoveEmptyEntries);
 
             Vector3 o = new Vector3
             {
