@@ -185,7 +185,7 @@ namespace ZALRAZO.CAD.TDXML.Implementation.ModelRep
 			{
 				for(int i = 0; i < maxUvs; i++)
 				{
-					if(uv == null)
+					if(uv == null || i >= uv.Length)
 					{
 						uvs[i].Add(Vector2.zero);
 						continue;
