@@ -152,5 +152,26 @@ namespace ZALRAZO.Tests.Tools
 			Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0) }, mesh.vertices.ToArray());
 			Assert.All(mesh.normals, n => Assert.Equal(new Vector3(0, 0, 1), n));
 		}
+
+		[Fact]
+		public void ThreeDXmlWithAnExactRepAndAFaceWithoutAttributesGivesAWhiteMesh()
+		{
+			const string ns = "xmlns=\"http://www.3ds.com/xsd/3DXML\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"";
+			var zip = new ZipFile();
+			zip.AddEntry("Manifest.xml", "<Manifest><Root>Product.3dxml</Root></Manifest>");
+			zip.AddEntry("Product.3dxml", $"<Model_3dxml {ns}><Header><Title>Demo</Title></Header><ProductStructure>" +
+				"<Reference3D id=\"1\" name=\"Root\"/><ReferenceRep id=\"4\" name=\"PartRep\" format=\"TESSELLATED\" associatedFile=\"urn:3DXML:Part.3DRep\"/>" +
+				"<ReferenceRep id=\"6\" name=\"PartExact\" format=\"UVR\" associatedFile=\"urn:3DXML:Part.3DRep\"/>" +
+				"<InstanceRep id=\"5\"><IsAggregatedBy>1</IsAggregatedBy><IsInstanceOf>4</IsInstanceOf></InstanceRep></ProductStructure></Model_3dxml>");
+			zip.AddEntry("Part.3DRep", $"<XMLRepresentation {ns}><Root xsi:type=\"BagRepType\"><Rep xsi:type=\"PolygonalRepType\"><Faces><Face triangles=\"0 1 2\"/></Faces>" +
+				"<VertexBuffer><Positions>0 0 0,1 0 0,0 1 0</Positions><Normals>0 0 1,0 0 1,0 0 1</Normals></VertexBuffer></Rep></Root></XMLRepresentation>");
+			var data = new MemoryStream();
+			zip.Save(data);
+
+			var assembly = Convert(ToolProcess.TempFolder(), "exact.3dxml", data.ToArray());
+
+			Assert.Equal("4", Assert.Single(assembly.meshDatas).repId);
+			Assert.Contains(Color.white, assembly.colors);
+		}
 	}
 }

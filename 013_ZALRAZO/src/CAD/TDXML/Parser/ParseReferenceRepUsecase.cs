@@ -38,10 +38,9 @@ namespace ZALRAZO.CAD.TDXML.Parser
                 }
                 else
                 {
-                    // Only searches the descendants of the ReferenceRep elements for an
-                    // un-namespaced ReferenceRep. First() throws when none exists, and the
-                    // exception is only reached when the format is empty.
-                    var mFormat = reps_Tessellated.Descendants("ReferenceRep").First().Attribute("format").Value;
+                    // Reads the format of this ReferenceRep element; the exception is only
+                    // reached when the format is empty.
+                    var mFormat = xElement.Attribute("format").Value;
                     if (mFormat.Length <= 0)
                     {
                         throw new ArgumentException("The given file does not hold any information about Reference3DReps, please make sure the file archive is valid.");
@@ -148,9 +147,9 @@ namespace ZALRAZO.CAD.TDXML.Parser
                 uvs = GetTextureCoordsFromXml(bagRep);
                 for (int i = 0; i < faces.Count; i++)
                 {
-                    // This assumes every Face has a SurfaceAttributes child. A Face without one
-                    // makes Element(...) return null and throws here.
-                    var colorTag = faces[i].Element("{http://www.3ds.com/xsd/3DXML}SurfaceAttributes").Element("{http://www.3ds.com/xsd/3DXML}Color");
+                    // A Face without a SurfaceAttributes child gets no colour tag and falls back
+                    // to white.
+                    var colorTag = faces[i].Element("{http://www.3ds.com/xsd/3DXML}SurfaceAttributes")?.Element("{http://www.3ds.com/xsd/3DXML}Color");
                     if (colorTag != null)
                     {
                         color = ColorExtension.Parse(colorTag.Attribute(XName.Get("red")).Value, colorTag.Attribute(XName.Get("green")).Value, colorTag.Attribute(XName.Get("blue")).Value, colorTag.Attribute(XName.Get("alpha")).Value); 
