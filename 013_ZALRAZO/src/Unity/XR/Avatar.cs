@@ -74,7 +74,7 @@ namespace ZALRAZO.Unity.XR
         private void Start()
         {
             // If there is no active user, _IK stays null and Update does nothing; the head
-            // effector reparenting below still dereferences _human.
+            // effector reparenting below is skipped as well.
             _human = NotifyManager.instance.activeUser;
 
             if (_human == null)
@@ -89,7 +89,7 @@ namespace ZALRAZO.Unity.XR
 
             _animator = GetComponent<Animator>();
 
-            if (headEffector)
+            if (headEffector && _human != null)
             {
                 // Parenting to the tracked head with zero local offset makes the head effector
                 // follow the headset each frame.
@@ -321,7 +321,7 @@ namespace ZALRAZO.Unity.XR
         /// </summary>
         private void LateUpdate()
         {
-            if (!active)
+            if (!active || _human == null)
                 return;
 
             // Exact equality gives zero velocity and avoids the division when the user has not
