@@ -183,8 +183,8 @@ namespace ZALRAZO.Unity.XR
             public override int GetHashCode()
             {
                 int hash = 13;
-                // The hash needs a non-null target id.
-                hash = (hash * 7) + target.GetHashCode();
+                // A null target id hashes as 0, as Equals accepts it.
+                hash = (hash * 7) + (target == null ? 0 : target.GetHashCode());
                 return hash;
             }
 

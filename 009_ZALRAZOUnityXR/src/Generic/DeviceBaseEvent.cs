@@ -182,8 +182,8 @@ namespace ZALRAZO.Unity.XR.Generic
             public override int GetHashCode()
             {
                 int hash = 13;
-                // Throws when target is null; a null target id must not reach hashing.
-                hash = (hash * 7) + target.GetHashCode();
+                // A null target id hashes as 0, as Equals accepts it.
+                hash = (hash * 7) + (target == null ? 0 : target.GetHashCode());
                 return hash;
             }
             public override string ToString()
