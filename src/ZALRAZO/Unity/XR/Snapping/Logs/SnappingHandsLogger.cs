@@ -66,7 +66,7 @@ namespace ZALRAZO.Unity.XR.Snapping.Logs
                 header.firstCreation = true;
                 header.lastAuthor = header.creationAuthor;
                 writer.Write(header);
-                writer.Write(20);
+                writer.Write(SnappingHandsData.__SIZE);
             }
             _csvPath = GetReplayCSVFilename();
             using (StreamWriter sw = new StreamWriter(File.Create(_csvPath), Encoding.Unicode))
@@ -93,9 +93,9 @@ namespace ZALRAZO.Unity.XR.Snapping.Logs
             SerializationWriter writer = SerializationWriter.GetWriter();
             base.WriteBase(ref writer);
             writer.Write(_data.Count);
-            // This constant is written after the count, mirroring the 20 written in StartLogger's
+            // This constant is written after the count, mirroring the one written in StartLogger's
             // file header.
-            writer.Write(20);
+            writer.Write(SnappingHandsData.__SIZE);
             for (int i = 0; i < _data.Count; i++)
             {
                 _data[i].Write(ref writer);
