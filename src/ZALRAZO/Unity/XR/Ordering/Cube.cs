@@ -95,9 +95,9 @@ namespace ZALRAZO.Unity.XR.Ordering
 		{
 			if (planes != null && useCuttingPlane && planes.Length == 6 && cuttingPlane != null)
 			{
-				Plane[] newPlanes = planes;
+				Plane[] oldPlanes = planes;
 				planes = new Plane[7];
-				newPlanes.CopyTo(planes, 0);
+				oldPlanes.CopyTo(planes, 0);
 			}
 			else if (planes != null && !useCuttingPlane && planes.Length == 7)
 			{
