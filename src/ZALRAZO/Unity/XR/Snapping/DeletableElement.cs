@@ -135,13 +135,13 @@ namespace ZALRAZO.Unity.XR.Snapping
 
             active = false;
 
-            Sequence question = DOTween.Sequence();
+            Sequence sequence = DOTween.Sequence();
 
-            question.Append(transform.DOScale(Vector3.zero, 1.5f));
+            sequence.Append(transform.DOScale(Vector3.zero, 1.5f));
 
             // The event and unregistering wait until the 1.5 second shrink has finished, just
             // before the object is destroyed.
-            question.OnComplete(() =>
+            sequence.OnComplete(() =>
             {
                 if (OnDelete != null)
                     OnDelete.Invoke(this.transform);
