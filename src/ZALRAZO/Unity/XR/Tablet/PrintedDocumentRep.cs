@@ -67,7 +67,7 @@ namespace ZALRAZO.Unity.XR.Tablet {
             // Every interaction is forwarded to the copy; only a trigger press also hands the copy
             // over and removes the sheet.
             var isDown = userDevice.input.buttonDown.Contains(ButtonID.TRIGGER_POINTER);
-            ((IUserTarget)_targetDefault).OnInteract(userDevice);
+            _targetDefault.OnInteract(userDevice);
             
             if (!isDown)
                 return;
@@ -76,7 +76,7 @@ namespace ZALRAZO.Unity.XR.Tablet {
         }
 
         public bool OnPointer(PointerEvent pointer, IUserDevice userDevice = null) {
-            return ((IUserTarget)_targetDefault).OnPointer(pointer, userDevice);
+            return _targetDefault.OnPointer(pointer, userDevice);
         }
 
         void OnReleaseSnappingObject(Transform transform, SnappingSurface surface) {
