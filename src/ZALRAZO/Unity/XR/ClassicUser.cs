@@ -470,10 +470,10 @@ namespace ZALRAZO.Unity.XR
 			try
 			{
 				// JSON_VERSION
-				if (settingsNode["version"].AsInt > JSON_VERSION) throw new JSON.VersionException(JSON_VERSION, (int)(settingsNode["version"].AsInt));
+				if (settingsNode["version"].AsInt > JSON_VERSION) throw new JSON.VersionException(JSON_VERSION, settingsNode["version"].AsInt);
 				settingsNode["version"].AsInt = JSON_VERSION;
 
-				if (appNode["version"].AsInt > JSON_VERSION) throw new JSON.VersionException(JSON_VERSION, (int)(appNode["version"].AsInt));
+				if (appNode["version"].AsInt > JSON_VERSION) throw new JSON.VersionException(JSON_VERSION, appNode["version"].AsInt);
 				appNode["version"].AsInt = JSON_VERSION;
 
 				// Fields

@@ -194,7 +194,7 @@ namespace ZALRAZO.Unity.XR
         {
             if (NotifyManager.isInstantiated && gameObject.activeInHierarchy && NotifyManager.instance.activeUser != null)
             {
-                transform.LookAt((NotifyManager.instance.activeUser as IHuman).head.transform);
+                transform.LookAt(NotifyManager.instance.activeUser.head.transform);
             }
         }
 

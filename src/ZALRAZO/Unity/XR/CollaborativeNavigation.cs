@@ -306,7 +306,7 @@ namespace ZALRAZO.Unity.XR
 
                         // Wheel zoom is applied only while the application has focus, so scrolling
                         // in another window does not move the camera.
-                        if ( ( (DefaultTime)DefaultTime.instance ).applicationFocus )
+                        if ( DefaultTime.instance.applicationFocus )
                             user.followSettings.distance -= scrollWheel * scrollSensitivity;
                     }
 

@@ -70,7 +70,7 @@ namespace ZALRAZO.Unity.XR {
 				#endregion
 
 				// Can't interact last target
-				if ((!_target.IsDestroyed ()) && (_target as IUserTarget).OnPointer (PointerEvent.HoverExit, this)) {
+				if ((!_target.IsDestroyed ()) && _target.OnPointer (PointerEvent.HoverExit, this)) {
 					activeTargets.Remove (_target);
 					NotifyManager.highlight.Off (_target.gameObject);
 				}
@@ -78,7 +78,7 @@ namespace ZALRAZO.Unity.XR {
 					
 				// Can interact new target
 				if (!_target.IsDestroyed ()) {
-					if ((_target as IUserTarget).OnPointer (PointerEvent.HoverEnter, this)) {
+					if (_target.OnPointer (PointerEvent.HoverEnter, this)) {
 						activeTargets.Add (_target);
 						if (AllowDelete(_target)) {
 							NotifyManager.highlight.On(_target.gameObject, highlightColor, true, true);
@@ -93,7 +93,7 @@ namespace ZALRAZO.Unity.XR {
 				}
 				} else {
 				// Target already interacted
-				if ((!_target.IsDestroyed ()) && (_target as IUserTarget).OnPointer (PointerEvent.HoverStay, this)) {
+				if ((!_target.IsDestroyed ()) && _target.OnPointer (PointerEvent.HoverStay, this)) {
 				}
 				}
 			}
@@ -398,7 +398,7 @@ namespace ZALRAZO.Unity.XR {
 		
 		public IReplayData replayData {
 			get {
-				return data as IReplayData;
+				return data;
 			}
 			set {
 				data = value as ReplayData<FrameData>;

@@ -133,7 +133,7 @@ namespace ZALRAZO.Unity.XR {
 					// The old target gets Exit before the field is replaced. It is dropped from
 					// activeTargets only if it handled the event.
 					if (!IGameObjectHelper.IsDestroyed(_target) &&
-						((IUserTarget)_target).OnPointer(PointerEvent.Exit, this))
+						_target.OnPointer(PointerEvent.Exit, this))
 					{
 						this.activeTargets.Remove(_target);
 					}
@@ -157,7 +157,7 @@ namespace ZALRAZO.Unity.XR {
 				{
 					if (!IGameObjectHelper.IsDestroyed(_target))
 					{
-						((IUserTarget)_target).OnPointer(PointerEvent.Hover, this);
+						_target.OnPointer(PointerEvent.Hover, this);
 					}
 				}
 			}

@@ -14,7 +14,7 @@ namespace ZALRAZO.Unity.XR
             {
                 // Only the yaw toward the user's head is kept; local X and Z are replaced by the
                 // fixed offsets.
-                this.transform.LookAt(((IHuman)NotifyManager.instance.activeUser).head.transform);
+                this.transform.LookAt(NotifyManager.instance.activeUser.head.transform);
                 this.transform.localEulerAngles = new Vector3(angleOffsetX, this.transform.localEulerAngles.y, angleOffsetZ);
             }
         }

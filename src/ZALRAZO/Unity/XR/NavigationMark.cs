@@ -628,7 +628,7 @@ namespace ZALRAZO.Unity.XR
                 float normalHaloHeight = 0.1f;
                 // Uses _activeUser directly, so the activeUser getter must have run earlier in
                 // this frame, as minDistanceReached does.
-                float minHaloHeight = (float)_activeUser.height * 0.75f;
+                float minHaloHeight = _activeUser.height * 0.75f;
                 float difHaloHeight = (float)pointsCount - 2f;
                 // Linear halo height that starts at 0.1 at dot 0 (the target end) and grows by
                 // offsetHaloHeight per dot. It is undefined when pointsCount is 2, which is why

@@ -176,7 +176,7 @@ namespace ZALRAZO.Unity.XR
         #region Debug
         private string GetOwnerName()
         {
-            return replayable != null ? ((IGameObject)replayable).gameObject.name : string.Empty;
+            return replayable != null ? replayable.gameObject.name : string.Empty;
         }
 
 		public override string ToString()

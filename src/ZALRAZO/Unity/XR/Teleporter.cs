@@ -466,7 +466,7 @@ namespace ZALRAZO.Unity.XR
                 // Count of segments reached so far, rounded up. Once it passes the number of
                 // trajectory points the arc counts as fully traced and the landing markers take
                 // over.
-                int progressIndex = (int)Mathf.CeilToInt(timeProgress);
+                int progressIndex = Mathf.CeilToInt(timeProgress);
 
                 // Only true after the animation has run past every point, so the Ok and Bad
                 // markers appear only once the trace reaches the end of the arc.
