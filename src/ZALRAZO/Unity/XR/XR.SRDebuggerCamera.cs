@@ -163,7 +163,7 @@ namespace ZALRAZO.Unity.XR
 		{
 			bool doEnable = false;
 
-			if( (bool)panelCanvasGroup && panelCanvasGroup.alpha > 0.0f )
+			if( panelCanvasGroup && panelCanvasGroup.alpha > 0.0f )
 			{
 				doEnable = true;
 			}

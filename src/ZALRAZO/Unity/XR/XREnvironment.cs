@@ -443,7 +443,7 @@ namespace ZALRAZO.Unity.XR
 				// empty string, and productDataPath then falls back to the company folder.
 				Manifest manifest = UnityEngine.Object.FindObjectOfType<Manifest>();
 
-				if ((bool)manifest)
+				if (manifest)
 				{
 					commonProductName = Manifest.GetCommonProductName(manifest.data);
 				}

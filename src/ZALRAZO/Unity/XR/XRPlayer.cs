@@ -434,7 +434,7 @@ namespace ZALRAZO.Unity.XR
 			else
 			{
 				_settings = null;
-				if ((bool)root)
+				if (root)
 				{
 					if (root.transform.localPosition != Vector3.zero)
 						root.transform.localPosition = Vector3.zero;
@@ -451,19 +451,19 @@ namespace ZALRAZO.Unity.XR
 		/// <param name="userType"> PlayerType user or UI. </param>
 		public void OnUserChange(XRUser userType)
 		{
-			if ((bool)classic)
+			if (classic)
 			{
 				classic.SetActive(userType == XRUser.Classic);
 			}
-			if ((bool)cave)
+			if (cave)
 			{
 				cave.SetActive(userType == XRUser.Cave);
 			}
-			if ((bool)rift)
+			if (rift)
 			{
 				rift.SetActive(userType == XRUser.Rift);
 			}
-			if ((bool)vive)
+			if (vive)
 			{
 				vive.SetActive(userType == XRUser.Vive);
 			}
@@ -490,11 +490,11 @@ namespace ZALRAZO.Unity.XR
 		/// <param name="assist"> enable/disable UI. </param>
 		public void OnAssistChange(bool assist)
 		{
-			if ((bool)assistant)
+			if (assistant)
 			{
 				assistant.SetActive(assist);
 			}
-			if ((bool)ui)
+			if (ui)
 			{
 				// Assumes the ui object has a UIRoot with a screen assigned.
 				ui.GetComponent<UIRoot>().screen.gameObject.SetActive(assist);
