@@ -477,7 +477,7 @@ namespace ZALRAZO.Unity.XR
         {
 
             NavMeshHit hit; // nearest position from navmesh
-            if (!NavMesh.SamplePosition(to, out hit, 5f, NavMesh.AllAreas))
+            if (!NavMesh.SamplePosition(to, out hit, SAMPLE_RADIUS, NavMesh.AllAreas))
             {
                 hit.position = to;
             }
@@ -559,13 +559,13 @@ namespace ZALRAZO.Unity.XR
                 NavMeshHit navFromPos; //sampled position
                 // Samples both ends within 5 m of the NavMesh; an end with no NavMesh nearby keeps
                 // its raw position.
-                if (!NavMesh.SamplePosition(activeUser.footPosition, out navFromPos, 5f, NavMesh.AllAreas))
+                if (!NavMesh.SamplePosition(activeUser.footPosition, out navFromPos, SAMPLE_RADIUS, NavMesh.AllAreas))
                 {
                     navFromPos.position = activeUser.footPosition;
                 }
 
                 NavMeshHit navTargetPos;
-                if (!NavMesh.SamplePosition(this.transform.position, out navTargetPos, 5f, NavMesh.AllAreas))
+                if (!NavMesh.SamplePosition(this.transform.position, out navTargetPos, SAMPLE_RADIUS, NavMesh.AllAreas))
                 {
                     navTargetPos.position = this.transform.position;//if hit.hit is false
                 }

@@ -58,7 +58,7 @@ namespace ZALRAZO.Unity.XR
 				screenCamera.clearFlags = CameraClearFlags.Nothing;
 				// Renders only layer 5, the UI layer, over the existing image (no clear), and is
 				// drawn after other cameras because of its high depth.
-				screenCamera.cullingMask = 1 << 5;
+				screenCamera.cullingMask = 1 << DEFAULT_UI_LAYER;
 				screenCamera.depth = 200f;
 				screenCamera.orthographic = true;
 				// The narrow 99.5 to 100.5 clip range, together with the default 100 plane
