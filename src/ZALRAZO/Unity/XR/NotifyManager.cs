@@ -220,9 +220,9 @@ namespace ZALRAZO.Unity.XR
             }
             else if(userReference != user  &&  enabled) {
                 userReference = user;
-                // -3 is NEXT_LATE_UPDATE, so the new user's Load runs in the next frame's
-                // LateUpdate rather than during the change notification.
-                SendDelayedMessage(this, Message.LOAD, -3, userReference);
+                // The new user's Load runs in the next frame's LateUpdate rather than during
+                // the change notification.
+                SendDelayedMessage(this, Message.LOAD, Message.NEXT_LATE_UPDATE, userReference);
             }
         }
 
