@@ -258,7 +258,7 @@ namespace ZALRAZO.Unity
 
                     if (_activeUser is ViveUser)
                     {
-                        ISteamVR_Wrapper steamVR = ((IGameObject)_activeUser).transform.GetComponent<ISteamVR_Wrapper>();
+                        ISteamVR_Wrapper steamVR = _activeUser.transform.GetComponent<ISteamVR_Wrapper>();
                         steamVR.HapticFeedback(steamVR.right, 500);
                     }
                 }

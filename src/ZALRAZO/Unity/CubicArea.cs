@@ -57,7 +57,7 @@ namespace ZALRAZO.Unity
     {
       // The center counts as local only when both isLocal is set and a transform is given;
       // otherwise it is treated as world space.
-      if (this.isLocal && (UnityEngine.Object) linkedTransform != (UnityEngine.Object) null)
+      if (this.isLocal && linkedTransform != null)
         return linkedTransform.TransformPoint(_center);
       return _center;
     }
@@ -65,7 +65,7 @@ namespace ZALRAZO.Unity
     public Quaternion GetRotation(Transform linkedTransform)
     {
       Quaternion quaternion = Quaternion.Euler(rotation);
-      if (this.isLocal && (UnityEngine.Object) linkedTransform != (UnityEngine.Object) null)
+      if (this.isLocal && linkedTransform != null)
         quaternion = linkedTransform.rotation * quaternion;
       return quaternion;
     }

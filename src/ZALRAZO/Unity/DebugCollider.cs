@@ -207,7 +207,7 @@ namespace ZALRAZO.Unity
 
 
                     {
-                        MeshCollider[] meshCollider = gameObject.GetComponents<MeshCollider>() as MeshCollider[];
+                        MeshCollider[] meshCollider = gameObject.GetComponents<MeshCollider>();
                         foreach (MeshCollider collider in meshCollider)
                         {
                             if (collider != null)

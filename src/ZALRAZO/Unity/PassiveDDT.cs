@@ -194,7 +194,7 @@ namespace ZALRAZO.Unity {
                     OnPassiveSnappedNodeChanged?.Invoke(this, _snappedNode);
 
                     if (_activeUser is XR.ViveUser) {
-                        ISteamVR_Wrapper wrapper = ((IGameObject)_activeUser).transform.GetComponent<ISteamVR_Wrapper>();
+                        ISteamVR_Wrapper wrapper = _activeUser.transform.GetComponent<ISteamVR_Wrapper>();
                         wrapper.HapticFeedback(wrapper.right, 500);
                     }
                 }

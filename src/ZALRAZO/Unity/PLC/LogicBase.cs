@@ -44,7 +44,7 @@ namespace ZALRAZO.Unity.PLC
                     // With timer at zero or below no time is stamped, so CheckTime never calls
                     // TimeUp.
                     if(timer > 0)
-                        _valueSetTime = ((DefaultTime)PreDefaultTime.instance).time;
+                        _valueSetTime = PreDefaultTime.instance.time;
                 }
             }
         }
@@ -83,7 +83,7 @@ namespace ZALRAZO.Unity.PLC
             // Fires at most once per value change: clearing _valueSetTime stops repeats until the
             // setter stamps a new time. A value set at time zero never times out, since a zero
             // stamp counts as no pending timer.
-            if(_valueSetTime > 0 && timer > 0 && (((DefaultTime)PreDefaultTime.instance).time - _valueSetTime) >= timer){
+            if(_valueSetTime > 0 && timer > 0 && (PreDefaultTime.instance.time - _valueSetTime) >= timer){
                 TimeUp();
                 _valueSetTime = 0;
             }
