@@ -1271,7 +1271,7 @@ namespace ZALRAZO.Unity.Activity
 
 			NotifyManager.SendMessage(this, "activity_started");
 
-			((Behaviour)directionsDialog).enabled = false;
+			directionsDialog.enabled = false;
 		}
 
 		private void SetupActivityFolder()

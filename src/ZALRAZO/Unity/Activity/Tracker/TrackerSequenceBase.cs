@@ -826,7 +826,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 			for (int i = 0; i < _steps.Length; i++)
 			{
 				// Only exact runtime type matches count; subclasses of T are not returned.
-				if((_steps[i] as object).GetType() == typeof(T))
+				if(_steps[i].GetType() == typeof(T))
 				{
 					step = _steps[i];
 					break;

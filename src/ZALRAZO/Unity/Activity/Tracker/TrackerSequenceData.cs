@@ -96,7 +96,7 @@ namespace ZALRAZO.Unity.Activity.Tracker {
             if (hasSettings) {
                 // The runtime type name of the settings object is logged. Renaming that class
                 // changes the logged value.
-                sequenceNode["activitySettingsType"] = ((object)_trackerSequenceBase.currentBaseSettings).GetType().Name;
+                sequenceNode["activitySettingsType"] = _trackerSequenceBase.currentBaseSettings.GetType().Name;
             }
             else {
                 sequenceNode["activitySettingsType"] = "none";
@@ -144,7 +144,7 @@ namespace ZALRAZO.Unity.Activity.Tracker {
                 isGroup = step.isGroup;
                 groupIndex = timeData.subGroupIndex;
                 hasSubStep = step.subSteps.Length > 0;
-                stepType = ((object)step).GetType().Name;
+                stepType = step.GetType().Name;
 
                 hasSettings = step.stepSettings != null;
                 if (hasSettings) {
