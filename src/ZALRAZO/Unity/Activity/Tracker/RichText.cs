@@ -9,8 +9,8 @@ namespace ZALRAZO.Unity.Activity.Tracker
     [System.Serializable]
     public class RichText
     {
-        private static Regex _r = new Regex("{(?<val>.*?)}");
-        private static Regex _inputRegex = new Regex("<input=(?<val>.*?)>");
+        private static Regex _r = new Regex(__REGEX);
+        private static Regex _inputRegex = new Regex(__INPUT_REGEX);
 
         private const string __REGEX = "{(?<val>.*?)}";
         private const string __INPUT_REGEX = "<input=(?<val>.*?)>";

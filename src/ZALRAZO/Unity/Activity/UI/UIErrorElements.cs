@@ -126,7 +126,7 @@ namespace ZALRAZO.Unity.Activity.UI
 					this._errorToggles[i].advancedButton.OnEnter	= () => { OnElementEnter(j); };
 					this._errorToggles[i].advancedButton.OnExit		= () => { OnElementExit (j); };
 					this._errorToggles[i].advancedButton.OnDown		= () => { OnElementDown (j); };
-					this._errorToggles[i].advancedButton.transform.GetChild(1).GetComponent<Text>().text = this._errorToggles[i].errorData.name;
+					this._errorToggles[i].advancedButton.transform.GetChild(__LABEL_INDEX).GetComponent<Text>().text = this._errorToggles[i].errorData.name;
 					this._errorToggles[i].randomImage.SetActive(ErrorElementsManager.GetErrorElement(this._errorToggles[i].errorData.id) is AutoErrorElement);
 					// validate is existing
 					bool exists = false;
