@@ -434,17 +434,15 @@ namespace ZALRAZO.Unity {
 
                 case State.Moving:
                     callback = DOTween.Sequence();
-                    // This 1 s hold is a literal; the WAIT_TIME and MOVE_TIME constants are not
-                    // read here.
-                    callback.SetDelay(1.0f);
+                    callback.SetDelay(WAIT_TIME);
 
                     // Move animation
                     for (int i = 0; i < score; ++i)
                     {
                         // Join runs the shrink at the same time as each star's move; the stars
                         // themselves go one after another.
-                        callback.Append(scoreAnimations[i].MoveToTarget(activity.starSlots[i].transform, true, 0.5f));
-                        callback.Join(scoreAnimations[i].Scale(minSize, true, Ease.InBounce, 0.5f));
+                        callback.Append(scoreAnimations[i].MoveToTarget(activity.starSlots[i].transform, true, MOVE_TIME));
+                        callback.Join(scoreAnimations[i].Scale(minSize, true, Ease.InBounce, MAX_TO_MIN_TIME));
                     }
                     callback.OnComplete(() =>
                     {
