@@ -1034,9 +1034,9 @@ namespace ZALRAZO.Unity.Activity
 			JSONNode rootNode = new JSONClass();
 
 			// These version numbers tag the statistics layout written to statistics.json.
-			rootNode["deviceVERSION"].AsInt = 2;
-			rootNode["tabletVERSION"].AsInt = 2;
-			rootNode["navigationVERSION"].AsInt = 2;
+			rootNode["deviceVERSION"].AsInt = DeviceStatistics.VERSION;
+			rootNode["tabletVERSION"].AsInt = TabletStatistics.VERSION;
+			rootNode["navigationVERSION"].AsInt = NavigationStatistics.VERSION;
 
 			rootNode["totalTime"].AsFloat = Time.time - startTime;
 

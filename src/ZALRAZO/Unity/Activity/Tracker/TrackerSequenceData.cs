@@ -82,9 +82,9 @@ namespace ZALRAZO.Unity.Activity.Tracker {
                 rootNode["currentStepHash"] = "null";
             }
 
-            rootNode["deviceVERSION"].AsInt = 2;
-            rootNode["tabletVERSION"].AsInt = 2;
-            rootNode["navigationVERSION"].AsInt = 2;
+            rootNode["deviceVERSION"].AsInt = Statistics.DeviceStatistics.VERSION;
+            rootNode["tabletVERSION"].AsInt = Statistics.TabletStatistics.VERSION;
+            rootNode["navigationVERSION"].AsInt = Statistics.NavigationStatistics.VERSION;
 
             // "sequenceData" is created when first accessed, and its version is independent of the
             // nested level version.
