@@ -130,13 +130,12 @@ namespace ZALRAZO.Unity.Activity.Tracker
         {
             bool result = true;
 
-            // Despite its name, this is true when at least one target still exists.
-            bool destroyed = false;
+            bool anyTargetLeft = false;
             for (int i = 0; i < _targets.Length; i++)
             {
                 if (!_targets[i].IsDestroyed())
                 {
-                    destroyed = true;
+                    anyTargetLeft = true;
                     if (validationType == ValidationType.specificSurface)
                     {
                         if (!SurfaceParentCheck(_targets[i].transform))
@@ -156,7 +155,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 
             // If every target has been destroyed, the tracker is asked to step back and the step
             // fails.
-            if (!destroyed)
+            if (!anyTargetLeft)
             {
                 NotifyManager.SendMessage(this, "tracker_back");
                 result = false;
