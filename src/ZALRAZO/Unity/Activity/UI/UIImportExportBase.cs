@@ -178,19 +178,19 @@ namespace ZALRAZO.Unity.Activity.UI
             // Turning one off always enables it.
             if (_filesInstances[id].activeSlider.value)
             {
-                bool allFalse = false;
+                bool anotherOn = false;
                 for (int i = 0; i < _filesInstances.Count; ++i)
                 {
                     if (i == id) continue;
 
                     if (_filesInstances[i].activeSlider.value)
                     {
-                        allFalse = true;
+                        anotherOn = true;
                         break;
                     }
                 }
 
-                validateButton.interactable = allFalse;
+                validateButton.interactable = anotherOn;
             }
             else
             {
