@@ -1766,7 +1766,7 @@ namespace ZALRAZO.Unity.Activity
 			{
 				// Check areas
 				List<CubicArea> actualAreas = GetActualPlayerAreas();
-				List<CubicArea> sameAreas = new List<CubicArea>(actualAreas.Count);
+				List<CubicArea> enteredAreas = new List<CubicArea>(actualAreas.Count);
 				bool hasChanged = false;
 				for (int i = 0; i < actualAreas.Count; i++)
 				{
@@ -1785,7 +1785,7 @@ namespace ZALRAZO.Unity.Activity
 
 					if (!hasArea)
 					{
-						sameAreas.Add(actualAreas[i]);
+						enteredAreas.Add(actualAreas[i]);
 						hasChanged = true;
 					}
 				}
@@ -1799,9 +1799,9 @@ namespace ZALRAZO.Unity.Activity
 
 					NotifyManager.SendMessage(this, "player_area_changed");
 
-					for (int i = 0; i < sameAreas.Count; i++)
+					for (int i = 0; i < enteredAreas.Count; i++)
 					{
-						_areaInCounter[sameAreas[i].hash]++;
+						_areaInCounter[enteredAreas[i].hash]++;
 					}
 
 					// The current set is replaced when something was entered. It then holds
