@@ -301,12 +301,12 @@ namespace ZALRAZO.Unity.Activity
 
 
 			string solutionReportFilename = Path.Combine(solutionFolder, "Solution.pdf");
-			string finalSolutionJSONPath = Path.Combine(solutionFolder, "Solution.html");
+			string solutionHtmlFilename = Path.Combine(solutionFolder, "Solution.html");
 			string solutionTemplateFilename = "template.html";
 			string solutionJSONFilepath = solutionJSON;
 
 			Unity.Report.Generate(solutionTemplateFilename,
-				solutionReportFilename, finalSolutionJSONPath,
+				solutionReportFilename, solutionHtmlFilename,
 				solutionJSONFilepath, false, false, true);
 
 			// Sauvegarde rapport PDF
