@@ -204,16 +204,16 @@ namespace ZALRAZO.Unity {
         }
 
         public static void LoadAllMeshData() {
-            var typeFolder = Path.Combine(GetSaveFolder(), "meshData.dat");
+            var dataFile = Path.Combine(GetSaveFolder(), "meshData.dat");
 
             _staticCache = new Dictionary<int, MeshCache>();
 
-            if(!File.Exists(typeFolder))
+            if(!File.Exists(dataFile))
                 return;
 
             var data = new List<MeshCache>();
 
-            using(Stream s = File.OpenRead(typeFolder)) {
+            using(Stream s = File.OpenRead(dataFile)) {
                 var b = LazyBinaryFormatter.Create();
                 data = (List<MeshCache>)b.Deserialize(s);
             }
