@@ -80,8 +80,8 @@ namespace ZALRAZO.Unity.Statistics
 		/// Keyed by Time.time, so two presses in the same frame raise on Add; the two "all" maps
 		/// keep everything while the others are emptied on each consume.
 		/// </summary>
-		Dictionary<float, TabletData> _correctStrings;
-		Dictionary<float, TabletData> _allCorrectStrings;
+		Dictionary<float, TabletData> _correctClicks;
+		Dictionary<float, TabletData> _allCorrectClicks;
 		Dictionary<float, TabletData> _missClicks;
 		Dictionary<float, TabletData> _allMissClicks;
 		
@@ -93,8 +93,8 @@ namespace ZALRAZO.Unity.Statistics
 			this._uiTablet = ui;
 			this._tabletRaycaster = ui.GetComponentInParent<WorldRaycaster>();
 			
-			this._correctStrings = new Dictionary<float, TabletData>();
-			this._allCorrectStrings = new Dictionary<float, TabletData>();
+			this._correctClicks = new Dictionary<float, TabletData>();
+			this._allCorrectClicks = new Dictionary<float, TabletData>();
 
 			this._missClicks = new Dictionary<float, TabletData>();
 			this._allMissClicks = new Dictionary<float, TabletData>();
@@ -146,8 +146,8 @@ namespace ZALRAZO.Unity.Statistics
 
 						TabletData data = this.GetElementDetails(side, lastPressed);
 
-						this._correctStrings.Add(time, data);
-						this._allCorrectStrings.Add(time, data);
+						this._correctClicks.Add(time, data);
+						this._allCorrectClicks.Add(time, data);
 					}
 				}
 			}
@@ -243,11 +243,11 @@ namespace ZALRAZO.Unity.Statistics
 		{
 			var result = new JSONClass();
 
-			result["correctCount"].AsInt = this._correctStrings.Count;
+			result["correctCount"].AsInt = this._correctClicks.Count;
 			result["missCount"].AsInt = this._missClicks.Count;
 
 			var correctNodes = result["correct"].AsArray;
-			foreach (var data in this._correctStrings)
+			foreach (var data in this._correctClicks)
 			{
 				data.Value.GetDataNode(correctNodes, data.Key - timeOffset);
 			}
@@ -258,7 +258,7 @@ namespace ZALRAZO.Unity.Statistics
 				data.Value.GetDataNode(missNodes, data.Key - timeOffset);
 			}
 
-			this._correctStrings = new Dictionary<float, TabletData>();
+			this._correctClicks = new Dictionary<float, TabletData>();
 			this._missClicks = new Dictionary<float, TabletData>();
 
 			this._leftLastPress = null;
@@ -275,18 +275,18 @@ namespace ZALRAZO.Unity.Statistics
 
 			node["version"].AsInt = VERSION;
 
-			var allClicks = this._allCorrectStrings.Count + this._allMissClicks.Count;
+			var allClicks = this._allCorrectClicks.Count + this._allMissClicks.Count;
 			node["totalEntries"].AsInt = allClicks;
 
-			node["correctCount"].AsInt = this._allCorrectStrings.Count;
+			node["correctCount"].AsInt = this._allCorrectClicks.Count;
 			// With no presses recorded both ratios divide by zero and become NaN; 3 correct out of
 			// 4 gives 75.
-			node["correctRatio"].AsFloat = (this._allCorrectStrings.Count / (float)allClicks) * 100.0f;
+			node["correctRatio"].AsFloat = (this._allCorrectClicks.Count / (float)allClicks) * 100.0f;
 			node["missCount"].AsInt = this._allMissClicks.Count;
 			node["missRatio"].AsFloat = (this._allMissClicks.Count / (float)allClicks) * 100.0f;
 
 			var correctClicks = node["correct"].AsArray;
-			foreach (var click in this._allCorrectStrings)
+			foreach (var click in this._allCorrectClicks)
 			{
 				click.Value.GetDataNode(correctClicks, click.Key - timeOffset);
 			}
