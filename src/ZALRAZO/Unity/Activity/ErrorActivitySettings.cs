@@ -131,7 +131,7 @@ namespace ZALRAZO.Unity.Activity
 			for (int i = 0; i < selectedElements.Count; ++i)
 			{
 				JSONNode currentSelected = selected[selectedElements[i].name].AsObject;
-				currentSelected["version"].AsInt = 1;
+				currentSelected["version"].AsInt = ErrorData.__VERSION;
 				currentSelected["hash"].AsInt = selectedElements[i].GetHashCode();
 			}
 
@@ -206,7 +206,7 @@ namespace ZALRAZO.Unity.Activity
 		public static void Write(this SerializationWriter sw, ErrorData errorData)
 		{
 			// Version 1
-			sw.Write(1);
+			sw.Write(ErrorData.__VERSION);
 			// Identity is stored only as GetHashCode, so reading back depends on that hash being
 			// stable across runs.
 			sw.Write(errorData.GetHashCode());
