@@ -33,18 +33,16 @@ namespace ZALRAZO.CAD.TDXML.Parser
 			nsmanger.AddNamespace("3dxml", "http://www.3ds.com/xsd/3DXML");
 			Header result = new Header();
 			XElement headerElement = xmlDocument.Root.Element("{http://www.3ds.com/xsd/3DXML}Header");
-			bool flag = headerElement == null;
-			if (flag)
+			if (headerElement == null)
 			{
 				throw new ArgumentException("The given XML file seems to hold no header information.\r\n                                              Please make sure that you are using the correct XDocument.");
 			}
 			XElement[] array = headerElement.Elements().ToArray<XElement>();
 			for (int i = 0; i < array.Length; i++)
 			{
-				string empty;
 				// Element names are matched case-insensitively, so "Author" and "author" both fill
 				// the same field.
-				switch (empty = array[i].Name.LocalName.ToLower())
+				switch (array[i].Name.LocalName.ToLower())
 				{
 				case "author":
 					result.author = array[i].Value;
@@ -54,8 +52,7 @@ namespace ZALRAZO.CAD.TDXML.Parser
 					{
 						// Only the exact spelling "Created" is parsed; other casings reach this
 						// case but leave the date unset.
-						bool flag2 = array[i].Name.LocalName == "Created";
-						if (flag2)
+						if (array[i].Name.LocalName == "Created")
 						{
 							result.created = DateTime.Parse(array[i].Value);
 						}
@@ -91,11 +88,9 @@ namespace ZALRAZO.CAD.TDXML.Parser
 		{
 			XDocument result = archive.GetManifest();
 			XElement xelement = result.Root.Element("Root");
-			bool flag2 = xelement != null;
-			if (flag2)
+			if (xelement != null)
 			{
-				bool isEmpty2 = xelement.IsEmpty;
-				if (!isEmpty2)
+				if (!xelement.IsEmpty)
 				{
 					result = archive.GetNextDocument(ParseUtility.CleanUpFileName(xelement.Value));
 				}
@@ -110,20 +105,17 @@ namespace ZALRAZO.CAD.TDXML.Parser
 		public static XDocument ReadImages(ThreeDXMLFile archive)
 		{
 			XDocument images = archive.GetImages();
-			bool flag = images == null;
 			XDocument result;
-			if (flag)
+			if (images == null)
 			{
 				result = null;
 			}
 			else
 			{
 				XElement xelement = images.Root.Element("Root");
-				bool flag3 = xelement != null;
-				if (flag3)
+				if (xelement != null)
 				{
-					bool isEmpty2 = xelement.IsEmpty;
-					if (!isEmpty2)
+					if (!xelement.IsEmpty)
 					{
 						images = archive.GetNextDocument(ParseUtility.CleanUpFileName(xelement.Value));
 					}
@@ -136,20 +128,17 @@ namespace ZALRAZO.CAD.TDXML.Parser
 		public static XDocument ReadMaterials(ThreeDXMLFile archive)
 		{
 			XDocument materials = archive.GetMaterials();
-			bool flag = materials == null;
 			XDocument result;
-			if (flag)
+			if (materials == null)
 			{
 				result = null;
 			}
 			else
 			{
 				XElement xelement = materials.Root.Element("Root");
-				bool flag3 = xelement != null;
-				if (flag3)
+				if (xelement != null)
 				{
-					bool isEmpty2 = xelement.IsEmpty;
-					if (!isEmpty2)
+					if (!xelement.IsEmpty)
 					{
 						materials = archive.GetNextDocument(ParseUtility.CleanUpFileName(xelement.Value));
 					}
@@ -183,9 +172,8 @@ namespace ZALRAZO.CAD.TDXML.Parser
 		public static T ValueOfDescendant<T>(XElement xElement, string name, Func<string, T> mapping, T defaultValue)
 		{
 			XElement xelement = xElement.Descendants().FirstOrDefault((XElement x) => x.Name.LocalName == name);
-			bool flag = xelement == null;
 			T result;
-			if (flag)
+			if (xelement == null)
 			{
 				result = defaultValue;
 			}
