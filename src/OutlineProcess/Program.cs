@@ -38,7 +38,7 @@ namespace OutlineProcess
                 _threads = new Thread[taskPerCPU+1];
 
                 int count = file.data.Count;
-                int jumpCount = (int)(count / taskPerCPU);
+                int jumpCount = count / taskPerCPU;
                 int diff = count - (jumpCount * taskPerCPU);
                                 
                 List<List<OutlineData>> parts = new List<List<OutlineData>>(_threads.Length);
