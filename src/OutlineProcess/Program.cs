@@ -62,9 +62,8 @@ namespace OutlineProcess
                     int partIndex = i;
                     ThreadStart ts = () =>
                       {
-                          int f = partIndex;
                           int guid = 0;
-                          List<OutlineData> datas = parts[f];
+                          List<OutlineData> datas = parts[partIndex];
                           try
                           {
                               for (int k = 0; k < datas.Count; k++)
