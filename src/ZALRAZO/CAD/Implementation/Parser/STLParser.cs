@@ -257,7 +257,7 @@ namespace ZALRAZO.CAD.Implementation.Parser
 
                     // The 2-byte attribute field is read only to move the reader to the next
                     // 50-byte record.
-                    ushort abc = br.ReadUInt16();
+                    ushort attributeByteCount = br.ReadUInt16();
                 }
             } //Using Binary reader
 
