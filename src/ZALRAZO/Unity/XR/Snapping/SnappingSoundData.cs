@@ -24,78 +24,78 @@ namespace ZALRAZO.Unity.XR.Snapping
         /// </summary>
         public bool Equals(SnappingSoundData ssd)
         {
-            var emptyGrabClips = true;
-            var emptyReleaseClips = true;
-            var emptySnapClips = true;
+            var equalGrabClips = true;
+            var equalReleaseClips = true;
+            var equalSnapClips = true;
 
             if ((grabClips == null && ssd.grabClips != null) || (grabClips != null && ssd.grabClips == null))
             {
-                emptyGrabClips = false;
+                equalGrabClips = false;
             }
             else
             {
                 // Reaching here means both lists are null or both are non-null, so reading
                 // ssd.grabClips.Length is valid.
-                emptyGrabClips = grabClips == null || grabClips.Length == ssd.grabClips.Length;
+                equalGrabClips = grabClips == null || grabClips.Length == ssd.grabClips.Length;
             }
 
             if ((releaseClips == null && ssd.releaseClips != null) || (releaseClips != null && ssd.releaseClips == null))
             {
-                emptyReleaseClips = false;
+                equalReleaseClips = false;
             }
             else
             {
-                emptyReleaseClips = releaseClips == null || releaseClips.Length == ssd.releaseClips.Length;
+                equalReleaseClips = releaseClips == null || releaseClips.Length == ssd.releaseClips.Length;
             }
 
             if ((snapClips == null && ssd.snapClips != null) || (snapClips != null && ssd.snapClips == null))
             {
-                emptySnapClips = false;
+                equalSnapClips = false;
             }
             else
             {
-                emptySnapClips = snapClips == null || snapClips.Length == ssd.snapClips.Length;
+                equalSnapClips = snapClips == null || snapClips.Length == ssd.snapClips.Length;
             }
 
             // Runs only after the lengths matched, so indexing ssd.grabClips stays in range.
-            if (emptyGrabClips && grabClips != null)
+            if (equalGrabClips && grabClips != null)
             {
                 for (var i = 0; i < grabClips.Length; i++)
                 {
                     // String != compares contents, so {"a"} equals a separate {"a"} array.
                     if (grabClips[i] != ssd.grabClips[i])
                     {
-                        emptyGrabClips = false;
+                        equalGrabClips = false;
                         break;
                     }
                 }
             }
 
-            if (emptyReleaseClips && releaseClips != null)
+            if (equalReleaseClips && releaseClips != null)
             {
                 for (var i = 0; i < releaseClips.Length; i++)
                 {
                     if (releaseClips[i] != ssd.releaseClips[i])
                     {
-                        emptyReleaseClips = false;
+                        equalReleaseClips = false;
                         break;
                     }
                 }
             }
 
-            if (emptySnapClips && snapClips != null)
+            if (equalSnapClips && snapClips != null)
             {
                 for (var i = 0; i < snapClips.Length; i++)
                 {
                     if (snapClips[i] != ssd.snapClips[i])
                     {
-                        emptySnapClips = false;
+                        equalSnapClips = false;
                         break;
                     }
                 }
             }
 
-            if (emptyGrabClips == false || emptyReleaseClips == false || emptySnapClips == false)
+            if (equalGrabClips == false || equalReleaseClips == false || equalSnapClips == false)
             {
                 return false;
             }
