@@ -175,7 +175,7 @@ namespace ZALRAZO.Unity
     }
 
     /// <summary>
-    /// Transform helpers: change one component of the local position.
+    /// Transform helpers: change one component of the local position, or set the world scale.
     /// </summary>
     public static class TransformExtensions
     {
@@ -192,6 +192,15 @@ namespace ZALRAZO.Unity
         public static void SetLocalPositionZ(this Transform transform, float z)
         {
             transform.localPosition = transform.localPosition.Z(z);
+        }
+
+        /// <summary>
+        /// Sets the local scale that gives <paramref name="lossyScale"/> as the world scale under the parent's.
+        /// </summary>
+        public static void SetLossyScale(this Transform transform, Vector3 lossyScale)
+        {
+            Vector3 parentScale = transform.parent != null ? transform.parent.lossyScale : Vector3.one;
+            transform.localScale = Vector3.Scale(lossyScale, new Vector3(1f / parentScale.x, 1f / parentScale.y, 1f / parentScale.z));
         }
     }
 

@@ -250,10 +250,8 @@ namespace ZALRAZO.Unity.XR
             {
                 transform.position = Vector3.Lerp(data.fd1.position, data.fd2.position, data.ratio);
                 transform.rotation = Quaternion.Lerp(data.fd1.rotation, data.fd2.rotation, data.ratio);
-                // lossyScale is recorded, so it is divided by the parent's world scale before being
-                // written back as localScale.
-                Vector3 parentScale = transform.parent != null ? transform.parent.lossyScale : Vector3.one;
-                transform.localScale = Vector3.Scale(Vector3.Lerp(data.fd1.scale, data.fd2.scale, data.ratio), new Vector3(1f / parentScale.x, 1f / parentScale.y, 1f / parentScale.z));
+                // lossyScale is recorded, so it is written back as the world scale.
+                transform.SetLossyScale(Vector3.Lerp(data.fd1.scale, data.fd2.scale, data.ratio));
 
                 gameObject.SetActive(data.fd1.visible);
             }
