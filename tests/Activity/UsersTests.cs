@@ -7,6 +7,7 @@ using ZALRAZO.Unity.Activity;
 using ZALRAZO.Unity.Activity.UI;
 using ZALRAZO.Unity.Activity.Users;
 using ZALRAZO.Unity.UI;
+using ZALRAZO.Unity.XR.UI;
 using ZALRAZO.Utils.JSON;
 
 namespace ZALRAZO.Tests.Activity
@@ -79,6 +80,33 @@ namespace ZALRAZO.Tests.Activity
 			Assert.Null(ActivityUsersManager.currentUser);
 			Assert.True(Get<GameObject>(users, "_loginBtn").activeSelf);
 			Assert.False(Get<GameObject>(users, "_logoutLayout").activeSelf);
+		}
+
+		[Fact]
+		public void J16_KeepSessionTickedOnAFailedLoginDoesNotSkipTheNextLogin()
+		{
+			UILogin login = Get<UILogin>(canvas, "_login");
+			UIWindow settings = UI("Settings", null, typeof(UIWindow)).GetComponent<UIWindow>();
+			settings.Hide();
+			login.Show(settings);
+			Type(login, "_login", "admin");
+			Type(login, "_password", "root");
+			Enter();
+			settings.Hide();
+
+			// With the administrator still signed in, someone ticks "keep session" and gives a wrong password.
+			login.Show(settings);
+			Get<UISliderButton>(login, "_keepSessionActive").OnPointerDown(null);
+			Type(login, "_login", "admin");
+			Type(login, "_password", "wrong");
+			Enter();
+			Assert.False(settings.visible);
+			login.GetComponent<UIWindow>().Hide();
+
+			login.Show(settings);
+
+			Assert.False(settings.visible);
+			Assert.True(login.GetComponent<UIWindow>().visible);
 		}
 
 		[Fact]

@@ -110,11 +110,11 @@ namespace ZALRAZO.Unity.Activity.Users
 
         public void OK()
         {
-            // The choice is stored before validation, so it also holds after a failed attempt.
-            _keepSessionActiveToken = _keepSessionActive.value;
             ActivityUser user = CheckInformation();
             if (user != null) //The user is validated
             {
+                // The choice is stored only once the user is validated.
+                _keepSessionActiveToken = _keepSessionActive.value;
                 ActivityUsersManager.instance.SetActiveUser(user);
                 if (_uiToShow != null)
                 {
