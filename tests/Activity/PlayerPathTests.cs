@@ -141,6 +141,19 @@ namespace ZALRAZO.Tests.Activity
 		}
 
 		[Fact]
+		public void J11_ATeleportWhileRecordingFlagsTheNextSample()
+		{
+			recorder.StartRecording();
+			Steps(3);
+			user.TeleportTo(new Vector3(0, 0, 5));
+			Steps(2);
+			recorder.StopRecording();
+
+			string[] csv = File.ReadAllLines(Path.ChangeExtension(Ppd, ".csv"), Encoding.Unicode);
+			Assert.Equal(new[] { "False", "False", "False", "True", "False" }, csv.Skip(2).Select(line => line.Split(';')[5]));
+		}
+
+		[Fact]
 		public void J12_AFileEndingWithAnEmptyBlockIsLoaded()
 		{
 			recorder.StartRecording();

@@ -122,10 +122,7 @@ namespace ZALRAZO.Unity.Activity
                 _activeUser = NotifyManager.instance.activeUser;
                 replay.InitReplay(_activeUser);
             }
-            else 
-            {
-                NotifyManager.instance.OnMessage += OnMessage;
-            }
+            NotifyManager.instance.OnMessage += OnMessage;
 
             ReplayManager.instance.Register(this);
 
