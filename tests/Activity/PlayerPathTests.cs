@@ -127,6 +127,26 @@ namespace ZALRAZO.Tests.Activity
 		}
 
 		[Fact]
+		public void J12_ClosingTheReplayGivesBackTheLocksTheUserHadBefore()
+		{
+			recorder.StartRecording();
+			Steps(12);
+			recorder.StopRecording();
+			user.activeNavigation.locked = true;
+			user.input.locked = true;
+
+			recorder.OpenBrowser();
+			Pick(recorder.fileBrowser, Ppd);
+			Assert.True(user.input.locked);
+			recorder.replay.Exit();
+
+			Assert.False(recorder.replay.playerUI.visible);
+			Assert.True(user.activeNavigation.locked);
+			Assert.True(user.input.locked);
+			Assert.False(user.locked);
+		}
+
+		[Fact]
 		public void J11_ASecondRecordingWritesItsOwnFile()
 		{
 			recorder.StartRecording();

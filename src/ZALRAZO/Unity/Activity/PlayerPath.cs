@@ -345,20 +345,15 @@ namespace ZALRAZO.Unity.Activity
 
         private void OnHide(MonoBehaviour sender, bool result)
         {
-            // On confirm, restore the pose saved in OnSelectFile and remember the current lock
-            // states for the next load, then unlock the user. Recording resumes if it was active
-            // before LoadFile.
+            // On confirm, restore the pose and the lock states saved in OnSelectFile. Recording
+            // resumes if it was active before LoadFile.
             if (result)
             {
                 _activeUser.transform.position = _positionBeforeReplay;
                 _activeUser.transform.rotation = _rotationBeforeReplay;
-                _inputLockedBeforeReplay = _activeUser.input.locked;
-                _userLockedBeforeReplay = _activeUser.locked;
-                _navigationLockedBeforeReplay = _activeUser.activeNavigation.locked;
-
-                _activeUser.locked = false;
-                _activeUser.activeNavigation.locked = false;
-                _activeUser.input.locked = false;
+                _activeUser.input.locked = _inputLockedBeforeReplay;
+                _activeUser.locked = _userLockedBeforeReplay;
+                _activeUser.activeNavigation.locked = _navigationLockedBeforeReplay;
 
                 _isRecording = _recordingStateBeforeReplaying;
             }
@@ -417,9 +412,9 @@ namespace ZALRAZO.Unity.Activity
 
                 _positionBeforeReplay = _activeUser.transform.position;
                 _rotationBeforeReplay = _activeUser.transform.rotation;
-                _activeUser.input.locked = _inputLockedBeforeReplay;
-                _activeUser.activeNavigation.locked = _navigationLockedBeforeReplay;
-                _activeUser.locked = _userLockedBeforeReplay;
+                _inputLockedBeforeReplay = _activeUser.input.locked;
+                _navigationLockedBeforeReplay = _activeUser.activeNavigation.locked;
+                _userLockedBeforeReplay = _activeUser.locked;
 
                 LoadFile(path);
 
