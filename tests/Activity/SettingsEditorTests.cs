@@ -191,5 +191,36 @@ namespace ZALRAZO.Tests.Activity
 			Assert.Equal("Default", saved.header.lastAuthor);
 			Assert.Equal("Default Administrator", saved.header.creationAuthor);
 		}
+
+		[Fact]
+		public void J14_AFileRowWithoutDeleteOrResetButtonIsListed()
+		{
+			UIErrorActivitySettings panel = Panel(Anomalies3());
+			ErrorActivity activity = Anomalies();
+			activity.gameObject.SetActive(true);
+			UISettingsCanvas canvas = SettingsCanvas(panel);
+			// The row of a settings file whose actions hold only the information button.
+			GameObject row = UI("FileRow", Off("FilePrefabs", null).transform);
+			Text("Name", Button("File", row.transform).transform);
+			UI("Spacer", row.transform);
+			Transform actions = UI("Actions", row.transform).transform;
+			Button("Info", actions);
+			UI("Delete", actions);
+			UI("Reset", actions);
+			UI("Knob", UI("Active", row.transform, typeof(Image), typeof(UISliderButton)).transform, typeof(Image));
+			Set(canvas, "_fileButtonPrefab", row);
+			Manager(canvas, activity).gameObject.SetActive(true);
+			PlayerLoop.Step(2);
+			UILogin login = Get<UILogin>(canvas, "_login");
+			login.Show(panel.GetComponent<UIWindow>());
+			Get<InputField>(login, "_login").text = "admin";
+			Get<InputField>(login, "_password").text = "root";
+			login.OK();
+
+			panel.OnClickNew();
+
+			Text name = Get<RectTransform>(panel.leftPanel, "_filesContent").GetComponentsInChildren<Text>().Single();
+			Assert.Equal(ActivityConfiguration.settings.settingsFileName, name.text);
+		}
 	}
 }

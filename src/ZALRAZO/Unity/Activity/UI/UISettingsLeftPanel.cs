@@ -302,7 +302,7 @@ namespace ZALRAZO.Unity.Activity.UI
 
             PropertyInfo propertyDefault = settings.GetType().GetProperty("isDefault");
             var hasProperty = propertyDefault != null;
-            if (hasProperty)
+            if (hasProperty && _filesInstances[fileInstanceID].deleteBtn != null && _filesInstances[fileInstanceID].resetBtn != null)
             {
                 bool value = (bool)propertyDefault.GetGetMethod().Invoke(settings, null);
 
