@@ -125,7 +125,7 @@ namespace ZALRAZO.Unity.XR
 				}
 				else
 				{
-					Debug.LogWarningFormat("XRPlayerEditor.GetOrCreatePlayerSettings not found in ANY assembly !", user);
+					Debug.LogWarningFormat("XRPlayerEditor.GetOrCreatePlayerSettings not found in ANY assembly !");
 				}
 			}
 
