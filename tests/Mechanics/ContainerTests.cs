@@ -234,6 +234,24 @@ namespace ZALRAZO.Tests.Mechanics
 		}
 
 		[Fact]
+		public void AToolWhoseGrabIsRefusedCanStillBeTakenInHand()
+		{
+			World.New();
+			Rig rig = Rig.Create();
+			Tool tool = NewTool("Wrench", Tool.Type.Device);
+			tool.bypassContainer = true;
+			PlayerLoop.Step();
+
+			// No hand of the user is on side Any, so the user gives no device back.
+			tool.Grab(Side.Any, rig.user);
+			Assert.Equal(Tool.State.Settled, tool.state);
+			rig.Press(tool, ButtonID.TRIGGER_1);
+
+			Assert.Equal(Tool.State.Handled, tool.state);
+			Assert.Same(rig.Hand(Side.Right), tool.transform.parent);
+		}
+
+		[Fact]
 		public void EquipmentWithoutASlotIsStoredWhereItLies()
 		{
 			World.New();

@@ -179,8 +179,8 @@ namespace ZALRAZO.Unity.XR
         }
 
         /// <summary>
-        /// The collider is disabled before the grab and is re-enabled when the tool is stored or a
-        /// settle finishes, so a held or flying tool does not catch pointer hits.
+        /// The collider is disabled before the grab and is re-enabled when the grab is refused, the
+        /// tool is stored or a settle finishes, so a held or flying tool does not catch pointer hits.
         /// </summary>
         public void Grab(Side side, IUser user)
         {
@@ -212,6 +212,8 @@ namespace ZALRAZO.Unity.XR
                     // which OnInteract checks to put the tool back in its container.
                     state = State.Handled;
                 }
+                else if (gameObject.GetComponent<Collider>() != null)
+                    gameObject.GetComponent<Collider>().enabled = true;
             }
         }
 
