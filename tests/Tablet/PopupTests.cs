@@ -91,6 +91,22 @@ namespace ZALRAZO.Tests.Tablet
 		}
 
 		[Fact]
+		public void AnAnswerThatOpensAnotherMessageBoxLeavesThatBoxShown()
+		{
+			TabletScene tablet = Tablet();
+			TabletMessageBoxPopup box = MessageBox(tablet);
+			PlayerLoop.Step();
+			box.ShowMessageBox("Terminer l'activité ?", "Fin", null, MessageBoxButtons.YesNo, answer => box.ShowMessageBox("Activité terminée", "Fin"));
+
+			Button(box, "_yes").onClick.Invoke();
+
+			Assert.True(box.gameObject.activeSelf);
+			Assert.True(tablet.topUIs.gameObject.activeSelf);
+			Assert.True(Button(box, "_ok").gameObject.activeSelf);
+			Assert.False(Button(box, "_yes").gameObject.activeSelf);
+		}
+
+		[Fact]
 		public void ANotificationShowsItsButtonsOnceTypedAndMayBeReopenedAfterClosing()
 		{
 			TabletScene tablet = Tablet();

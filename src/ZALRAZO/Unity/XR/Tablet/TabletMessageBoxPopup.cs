@@ -308,8 +308,8 @@ namespace ZALRAZO.Unity.XR.Tablet
         }
 
         /// <summary>
-        /// Typing stops before hiding. The callback runs after Hide, so it can open another message
-        /// box without being hidden by this one.
+        /// Typing stops before hiding. The callback runs after the top UI is hidden, so it can open
+        /// another message box without being hidden by this one.
         /// </summary>
         public void OnClickButton(UI.DialogResult result)
         {
@@ -317,16 +317,16 @@ namespace ZALRAZO.Unity.XR.Tablet
 
             Hide();
 
-            if (_onClickEvent != null)
-            {
-                _onClickEvent.Invoke(result);
-            }
-
             // The reopen button is shown only if the last notification asked to stay available
             // after closing.
             _notificationButton.gameObject.SetActive(_lastNotificationData != null && _lastNotificationData.keepActiveAfterClose);
             
             uiTopUIs.Hide();
+
+            if (_onClickEvent != null)
+            {
+                _onClickEvent.Invoke(result);
+            }
         }
 
         private void OnTextDisplayed()
