@@ -58,6 +58,24 @@ namespace ZALRAZO.Tests.Mechanics
 		}
 
 		[Fact]
+		public void ADoorRaisesItsEventsInASceneWithoutTheMessageBus()
+		{
+			Application.Quit();
+			PlayerLoop.Reset();
+			PlayerLoop.RunInitializers(typeof(MoverBase).Assembly);
+			var door = Door<RotatingDoor>("Door", new Vector3(0, 1.2f, 1));
+			door.onStart = MoverBase.Init.ImmediateOpen;
+			int opened = 0;
+			door.OnOpened.AddListener(() => opened++);
+
+			PlayerLoop.Step();
+
+			Assert.False(NotifyManager.isInstantiated);
+			Assert.Equal(MoverBase.State.Opened, door.state);
+			Assert.Equal(1, opened);
+		}
+
+		[Fact]
 		public void ADoorLockedByItsLatchCannotBeOpenedUntilUnlatched()
 		{
 			World.New();

@@ -121,45 +121,42 @@ namespace ZALRAZO.Unity.XR
                         }
                     }
 
-                    // Both the UnityEvents and the NotifyManager message need NotifyManager to
-                    // exist. Without it only OnEvent fires.
-                    if (NotifyManager.isInstantiated)
+                    // The UnityEvents fire and the message is sent on every change; without a
+                    // NotifyManager, SendMessage drops the message.
+                    switch (_state)
                     {
-                        switch (_state)
-                        {
-                            case State.Opening:
-                                if (OnOpening != null)
-                                {
-                                    OnOpening.Invoke();
-                                }
+                        case State.Opening:
+                            if (OnOpening != null)
+                            {
+                                OnOpening.Invoke();
+                            }
 
-                                NotifyManager.SendMessage(this, "opening");
-                                break;
-                            case State.Opened:
-                                if (OnOpened != null)
-                                {
-                                    OnOpened.Invoke();
-                                }
+                            NotifyManager.SendMessage(this, "opening");
+                            break;
+                        case State.Opened:
+                            if (OnOpened != null)
+                            {
+                                OnOpened.Invoke();
+                            }
 
-                                NotifyManager.SendMessage(this, "opened");
-                                break;
-                            case State.Closing:
-                                if (OnClosing != null)
-                                {
-                                    OnClosing.Invoke();
-                                }
+                            NotifyManager.SendMessage(this, "opened");
+                            break;
+                        case State.Closing:
+                            if (OnClosing != null)
+                            {
+                                OnClosing.Invoke();
+                            }
 
-                                NotifyManager.SendMessage(this, "closing");
-                                break;
-                            case State.Closed:
-                                if (OnClosed != null)
-                                {
-                                    OnClosed.Invoke();
-                                }
+                            NotifyManager.SendMessage(this, "closing");
+                            break;
+                        case State.Closed:
+                            if (OnClosed != null)
+                            {
+                                OnClosed.Invoke();
+                            }
 
-                                NotifyManager.SendMessage(this, "closed");
-                                break;
-                        }
+                            NotifyManager.SendMessage(this, "closed");
+                            break;
                     }
 
                     if (OnEvent != null)
