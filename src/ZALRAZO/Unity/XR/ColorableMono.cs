@@ -116,8 +116,8 @@ namespace ZALRAZO.Unity.XR
 		{
 			if (_movingTarget != null)
 			{
-				// Each branch validates against the other interface type than the one it holds, so
-				// the allowed device types differ from OnPointer.
+				// The move branch validates against ITargetDefault, as MovingObject.OnInteract does
+				// before it takes the object.
 				if (Target.ValidateDevice(_movingTarget, typeof(ITargetDefault), userDevice))
 				{
 					_movingTarget.OnInteract(userDevice);
