@@ -83,6 +83,32 @@ namespace ZALRAZO.Tests.Snapping
 			Assert.DoesNotContain(lines, l => l.Contains(";Second;"));
 		}
 
+		/// <summary>
+		/// The logger starts at the first grab, two seconds into the game; the hand then carries
+		/// the box a few frames, moving 10 cm.
+		/// </summary>
+		[Fact]
+		public void TheHandLogCountsTheTimeAndFramesFromTheGrab()
+		{
+			Rig.Start();
+			Rig.Table();
+			PlayerLoop.Step(100);
+			GameObject box = Rig.Movable("First", new Vector3(0.5f, 1.5f, 1.5f));
+			PlayerLoop.Step(2);
+			Rig.Grab(box);
+			Rig.user.GetHand(Side.Right).transform.localPosition += Vector3.up * 0.1f;
+			Rig.Aim(new Vector3(0, 1, 2));
+			PlayerLoop.Step(3);
+			Rig.Click();
+			PlayerLoop.Step();
+			MoveABox("Second");
+
+			string file = Path.Combine(Rig.user.GetSessionLogPath(false), "snappingHandsData.csv");
+			string[] entry = Assert.Single(Lines(file), l => l.Contains(";First;")).Split(';');
+			Assert.InRange(float.Parse(entry[5]), 0.01f, 0.2f);
+			Assert.InRange(float.Parse(entry[6]), 1f, 10f);
+		}
+
 		[Fact]
 		public void J19_ALogElementIsACsvRowUnderItsNamedColumns()
 		{

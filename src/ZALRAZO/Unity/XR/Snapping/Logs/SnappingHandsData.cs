@@ -39,6 +39,8 @@ namespace ZALRAZO.Unity.XR.Snapping.Logs
 
 		Vector3 _lastPosition;
 		GameObject _hand;
+		float _grabTime;
+		int _grabFrame;
 
 		public SnappingHandsData(Side side, GameObject hand, int snappingGUID, string objectName, float startTime, int startFrame)
 		{
@@ -54,6 +56,8 @@ namespace ZALRAZO.Unity.XR.Snapping.Logs
 
 			this.startTime = startTime;
 			this.startFrame = startFrame;
+			this._grabTime = Time.time;
+			this._grabFrame = Time.frameCount;
 		}
 
 		// --------------------------------------------------------------------
@@ -78,8 +82,8 @@ namespace ZALRAZO.Unity.XR.Snapping.Logs
 				_lastPosition = _hand.transform.localPosition;
 				// Time and frames only advance on a counted move, so they mark the last real
 				// movement rather than the current frame.
-				elapsedTime = (Time.time - startTime);
-				elapsedFrames = (Time.frameCount - startFrame);
+				elapsedTime = (Time.time - _grabTime);
+				elapsedFrames = (Time.frameCount - _grabFrame);
 			}
 		}
 
