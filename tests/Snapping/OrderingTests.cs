@@ -85,6 +85,28 @@ namespace ZALRAZO.Tests.Snapping
 		}
 
 		[Fact]
+		public void ANegativePriorityComesFirst()
+		{
+			Rig.Start();
+			Cube box = Box(new Vector3(0, 1.5f, 2), new Vector3(1, 1, 1));
+			box.usePriorities = true;
+			box.upPriority = -5;
+			box.rightPriority = 1;
+			box.leftPriority = 2;
+			box.downPriority = 3;
+			box.frontPriority = 4;
+			box.backPriority = 5;
+			box.SetupPriorities();
+			PlayerLoop.Step(2);
+
+			Store(box, "First");
+			GameObject second = Store(box, "Second");
+
+			Assert.Equal(2, box.cells.Count);
+			Near(new Vector3(0.1f, 1.8f, 2.1f), second.transform.position);
+		}
+
+		[Fact]
 		public void AFullBoxRefusesTheObjectWhichStaysInHand()
 		{
 			Rig.Start();

@@ -248,7 +248,7 @@ namespace ZALRAZO.Unity.XR.Ordering
             // Priorities are shifted so the smallest becomes zero; for example left 2, right 3, up
             // 5 become keys 0, 1, 3 with the same order.
             var minPriority = prioritiesSequence.Min();
-            if (minPriority > 0)
+            if (minPriority != 0)
             {
                 for (int i = 0; i < prioritiesSequence.Count; i++)
                 {
