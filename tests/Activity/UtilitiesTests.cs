@@ -46,5 +46,28 @@ namespace ZALRAZO.Tests.Activity
 			Assert.True(Vector3.Angle(Vector3.forward, one.forward) < 0.01f);
 			Assert.Equal(Vector3.zero, items[3].localPosition);
 		}
+
+		[Fact]
+		public void TheItemsOfAGridFollowTheirNumbersPastNine()
+		{
+			GameObject wall = World.Box("Panneau", new Vector3(0, 1.5f, 3), new Vector3(2, 2, 0.1f));
+			GameObject board = new GameObject("Affichage");
+			board.transform.position = new Vector3(0, 1.5f, 2);
+			GridPositioning grid = board.AddComponent<GridPositioning>();
+			grid.find = GridPositioning.FindMode.FindChildrenOnly;
+			grid.columnCount = 2;
+			grid.rowCount = 5;
+			grid.spaceX = 0.5f;
+			grid.spaceY = 0.3f;
+			grid.gridRaycast = Child("Rayons", board.transform).AddComponent<GridRaycast>();
+			grid.gridRaycast.target = wall.GetComponent<Collider>();
+			Transform[] items = Enumerable.Range(1, 10).Select(n => Child(n.ToString(), board.transform, typeof(GridPosition)).transform).ToArray();
+
+			grid.UpdatePosition();
+
+			Near(new Vector3(-0.25f, 2.1f, 2.95f), items[1].position);
+			Near(new Vector3(0.25f, 1.8f, 2.95f), items[2].position);
+			Near(new Vector3(-0.25f, 0.9f, 2.95f), items[9].position);
+		}
 	}
 }

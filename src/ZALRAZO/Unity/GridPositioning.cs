@@ -34,10 +34,14 @@ namespace ZALRAZO.Unity
 				if (c.gameObject.activeInHierarchy && c.enabled)
 					items.Add(c);
 			}
-			// Names are compared as strings, so "10" sorts before "2"; item order follows this,
+			// Names that are numbers, as GridPosition gives them, are compared by value, so "2"
+			// sorts before "10"; other names are compared as strings. Item order follows this,
 			// not index.
 			items.Sort(delegate (GridPosition a, GridPosition b)
 			{
+				int x, y;
+				if (int.TryParse(a.gameObject.name, out x) && int.TryParse(b.gameObject.name, out y))
+					return x.CompareTo(y);
 				return a.gameObject.name.CompareTo(b.gameObject.name);
 			});
 		}
