@@ -89,6 +89,20 @@ namespace ZALRAZO.Tests.Tools
 		}
 
 		[Fact]
+		public void AMissingInputIsReadAsAnEmptyFileAndNothingIsWritten()
+		{
+			var folder = ToolProcess.TempFolder();
+			var missing = Path.Combine(folder, "missing.dat");
+			var output = Path.Combine(folder, "out", "outline.dat");
+
+			var lines = ToolProcess.Run("OutlineProcess.exe", "--outlineFilename=" + missing, "--outlineOutput=" + output);
+
+			Assert.Empty(OutlineDataFile.LoadOutlineData(missing).data);
+			Assert.EndsWith("|#TEXT#|Final process|Done", lines.Last());
+			Assert.False(File.Exists(output));
+		}
+
+		[Fact]
 		public void AnItemThatCannotBeSmoothedKeepsTheInputAndWritesNothing()
 		{
 			var folder = ToolProcess.TempFolder();

@@ -167,7 +167,7 @@ namespace ZALRAZO.Unity
       {
         if (!File.Exists(file))
         {
-          return new OutlineDataFile();
+          return new OutlineDataFile() { data = new List<OutlineData>() };
         }
         cacheData = BaseFile.DeserializeBase(file) as OutlineDataFile;
       }

@@ -659,8 +659,8 @@ namespace ZALRAZO.Unity
             {
                 if (!System.IO.File.Exists(file))
                 {
-                    // A missing file gives an empty instance whose data is null.
-                    return new OutlineDataFile();
+                    // A missing file gives an empty instance with an empty data list.
+                    return new OutlineDataFile() { data = new List<OutlineData>() };
                 }
 
                 // Load file using the base class
