@@ -95,6 +95,27 @@ namespace ZALRAZO.Tests.Tools
 		}
 
 		[Fact]
+		public void ATransparentMaterialKeepsItsAlphaInTheAssembly()
+		{
+			const string ns = "xmlns=\"http://www.3ds.com/xsd/3DXML\"";
+			var zip = new ZipFile();
+			zip.AddEntry("Manifest.xml", "<Manifest><Root>Product.3dxml</Root></Manifest>");
+			zip.AddEntry("Product.3dxml", $"<Model_3dxml {ns}><Header><Title>Demo</Title></Header><ProductStructure><Reference3D id=\"1\" name=\"Root\"/></ProductStructure></Model_3dxml>");
+			zip.AddEntry("CATMaterialRef.3dxml", $"<Model_3dxml {ns}><CATMaterialRef><CATMatReference id=\"8\" name=\"Glass\"/>" +
+				"<MaterialDomain id=\"9\" associatedFile=\"urn:3DXML:Glass.3DRep\"/></CATMaterialRef></Model_3dxml>");
+			zip.AddEntry("Glass.3DRep", "<Osm xmlns=\"http://www.3ds.com/xsd/osm.xsd\"><Feature><Attr Name=\"AmbientColor\" Value=\"[0.2,0.4,0.6]\"/>" +
+				"<Attr Name=\"Transparency\" Value=\"0.25\"/></Feature></Osm>");
+			var data = new MemoryStream();
+			zip.Save(data);
+
+			var material = Assert.Single(Convert(ToolProcess.TempFolder(), "glass.3dxml", data.ToArray()).materials);
+
+			Assert.Equal(8, material.rId);
+			Assert.Equal(0.75f, material.alpha);
+			Assert.Equal(new Color(0.2f, 0.4f, 0.6f, 0.75f), material.ambientColor);
+		}
+
+		[Fact]
 		public void FilesItCannotConvertLeaveNoAssembly()
 		{
 			var folder = ToolProcess.TempFolder();

@@ -72,8 +72,8 @@ namespace ZALRAZO.CAD.Data
 		}
 
 		/// <summary>
-		/// alpha and repFile are not serialised, so a reloaded material gets alpha 1 and no
-		/// repFile.
+		/// repFile is not serialised, so a reloaded material has no repFile. alpha is taken back
+		/// from ambientColor, which carries it in its alpha.
 		/// </summary>
 		private CATMaterialReference(SerializationInfo info, StreamingContext context)
 		{
@@ -82,6 +82,7 @@ namespace ZALRAZO.CAD.Data
             rId = reader.ReadInt32();
             imageId = reader.ReadInt32();
 			ambientColor = reader.ReadColor();
+			alpha = ambientColor.a;
 			isVertex = reader.ReadBoolean();
 		}
 
