@@ -162,6 +162,26 @@ namespace ZALRAZO.Tests.Activity
 			Assert.True(levels[1]["level"]["steps"][1]["stepDone"].AsBool);
 		}
 
+		/// <summary>
+		/// A step asks the tracker to go back ("tracker_back", as a step whose objects are all
+		/// gone does).
+		/// </summary>
+		[Fact]
+		public void J9_GoingBackFromTheFirstStepKeepsIt()
+		{
+			GoToAreaStep first = Step("Porte", new Vector3(0, 0, 2));
+			Step("Armoire", new Vector3(0, 0, 4));
+			Launch();
+			PlayerLoop.Step(30);
+
+			NotifyManager.SendMessage(first, Message.TRACKER_REQUEST_STEP_BACK);
+			PlayerLoop.Step(30);
+
+			Assert.True(sequence.started);
+			Assert.Same(first, sequence.currentStep);
+			Assert.Equal("Allez à Porte", Directions());
+		}
+
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]

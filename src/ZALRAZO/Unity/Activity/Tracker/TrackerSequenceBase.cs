@@ -558,8 +558,11 @@ namespace ZALRAZO.Unity.Activity.Tracker
 
 		private void GoToPreviousStep()
         {
-            // Moving back from index 0 gives -1, and currentStep then throws on the negative
-            // index.
+            // The first step has no step before it, so it goes on.
+            if (_currentStepIndex == 0)
+            {
+                return;
+            }
             _currentStepIndex--;
 			_virtualStepIndex--;
             if (currentStep.skipThisStep == true)
