@@ -182,6 +182,24 @@ namespace ZALRAZO.Tests.Activity
 			Assert.Equal("Allez à Porte", Directions());
 		}
 
+		[Fact]
+		public void J9_GoingBackOverASkippedStepStartsTheStepBeforeIt()
+		{
+			GoToAreaStep door = Step("Porte", new Vector3(0, 0, 2));
+			Step("Badge", new Vector3(3, 0, 2)).SkipThisStep();
+			GoToAreaStep desk = Step("Bureau", new Vector3(-3, 0, 2));
+			Launch();
+			PlayerLoop.Step(2);
+			MoveTo(new Vector3(0, 0, 2));
+			PlayerLoop.Step(30);
+			Assert.Same(desk, sequence.currentStep);
+
+			NotifyManager.SendMessage(desk, Message.TRACKER_REQUEST_STEP_BACK);
+
+			Assert.Same(door, sequence.currentStep);
+			Assert.Equal("Allez à Porte", Directions());
+		}
+
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]

@@ -567,9 +567,9 @@ namespace ZALRAZO.Unity.Activity.Tracker
 			_virtualStepIndex--;
             if (currentStep.skipThisStep == true)
             {
-                // Skipped steps before the target are walked back over until a step that does not
-                // skip is found.
-                for (int i = _currentStepIndex - 1; i > -1; i--)
+                // The skipped target and the skipped steps before it are walked back over until a
+                // step that does not skip is found.
+                for (int i = _currentStepIndex; i > -1; i--)
                 {
                     if (orderedSteps[_virtualLevel][i].skipThisStep == true)
                     {
@@ -581,9 +581,11 @@ namespace ZALRAZO.Unity.Activity.Tracker
                         break;
                     }
                 }
-                if (_currentStepIndex >= orderedSteps[_virtualLevel].Count)
+                // With no step before it that does not skip, the tracker goes forward again from
+                // -1, as at its start, over the skipped steps to the step it came from.
+                if (_currentStepIndex < 0)
                 {
-                    EndSequence();
+                    GoToNextStep();
                     return;
                 }
             }
