@@ -162,6 +162,19 @@ namespace ZALRAZO.Tests.Activity
 			Assert.True(levels[1]["level"]["steps"][1]["stepDone"].AsBool);
 		}
 
+		[Fact]
+		public void J9_StepsOfLevelsOneToThreeRunAtLevelThree()
+		{
+			GoToAreaStep door = Step("Porte", new Vector3(0, 0, 2), 1, 3);
+			Step("Armoire", new Vector3(0, 0, 4), 1, 3);
+			Launch(3);
+			PlayerLoop.Step(30);
+
+			Assert.True(sequence.started);
+			Assert.Same(door, sequence.currentStep);
+			Assert.Equal("Allez à Porte", Directions());
+		}
+
 		/// <summary>
 		/// A step asks the tracker to go back ("tracker_back", as a step whose objects are all
 		/// gone does).

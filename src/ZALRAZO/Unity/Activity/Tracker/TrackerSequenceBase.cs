@@ -440,10 +440,9 @@ namespace ZALRAZO.Unity.Activity.Tracker
 
 			orderedSteps = new Dictionary<int, List<TrackerStep>>();
 			orderedTimes = new Dictionary<int, List<StepData>>();
-			// Levels are stored with keys 0 to range - 1, not minLvl to maxLvl; with steps
-			// covering levels 1..3 the range is 3 and the keys are 0, 1 and 2, so a step is filed
-			// under level i only if isWorkingWithThisLevel(i) holds for that key.
-			for (int i = 0; i < range; i++)
+			// Levels are stored with keys minLvl to maxLvl; a step is filed under level i only if
+			// isWorkingWithThisLevel(i) holds for it.
+			for (int i = minLvl; i < minLvl + range; i++)
 			{
 				orderedSteps.Add(i, new List<TrackerStep>());
 				orderedTimes.Add(i, new List<StepData>());
@@ -617,8 +616,12 @@ namespace ZALRAZO.Unity.Activity.Tracker
 				_virtualLevel = 0;
 				return;
 			}
+			// Kept at the lowest level of the steps.
 			if (orderedSteps.ContainsKey(_virtualLevel) == false)
+			{
+				_virtualLevel++;
 				return;
+			}
 
 			ChangeLevelInternal();
 		}
@@ -626,14 +629,12 @@ namespace ZALRAZO.Unity.Activity.Tracker
 		public void IncreaseLevel()
 		{
 			_virtualLevel++;
-			// Clamped to the highest key, since keys run from 0 to Count - 1.
-			if (_virtualLevel >= orderedSteps.Count)
+			// Kept at the highest level of the steps.
+			if (orderedSteps.ContainsKey(_virtualLevel) == false)
 			{
-				_virtualLevel = orderedSteps.Count - 1;
+				_virtualLevel--;
 				return;
 			}
-			if (orderedSteps.ContainsKey(_virtualLevel) == false)
-				return;
 
 			ChangeLevelInternal();
 		}
