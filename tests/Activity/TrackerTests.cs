@@ -213,6 +213,25 @@ namespace ZALRAZO.Tests.Activity
 			Assert.Equal("Allez à Porte", Directions());
 		}
 
+		[Fact]
+		public void J9_ADestroyedSequenceNoLongerDrawsItsMarkWhenTheMessageBoxShowsAText()
+		{
+			Step("Porte", new Vector3(0, 0, 2));
+			Launch();
+			PlayerLoop.Step(60);
+			NavigationMark mark = Get<NavigationMark>(sequence, "_navigationMark");
+			Assert.True(mark.active);
+
+			Object.Destroy(sequence.gameObject);
+			mark.Hide();
+			PlayerLoop.Step(2);
+			messageBox.ShowMessageBox("La salle est fermée", "Info");
+			PlayerLoop.Step(60);
+
+			Assert.Equal("Info: La salle est fermée", Shown(messageBox));
+			Assert.False(mark.active);
+		}
+
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]

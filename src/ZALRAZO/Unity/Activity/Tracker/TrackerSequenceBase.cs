@@ -376,6 +376,10 @@ namespace ZALRAZO.Unity.Activity.Tracker
 			{
 				NotifyManager.instance.OnMessage -= OnMessage;
 			}
+			if (_initDone && ActivityManager.instance != null)
+			{
+				ActivityManager.instance.messageBox.ghostedText.OnTextDisplayed -= OnGhostedTextDisplayed;
+			}
 		}
 
 		public string GetPreviousStepID()
