@@ -3,6 +3,8 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
+using ZALRAZO.Host;
+using ZALRAZO.Tests.XR;
 using ZALRAZO.Unity.Activity;
 using ZALRAZO.Unity.Activity.Tracker;
 using ZALRAZO.Unity.XR;
@@ -255,6 +257,23 @@ namespace ZALRAZO.Tests.Activity
 
 			Assert.True(manager.activityStarted);
 			Assert.Equal(useTutorial, sequence.started);
+		}
+
+		/// <summary>
+		/// The part a step's tooltip points at for a face button, on the cave rig (whose wands
+		/// have no A, B, X or Y part): the controller data is made as ControllerDataInstances
+		/// makes it.
+		/// </summary>
+		[Fact]
+		public void J9_OnTheCaveRigTheTooltipOfAFaceButtonGoesToTheRightHand()
+		{
+			World.Start(XRUser.Cave);
+			PlayerLoop.Step(2);
+			ControllerData data = new GameObject("CaveControllerData", typeof(ControllerData)).GetComponent<ControllerData>();
+			data.userType = ControllerData.UserType.cave;
+			data.Init(user);
+
+			Assert.Same(user.rightHand.transform, data.GetFirstButtonInstance(ButtonID.A, Side.left));
 		}
 
 		/// <summary>

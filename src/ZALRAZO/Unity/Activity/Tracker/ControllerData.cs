@@ -427,8 +427,9 @@ namespace ZALRAZO.Unity.Activity.Tracker
 
         /// <summary>
         /// Returns the part to point at for a button. It falls back to the right hand for classic
-        /// users and for any ID that has no case here. A part that was never found on this rig
-        /// gives a null reference when its transform is read.
+        /// users, for any ID that has no case here, and for an A, B, X or Y part that this rig
+        /// does not have (A and B on the rift, whose right a and b buttons fill the X and Y
+        /// fields; all four on the cave).
         /// </summary>
         public Transform GetFirstButtonInstance(ButtonID button, Side side = Side.right)
         {
@@ -484,41 +485,41 @@ namespace ZALRAZO.Unity.Activity.Tracker
                 case ButtonID.A:
                     if (side == Side.right)
                     {
-                        ret = _right_AInput.transform;
+                        ret = _right_AInput != null ? _right_AInput.transform : ret;
                     }
                     else
                     {
-                        ret = _left_AInput.transform;
+                        ret = _left_AInput != null ? _left_AInput.transform : ret;
                     }
                     break;
                 case ButtonID.B:
                     if (side == Side.right)
                     {
-                        ret = _right_BInput.transform;
+                        ret = _right_BInput != null ? _right_BInput.transform : ret;
                     }
                     else
                     {
-                        ret = _left_BInput.transform;
+                        ret = _left_BInput != null ? _left_BInput.transform : ret;
                     }
                     break;
                 case ButtonID.X:
                     if (side == Side.right)
                     {
-                        ret = _right_XInput.transform;
+                        ret = _right_XInput != null ? _right_XInput.transform : ret;
                     }
                     else
                     {
-                        ret = _left_XInput.transform;
+                        ret = _left_XInput != null ? _left_XInput.transform : ret;
                     }
                     break;
                 case ButtonID.Y:
                     if (side == Side.right)
                     {
-                        ret = _right_YInput.transform;
+                        ret = _right_YInput != null ? _right_YInput.transform : ret;
                     }
                     else
                     {
-                        ret = _left_YInput.transform;
+                        ret = _left_YInput != null ? _left_YInput.transform : ret;
                     }
                     break;
                 case ButtonID.LeftTrigger:
