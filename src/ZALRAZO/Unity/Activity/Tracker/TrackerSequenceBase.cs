@@ -488,7 +488,7 @@ namespace ZALRAZO.Unity.Activity.Tracker
 			_currentStepIndex++;
 			_virtualStepIndex++;
 
-			// Running past the last step of the start level ends the sequence instead of starting
+			// Running past the last step of the level in use ends the sequence instead of starting
 			// a step.
 			if (_currentStepIndex >= orderedSteps[_virtualLevel].Count)
 			{
